@@ -1,0 +1,127 @@
+/*
+ * Runs one shell command on a Linux server, either through the local WSL or over SSH, and returns
+ * only its exit code plus, for SSH, the host key fingerprint the server presented. Over SSH the
+ * host is trusted only when its SHA-256 fingerprint equals the stored one. When no fingerprint is
+ * stored yet, the connection is always refused and the received fingerprint comes back with code
+ * 21, so the caller can have it confirmed and retry with it filled in. Both paths share a
+ * 15-second limit.
+ */
+using Renci.SshNet;
+using Renci.SshNet.Common;
+using System;
+using System.Diagnostics;
+using System.Management.Automation;
+using System.Text;
+
+namespace SelsaTro.CasosDeUso
+{
+    public sealed class ExecutarComandoServidorLinux : IExecutarComandoServidorLinux
+    {
+        /// <summary>
+        /// Used for the SSH connection, the SSH command and the wait on the WSL process.
+        /// </summary>
+        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+        /// <summary>
+        /// VerificarCertificadosPixNoServidorLinux checks for this same value.
+        /// </summary>
+        const int CODIGO_CONFIRMACAO_FINGERPRINT_NECESSARIA = 21;
+
+        /// <summary>
+        /// TipoConexao is compared without regard to case; any other value, null included, throws.
+        /// </summary>
+        public ResultadoExecucaoComandoServidorLinux Executar(DadosConexaoServidorLinux conexao, string comando)
+        {
+            if (String.Equals(conexao.TipoConexao, "WSL", StringComparison.OrdinalIgnoreCase))
+                return ExecutarNoWsl(comando);
+            if (String.Equals(conexao.TipoConexao, "SSH", StringComparison.OrdinalIgnoreCase))
+                return ExecutarPorSsh(conexao, comando);
+            throw new InvalidOperationException("Tipo de conexão com o servidor Linux não suportado.");
+        }
+
+        private static ResultadoExecucaoComandoServidorLinux ExecutarPorSsh(DadosConexaoServidorLinux conexao, string comando)
+        {
+            string fingerprintRecebido = null;
+            // When nothing is stored, the handler below never trusts the host, so the first
+            // connection to any server fails on purpose.
+            bool fingerprintAindaNaoConfirmado = String.IsNullOrWhiteSpace(conexao.FingerprintHostSsh);
+            var autenticacao = new PasswordAuthenticationMethod(conexao.Usuario, conexao.Senha);
+            var informacoes = new ConnectionInfo(conexao.Host, 22, conexao.Usuario, autenticacao)
+            {
+                Timeout = Timeout
+            };
+            using (var cliente = new SshClient(informacoes))
+            {
+                // Runs during key exchange and records the fingerprint whatever the outcome, so it
+                // can be returned on both success and refusal.
+                cliente.HostKeyReceived += (sender, args) =>
+                {
+                    fingerprintRecebido = args.FingerPrintSHA256;
+                    // Needs a non-blank fingerprint and an ordinal, case-sensitive match after
+                    // trimming both sides; the short-circuit keeps the stored value from being
+                    // trimmed while it is blank.
+                    args.CanTrust =
+                        !String.IsNullOrWhiteSpace(fingerprintRecebido)
+                        && !fingerprintAindaNaoConfirmado
+                        && String.Equals(
+                            conexao.FingerprintHostSsh.Trim(),
+                            fingerprintRecebido.Trim(),
+                            StringComparison.Ordinal);
+                };
+                cliente.KeepAliveInterval = TimeSpan.FromSeconds(5);
+                try
+                {
+                    cliente.Connect();
+                }
+                catch (SshConnectionException) when (fingerprintAindaNaoConfirmado && !String.IsNullOrWhiteSpace(fingerprintRecebido))
+                {
+                    // A refusal becomes a result only when nothing was stored and the server did
+                    // send a fingerprint; a mismatch with a stored fingerprint, or any other
+                    // connection failure, propagates as an exception.
+                    return new ResultadoExecucaoComandoServidorLinux(
+                        CODIGO_CONFIRMACAO_FINGERPRINT_NECESSARIA,
+                        fingerprintRecebido);
+                }
+                using (var executado = cliente.CreateCommand(comando))
+                {
+                    executado.CommandTimeout = Timeout;
+                    executado.Execute();
+                    // When the server reports no exit status, 20 is used, which callers read as an
+                    // inconclusive result.
+                    return new ResultadoExecucaoComandoServidorLinux(
+                        executado.ExitStatus.GetValueOrDefault(20),
+                        fingerprintRecebido);
+                }
+            }
+        }
+
+        private static ResultadoExecucaoComandoServidorLinux ExecutarNoWsl(string comando)
+        {
+            // The command travels as base64, so its quotes and special characters survive the
+            // Windows command line; the Linux shell decodes it and pipes it into sh.
+            string comandoCodificado = Convert.ToBase64String(Encoding.UTF8.GetBytes(comando));
+            var startInfo = new ProcessStartInfo
+            {
+                FileName = "wsl.exe",
+                Arguments = $"-- sh -lc \"printf %s {comandoCodificado} | base64 -d | sh\"",
+                UseShellExecute = false,
+                CreateNoWindow = true
+            };
+            // Output is not redirected; only the exit code is used.
+            using (var processo = Process.Start(startInfo))
+            {
+                if (processo == null)
+                    throw new InvalidOperationException("Não foi possível iniciar a consulta ao WSL.");
+
+                // On timeout the process is killed and an exception is thrown rather than a code
+                // returned.
+                if (!processo.WaitForExit((int)Timeout.TotalMilliseconds))
+                {
+                    processo.Kill();
+                    throw new TimeoutException("A consulta ao WSL excedeu o tempo limite.");
+                }
+
+                return new ResultadoExecucaoComandoServidorLinux(processo.ExitCode, null);
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+/*
+ * Asks an in-process PowerShell whether its major version is at least 5. Anything but a boolean
+ * true as the first result counts as false.
+ */
+using System.Collections.Generic;
+using System.Management.Automation;
+
+namespace SelsaTro.CasosDeUso
+{
+    public class VerificarVersaoPowerShell
+    {
+        public bool versaoCorreta()
+        {
+            PowerShell ps = PowerShell.Create();
+
+            ps.AddScript("$PSVersionTable.psversion.major -ge 5");
+            var coll = ps.Invoke();
+
+            return (coll[0].BaseObject as bool?).GetValueOrDefault();
+        }
+    }
+}

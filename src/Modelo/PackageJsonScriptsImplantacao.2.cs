@@ -1,0 +1,9 @@
+using System;
+
+namespace SelsaTro.Modelo
+{
+    public class PackageJsonScriptsImplantacao
+    {
+        public string? Version { get; set; }
+    }
+}

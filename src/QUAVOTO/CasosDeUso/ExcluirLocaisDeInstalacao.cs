@@ -1,0 +1,23 @@
+using SelsaTro.QUAVOTO.API;
+using SelsaTro.QUAVOTO.Modelos;
+using System.Net.Http;
+
+namespace SelsaTro.QUAVOTO.CasosDeUso {
+    public class ExcluirLocaisDeInstalacao {
+        private string url;
+
+        public ExcluirLocaisDeInstalacao(string enderecoIP) {
+            url = "http://" + enderecoIP + ":9986/quavoto";
+        }
+
+        public RespostaPadrao Excluir() {
+            string novaUrl = url + "/excluirLocaisDeInstalacao";
+
+            ClienteSimplesHTTP clt = new ClienteSimplesHTTP(HttpMethod.Post, novaUrl);
+
+            RespostaPadrao resposta = clt.Executa<RespostaPadrao>();
+
+            return resposta;
+        }
+    }
+}

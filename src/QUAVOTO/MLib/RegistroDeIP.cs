@@ -1,0 +1,13 @@
+/*
+ * Holds one IPv4 address with its subnet mask, as built by IPPrerencial.
+ */
+using System.Net;
+
+namespace SelsaTro.QUAVOTO.MLib
+{
+    public class RegistroDeIP
+    {
+        public IPAddress ip;
+        public IPAddress mascara;
+    }
+}

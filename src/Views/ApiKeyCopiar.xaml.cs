@@ -1,0 +1,31 @@
+using SelsaTro.Comum;
+using System.Windows;
+
+namespace SelsaTro.Views
+{
+	public partial class ApiKeyCopiar : Window
+	{
+		public ApiKeyCopiar(string mensagem)
+		{
+			InitializeComponent();
+			txtMensagem.Text = mensagem;
+		}
+
+		private void Copiar_Click(object sender, RoutedEventArgs e)
+		{
+			if (ClipboardHelper.TentarCopiarTexto(txtMensagem.Text))
+			{
+				Dialogo.Show("Texto copiado para a área de transferência!", "Copiado", MessageBoxButton.OK, MessageBoxImage.Information);
+			}
+			else
+			{
+				Dialogo.Show("Não foi possível copiar para a área de transferência. Tente novamente ou selecione o texto manualmente.", "Aviso", MessageBoxButton.OK, MessageBoxImage.Warning);
+			}
+		}
+
+		private void Fechar_Click(object sender, RoutedEventArgs e)
+		{
+			Close();
+		}
+	}
+}

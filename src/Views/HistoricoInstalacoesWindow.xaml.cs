@@ -1,0 +1,89 @@
+using SelsaTro.CasosDeUso;
+using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SelsaTro.Views
+{
+    /// <summary>
+    /// Janela de histórico de instalações: lista, somente leitura, os sistemas do IIS e as implantações
+    /// Linux registradas, cada uma com o que foi atualizado. De lá o operador pode restaurar as versões
+    /// de uma implantação passada.
+    /// </summary>
+    public partial class HistoricoInstalacoesWindow : Window
+    {
+        /// <summary>Implantação escolhida para restauração; nulo enquanto o operador não escolhe.</summary>
+        public HistoricoInstalacao HistoricoSelecionado { get; private set; }
+
+        public HistoricoInstalacoesWindow(string senhaCriptografia)
+        {
+            InitializeComponent();
+
+            var configuracoesAtualizador = new ConfiguracoesAtualizador();
+            var arquivoConfiguracoes = new ObterConfiguracoes()
+                .obter(configuracoesAtualizador.enderecoScriptConfiguracoes(), configuracoesAtualizador.enderecoArquivoConfiguracao(), senhaCriptografia);
+
+            var entradasInvalidas = new List<string>();
+            var painel = HistoricoInstalacoes.Ler(arquivoConfiguracoes, entradasInvalidas);
+            if (entradasInvalidas.Any())
+            {
+                GravarLog.LogToFile($"Histórico de implantações: {entradasInvalidas.Count} entrada(s) em formato inválido ignorada(s): {string.Join("; ", entradasInvalidas)}");
+            }
+
+            abaWindows.Header = $"Sistemas do IIS ({painel.Windows.Count})";
+            dgWindows.ItemsSource = painel.Windows;
+            lblSemHistoricoWindows.Visibility = painel.Windows.Any() ? Visibility.Collapsed : Visibility.Visible;
+
+            abaLinux.Header = $"Sistemas Linux ({painel.Linux.Count})";
+            lstImplantacoesLinux.ItemsSource = painel.Linux;
+            painelLinux.Visibility = painel.Linux.Any() ? Visibility.Visible : Visibility.Collapsed;
+            lblSemHistoricoLinux.Visibility = painel.Linux.Any() ? Visibility.Collapsed : Visibility.Visible;
+            lstImplantacoesLinux.SelectedIndex = painel.Linux.Any() ? 0 : -1;
+        }
+
+        private void lstImplantacoesLinux_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var historico = lstImplantacoesLinux.SelectedItem as HistoricoInstalacao;
+            lblTituloImplantacaoLinux.Text = historico == null ? "" : $"{historico.Tipo} em {historico.Data:dd/MM/yyyy HH:mm}";
+            dgSistemasLinux.ItemsSource = historico?.Sistemas;
+            btnRestaurarLinux.IsEnabled = historico?.PodeRestaurar ?? false;
+        }
+
+        private void btnRestaurarWindows_Click(object sender, RoutedEventArgs e)
+        {
+            var historico = (sender as Button).DataContext as HistoricoInstalacao;
+            confirmarRestauracao(historico, "• ReleaseWeb: " + historico.Referencia);
+        }
+
+        private void btnRestaurarLinux_Click(object sender, RoutedEventArgs e)
+        {
+            var historico = lstImplantacoesLinux.SelectedItem as HistoricoInstalacao;
+            if (historico == null) { return; }
+
+            var diferentes = historico.Sistemas
+                .Where(sistema => sistema.DiferenteDaAtual)
+                .ToList();
+            var resumo = diferentes.Any()
+                ? string.Join("\n", diferentes.Select(sistema => $"• {sistema.Nome}: {sistema.VersaoAtual} → {sistema.Versao}"))
+                : "As versões dessa implantação já são as configuradas hoje.";
+
+            confirmarRestauracao(historico, resumo);
+        }
+
+        /// <summary>
+        /// Confirma com o operador e devolve a implantação escolhida a quem abriu a janela.
+        /// </summary>
+        private void confirmarRestauracao(HistoricoInstalacao historico, string descricao)
+        {
+            var confirmacao = Dialogo.Show(this,
+                $"Restaurar a configuração para as versões da implantação de {historico.Data:dd/MM/yyyy HH:mm}?\n\n{descricao}",
+                "Restaurar versões", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if (confirmacao != MessageBoxResult.Yes) { return; }
+
+            HistoricoSelecionado = historico;
+            DialogResult = true;
+        }
+    }
+}
