@@ -22,6 +22,11 @@ namespace SelsaTro.Comum
             EscreverNoLog($"DEBUG {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} {msg}");
         }
 
+        public void Warn(string msg)
+        {
+            EscreverNoLog($"WARN {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} {msg}");
+        }
+
         public void EscreverNoLog(string msg)
         {
             var caminho = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
