@@ -4,32 +4,32 @@ namespace SelsaTro.CasosDeUso
     {
         public string enderecoScriptInstalacao()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\executarInstalacaoCli.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "executarInstalacaoCli.ps1");
         }
 
         public string enderecoScriptInstalacaoLinux()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\executarInstalacaoLinuxCli.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "executarInstalacaoLinuxCli.ps1");
         }
 
         public string enderecoScriptHardResetLorlaVo()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\executarHardResetLorlaVoCli.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "executarHardResetLorlaVoCli.ps1");
         }
 
         public string enderecoScriptHardResetLinux()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\executarHardResetLinuxCli.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "executarHardResetLinuxCli.ps1");
         }
 
         public string enderecoScriptConfiguracoes()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\configuracoesGalraroWeb.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "configuracoesGalraroWeb.ps1");
         }
         public bool forcarUsoDeArquivosCriptografados()
         {
@@ -53,20 +53,20 @@ namespace SelsaTro.CasosDeUso
 
         public string enderecoScriptEncryptUtils()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\encriptacao\\encryptUtils.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "encriptacao", "encryptUtils.ps1");
         }
 
         public string enderecoArquivoConfiguracaoModelo()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\galraroWeb-modelo.yaml";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "galraroWeb-modelo.yaml");
         }
 
         public string enderecoScriptAtualizarArquivoConfiguracao()
         {
-            return System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao")
-                + "\\atualizarArquivoConfiguracao.ps1";
+            return System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings.Get("diretorioScriptsImplantacao"),
+                "atualizarArquivoConfiguracao.ps1");
         }
 
         public string diretorioScriptsImplantacao()

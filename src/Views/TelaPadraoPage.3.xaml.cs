@@ -694,7 +694,7 @@ namespace SelsaTro.Views
             worker = new AbortableBackgroundWorker();
             worker.DoWork += (s, args) =>
             {
-                var scriptHardReset = ConfiguracoesAtualizador.enderecoScriptHardResetMuWhatsapp();
+                var scriptHardReset = ConfiguracoesAtualizador.enderecoScriptHardResetLorlaVo();
                 var chavePublica = ConfiguracoesAtualizador.enderecoChavePublica();
                 executarScriptInstalacao.executar(scriptHardReset, ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
                     chavePublica, senha(), null, null);
