@@ -18,7 +18,7 @@ namespace SelsaTro.CasosDeUso
 
         public static Thread LogToFile(string message)
         {
-            string filePath = @"c:\temp\SelsaTro." + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+            string filePath = Path.Combine(@"c:\temp", "SelsaTro." + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
 
             string textToWrite = $"{DateTime.Now} {message}\n";
 
