@@ -122,11 +122,14 @@ namespace SelsaTro
             aguardeFrame.Content = new AguardePage();
             aguardeFrame.Visibility = Visibility.Collapsed;
             barraMenu.Visibility = Visibility.Hidden;
+            // Without package.json the title shows no scripts version; the version check reports it.
+            string versaoScripts = "";
+            try { versaoScripts = ObterVersaoScriptsImplantacao.Obter(); } catch (Exception) { }
             Title =
                 "Atualizador de versão Galraro " +
                 ObterVersaoAssembly.ObterSomentePrincipalESecundaria() +
                 " - Scripts " +
-                ObterVersaoScriptsImplantacao.Obter();
+                versaoScripts;
 
             // `verificarVersoes` returns at once. `init` runs only when its worker completes,
             // whether or not the checks failed.
