@@ -1,5 +1,6 @@
 using SelsaTro.CasosDeUso;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -17,13 +18,18 @@ namespace SelsaTro.Views
         /// <summary>Implantação escolhida para restauração; nulo enquanto o operador não escolhe.</summary>
         public HistoricoInstalacao HistoricoSelecionado { get; private set; }
 
-        public HistoricoInstalacoesWindow(string senhaCriptografia)
+        /// <summary>Abre a coleta de logs com a configuração lida, a conexão Linux da tela e o log da sessão.</summary>
+        private readonly Action<Window> coletarLogs;
+
+        public HistoricoInstalacoesWindow(string senhaCriptografia, DadosConexaoServidorLinux conexao, Func<string> obterLogImplantacao)
         {
             InitializeComponent();
 
             var configuracoesAtualizador = new ConfiguracoesAtualizador();
             var arquivoConfiguracoes = new ObterConfiguracoes()
                 .obter(configuracoesAtualizador.enderecoScriptConfiguracoes(), configuracoesAtualizador.enderecoArquivoConfiguracao(), senhaCriptografia);
+            coletarLogs = dono => ColetarLogsWindow.Abrir(dono,
+                () => new ColetarLogs(arquivoConfiguracoes, conexao, senhaCriptografia), senhaCriptografia, obterLogImplantacao);
 
             var entradasInvalidas = new List<string>();
             var painel = HistoricoInstalacoes.Ler(arquivoConfiguracoes, entradasInvalidas);
@@ -42,6 +48,8 @@ namespace SelsaTro.Views
             lblSemHistoricoLinux.Visibility = painel.Linux.Any() ? Visibility.Collapsed : Visibility.Visible;
             lstImplantacoesLinux.SelectedIndex = painel.Linux.Any() ? 0 : -1;
         }
+
+        private void btnColetarLogs_Click(object sender, RoutedEventArgs e) => coletarLogs(this);
 
         private void lstImplantacoesLinux_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
