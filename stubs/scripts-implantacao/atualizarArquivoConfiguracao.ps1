@@ -21,6 +21,7 @@ function mu.completarComModelo($configuracoes, $modelo) {
 }
 
 function mu.atualizarArquivoConfiguracao([Parameter(Mandatory)][string]$enderecoArquivoConfiguracao, [Parameter(Mandatory)][string]$enderecoModeloArquivoConfiguracaoAtualizado, [Parameter(Mandatory)][string]$enderecoArquivoConfiguracaoAtualizado) {
+    $ErrorActionPreference = 'Stop'
     $configuracoes = mu.lerArquivoConfiguracao $enderecoArquivoConfiguracao
     $modelo = mu.lerArquivoConfiguracao $enderecoModeloArquivoConfiguracaoAtualizado
     mu.completarComModelo $configuracoes $modelo

@@ -69,8 +69,9 @@ function mu.converterObjetoParaYaml($configuracoes) {
     $escritor.ToString() -replace '(?m)^\.\.\.\s*\z', ''
 }
 
-function mu.lerArquivoConfiguracao([Parameter(Mandatory)][string]$enderecoArquivoConfiguracao, [string]$senha) {
-    if ((Test-Path -LiteralPath $enderecoArquivoConfiguracao) -or -not $senha) {
+function mu.lerArquivoConfiguracao([Parameter(Mandatory)][string]$enderecoArquivoConfiguracao, $senha) {
+    $ErrorActionPreference = 'Stop'
+    if ((Test-Path -LiteralPath $enderecoArquivoConfiguracao) -or $null -eq $senha) {
         return mu.converterYamlParaObjeto ([System.IO.File]::ReadAllText($enderecoArquivoConfiguracao))
     }
     $yaml = mu.decriptografarTextoUsandoSenha ([System.IO.File]::ReadAllBytes("$enderecoArquivoConfiguracao.enc")) $senha
@@ -81,6 +82,7 @@ function mu.lerArquivoConfiguracao([Parameter(Mandatory)][string]$enderecoArquiv
 }
 
 function mu.salvarArquivoConfiguracao([Parameter(Mandatory)][string]$enderecoArquivoConfiguracao, [Parameter(Mandatory)]$configuracoes, [string]$senha) {
+    $ErrorActionPreference = 'Stop'
     $yaml = mu.converterObjetoParaYaml $configuracoes
     if (-not $senha) {
         [System.IO.File]::WriteAllText($enderecoArquivoConfiguracao, $yaml)

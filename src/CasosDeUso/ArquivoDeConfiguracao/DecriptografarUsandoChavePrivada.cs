@@ -1,7 +1,6 @@
 /*
  * Decrypts a configuration file using a private key and its password through a PowerShell helper
- * script. Success is judged only by whether the decrypted file exists afterwards, and the
- * PowerShell error stream is never read.
+ * script. Success is the helper's own true: an output file left there from before proves nothing.
  */
 using System;
 using System.Management.Automation;
@@ -19,15 +18,15 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
             {
                 // Dot-sourcing keeps the script's functions in this instance's runspace so the
                 // following command can call them.
-                ps.AddScript("Set-ExecutionPolicy Bypass -Scope Process -Force; . " + literalPowerShell(enderecoScriptEncryptUtils)).Invoke();
+                ps.AddScript("if ($env:OS -eq 'Windows_NT') { Set-ExecutionPolicy Bypass -Scope Process -Force }; . " + literalPowerShell(enderecoScriptEncryptUtils)).Invoke();
                 ps.Commands.Clear();
                 ps.AddCommand("mu.decriptografarArquivoConfiguracaoUsandoChavePrivada")
                     .AddParameter("enderecoArquivoCriptografado", enderecoArquivoCriptografado)
                     .AddParameter("enderecoArquivoDecriptografado", enderecoArquivoDecriptografado)
                     .AddParameter("enderecoChavePrivada", enderecoChavePrivada)
                     .AddParameter("senhaChavePrivada", senhaChavePrivada);
-                ps.Invoke();
-                return File.Exists(enderecoArquivoDecriptografado);
+                var resultado = ps.Invoke();
+                return resultado.Count > 0 && resultado[0].BaseObject is bool decriptografado && decriptografado;
             }
         }
 

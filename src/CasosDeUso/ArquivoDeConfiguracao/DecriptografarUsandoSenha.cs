@@ -48,7 +48,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
             {
                 try
                 {
-                    ps.AddScript("Set-ExecutionPolicy Bypass -Scope Process -Force; . " + literalPowerShell(enderecoScriptEncryptUtils)).Invoke();
+                    ps.AddScript("if ($env:OS -eq 'Windows_NT') { Set-ExecutionPolicy Bypass -Scope Process -Force }; . " + literalPowerShell(enderecoScriptEncryptUtils)).Invoke();
                     // Non-terminating errors written while loading the script do not throw, so the
                     // error stream is read explicitly, and any entry aborts before the function is
                     // called.

@@ -78,6 +78,14 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
 			}
 		}
 
+		public bool necessitaAtualizarVersao(string senhaArquivoCriptografado)
+		{
+			int versaoDoModelo = obterVersaoArquivoConfiguracaoModelo();
+			int versaoDaConfiguracao = obterVersaoArquivoConfiguracaoAtual(senhaArquivoCriptografado);
+
+			return versaoDoModelo > versaoDaConfiguracao;
+		}
+
 		/// <summary>
 		/// Atualiza arquivo de configuração através de powershell
 		/// </summary>
@@ -163,7 +171,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
 				// Both PowerShell steps share one instance. The dot-sourced script's functions
 				// stay in its runspace, and Commands.Clear keeps the script from running again
 				// with the next command.
-				ps.AddScript("Set-ExecutionPolicy Bypass -Scope Process -Force; . " + literalPowerShell(configuracoesAtualizador.enderecoScriptEncryptUtils()));
+				ps.AddScript("if ($env:OS -eq 'Windows_NT') { Set-ExecutionPolicy Bypass -Scope Process -Force }; . " + literalPowerShell(configuracoesAtualizador.enderecoScriptEncryptUtils()));
 				executarPowerShellComVerificacao(ps, "Carregar script de criptografia");
 
 				ps.Commands.Clear();
@@ -179,7 +187,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
 		{
 			using (PowerShell ps = PowerShell.Create())
 			{
-				ps.AddScript("Set-ExecutionPolicy Bypass -Scope Process -Force; . " + literalPowerShell(configuracoesAtualizador.enderecoScriptAtualizarArquivoConfiguracao()));
+				ps.AddScript("if ($env:OS -eq 'Windows_NT') { Set-ExecutionPolicy Bypass -Scope Process -Force }; . " + literalPowerShell(configuracoesAtualizador.enderecoScriptAtualizarArquivoConfiguracao()));
 				executarPowerShellComVerificacao(ps, "Carregar script de atualizacao da configuracao");
 
 				ps.Commands.Clear();

@@ -93,17 +93,16 @@ function mu.criptografarArquivoConfiguracaoUsandoChavePublica([Parameter(Mandato
 
 function mu.decriptografarArquivoConfiguracaoUsandoChavePrivada([Parameter(Mandatory)][string]$enderecoArquivoCriptografado, [Parameter(Mandatory)][string]$enderecoArquivoDecriptografado, [Parameter(Mandatory)][string]$enderecoChavePrivada, [string]$senhaChavePrivada) {
     mu.carregarBiblioteca 'BouncyCastle.Cryptography'
+    $conteudo = [System.IO.File]::ReadAllBytes($enderecoArquivoCriptografado)
+    $tamanho = $conteudo[0] * 256 + $conteudo[1]
     try {
-        $chave = [Org.BouncyCastle.Security.PrivateKeyFactory]::DecryptKey([char[]]"$senhaChavePrivada", (mu.lerCorpoPem $enderecoChavePrivada))
+        $rsa = New-Object Org.BouncyCastle.Crypto.Encodings.OaepEncoding(New-Object Org.BouncyCastle.Crypto.Engines.RsaEngine)
+        $rsa.Init($false, [Org.BouncyCastle.Security.PrivateKeyFactory]::DecryptKey([char[]]"$senhaChavePrivada", (mu.lerCorpoPem $enderecoChavePrivada)))
+        $segredo = $rsa.ProcessBlock($conteudo, 2, $tamanho)
     }
     catch {
         return $false
     }
-    $conteudo = [System.IO.File]::ReadAllBytes($enderecoArquivoCriptografado)
-    $tamanho = $conteudo[0] * 256 + $conteudo[1]
-    $rsa = New-Object Org.BouncyCastle.Crypto.Encodings.OaepEncoding(New-Object Org.BouncyCastle.Crypto.Engines.RsaEngine)
-    $rsa.Init($false, $chave)
-    $segredo = $rsa.ProcessBlock($conteudo, 2, $tamanho)
     $texto = mu.decriptografarTextoUsandoSenha ([byte[]]$conteudo[(2 + $tamanho)..($conteudo.Length - 1)]) ([Convert]::ToBase64String($segredo))
     if ($null -eq $texto) {
         return $false
