@@ -21,13 +21,15 @@ namespace SelsaTro.CasosDeUso
             var teste = Convert.ToString(myp[e.Index]) ?? "";
             GravarLog.LogToFile(teste);
         }
-        public void _()
+        public void executarAcpsAntigas() => executar();
+
+        public void executar()
         {
             ConfiguracoesAtualizador conf = new ConfiguracoesAtualizador();
 
             PowerShell.Create().AddScript("Set-ExecutionPolicy Unrestricted").Invoke();
 
-            var script = conf.diretorioScriptsImplantacao() + @"\atualizacoes-configuracoes-padrao\executarAcps.ps1";
+            var script = System.IO.Path.Combine(conf.diretorioScriptsImplantacao(), "atualizacoes-configuracoes-padrao", "executarAcps.ps1");
 
             var ps = PowerShell.Create().AddCommand(script).AddParameter("enderecoArquivoConfiguracao", conf.enderecoArquivoConfiguracao());
             ps.Streams.Information.DataAdded += LogMessage<InformationRecord>;

@@ -8,7 +8,6 @@
  * to the log file and throw.
  */
 using SelsaTro.Comum;
-using SelsaTro.Temporario;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +76,8 @@ namespace SelsaTro.CasosDeUso
                 {
                     // With Process scope, only the current process is affected, not machine or
                     // user settings.
-                    ps.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process -Force").Invoke();
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        ps.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process -Force").Invoke();
                     var errosPolitica = obterErros(ps);
                     if (errosPolitica.Count > 0)
                         throw criarExcecaoPowerShell("Não foi possível configurar a política de execução do PowerShell.", errosPolitica);

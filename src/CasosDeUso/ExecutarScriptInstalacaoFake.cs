@@ -21,9 +21,10 @@ namespace SelsaTro.CasosDeUso
             LogEmitido(Convert.ToString(d) ?? "");
         }
         /// <summary>
-        /// All four arguments are ignored; only the fixed script path is used.
+        /// All six arguments are ignored; only the fixed script path is used.
         /// </summary>
-        public void executar(string enderecoScriptInstalacao, string enderecoArquivoConfiguracao, string enderecoChavePublica, string senha)
+        public void executar(string enderecoScriptInstalacao, string enderecoArquivoConfiguracao, string enderecoChavePublica, string senha,
+            string referenciaReleaseWebRevisada = null, string versoesDockerRevisadas = null)
         {
             string path = Path.Combine(Environment.CurrentDirectory, "scriptFake.ps1");
             var ps = PowerShell.Create().AddScript(path);

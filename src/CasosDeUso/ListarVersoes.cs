@@ -61,12 +61,14 @@ namespace SelsaTro.CasosDeUso
         private static readonly TimeSpan VALIDADE_CACHE = TimeSpan.FromMinutes(10);
 
         // Executar o script é caro, então o resultado fica em cache durante alguns minutos.
-        public static Task<VersaoDisponivel[]> ListarAsync(string script)
+        public static Task<VersaoDisponivel[]> ListarAsync(string script, string versaoAtual = null)
         {
             // A cached task is reused while it is running or has succeeded and is less than ten
             // minutes old. A faulted or cancelled task is replaced on the next call, so a failed
-            // listing is retried rather than served again.
-            if (cache.TryGetValue(script, out var entrada) && !entrada.Listagem.IsFaulted && !entrada.Listagem.IsCanceled && (DateTime.Now - entrada.Criado) < VALIDADE_CACHE)
+            // listing is retried rather than served again. A finished listing that lacks the
+            // caller's current version is also replaced, since that version may be newer.
+            if (cache.TryGetValue(script, out var entrada) && !entrada.Listagem.IsFaulted && !entrada.Listagem.IsCanceled && (DateTime.Now - entrada.Criado) < VALIDADE_CACHE
+                && (string.IsNullOrEmpty(versaoAtual) || !entrada.Listagem.IsCompleted || entrada.Listagem.Result.Any(versao => string.Equals(versao.Nome, versaoAtual, StringComparison.OrdinalIgnoreCase))))
                 return entrada.Listagem;
 
             var listagem = executarScriptAsync(script);
@@ -76,6 +78,7 @@ namespace SelsaTro.CasosDeUso
 
         private static async Task<VersaoDisponivel[]> executarScriptAsync(string script)
         {
+            script = script.Replace('\\', Path.DirectorySeparatorChar);
             var conf = new ConfiguracoesAtualizador();
             var diretorio = conf.diretorioScriptsImplantacao();
             var caminhoScript = Path.Combine(diretorio, script);

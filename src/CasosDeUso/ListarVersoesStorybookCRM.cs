@@ -31,7 +31,7 @@ namespace SelsaTro.CasosDeUso
                     RedirectStandardError = true,
                     WorkingDirectory = configuracoesAtualizador.diretorioScriptsImplantacao(),
                     UseShellExecute = false,
-                    Arguments = @"crm\storybook\listarImagensETagsExistentes.js " + token
+                    Arguments = System.IO.Path.Combine("crm", "storybook", "listarImagensETagsExistentes.js") + " " + token
                 };
 
                 Process porcessoCommandLine = Process.Start(info);

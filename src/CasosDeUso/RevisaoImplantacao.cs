@@ -123,7 +123,7 @@ namespace SelsaTro.CasosDeUso
             {
                 StartInfo = new ProcessStartInfo
                 {
-                    FileName = "C:\\galraroWeb\\python\\python.exe",
+                    FileName = Environment.OSVersion.Platform == PlatformID.Win32NT ? "C:\\galraroWeb\\python\\python.exe" : "python3",
                     Arguments = "-X utf8 -u prever_implantacao.py",
                     WorkingDirectory = Path.Combine(diretorioScripts, "scriptsPython"),
                     UseShellExecute = false,

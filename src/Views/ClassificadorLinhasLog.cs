@@ -6,6 +6,41 @@ using System.Text.RegularExpressions;
 
 namespace SelsaTro.Views
 {
+    public enum NivelLog
+    {
+        Info,
+        Sucesso,
+        Aviso,
+        Erro
+    }
+
+    /// <summary>
+    /// Severity of one line on its own, from the runner's [ERRO]/[WARN] prefixes and the words the
+    /// scripts write.
+    /// </summary>
+    public static class NivelLinhaLog
+    {
+        private static readonly Regex Erro = new Regex(
+            @"\[erro\]|\b(erros?|error|falha|falhou|exception|exce[cç][aã]o|fatal)\b",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        private static readonly Regex Aviso = new Regex(
+            @"\[warn\]|\b(aviso|warning|aten[cç][aã]o)\b",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+        private static readonly Regex Sucesso = new Regex(
+            @"\b(sucesso|success|conclu[ií]d[ao]s?)\b",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+        public static NivelLog Classificar(string linha)
+        {
+            var texto = linha ?? "";
+            if (Erro.IsMatch(texto))
+                return NivelLog.Erro;
+            if (Aviso.IsMatch(texto))
+                return NivelLog.Aviso;
+            return Sucesso.IsMatch(texto) ? NivelLog.Sucesso : NivelLog.Info;
+        }
+    }
+
     public sealed class ClassificadorLinhasLog
     {
         private static readonly Regex Cabecalho = new Regex(

@@ -6,6 +6,16 @@ using System.Text;
 
 namespace SelsaTro.Views
 {
+    public enum SituacaoEtapa
+    {
+        Pendente = 0,
+        Executando,
+        Concluida,
+        NaoHabilitada,
+        Pulada,
+        Erro
+    }
+
     /// <summary>
     /// Uma etapa do fluxo: nasce do plano emitido pelo script e avança por marcadores enviados
     /// na mesma saída do script.
@@ -27,6 +37,12 @@ namespace SelsaTro.Views
         public StringBuilder Log { get; } = new StringBuilder();
         internal bool SinalizadaNaoHabilitada { get; set; }
         internal bool SinalizadaPulada { get; set; }
+
+        /// <summary>
+        /// Etapa que o script começou e só então sinalizou como não habilitada (forma antiga do
+        /// script, antes do marcador nao-habilitadas no plano).
+        /// </summary>
+        public bool LegadoDesabilitado => SinalizadaNaoHabilitada && situacao == SituacaoEtapa.NaoHabilitada;
 
         public SituacaoEtapa Situacao
         {
@@ -97,6 +113,7 @@ namespace SelsaTro.Views
         public EtapaExecucao EtapaAtual => etapaAtual;
         public bool Finalizada => finalizada;
         public bool? Sucesso { get; private set; }
+        public bool Cancelada { get; private set; }
 
         public static string NomeExibicao(string id) => Nomes.TryGetValue(id, out string nome) ? nome : id;
 
@@ -115,13 +132,17 @@ namespace SelsaTro.Views
             LinhaAdicionada?.Invoke(etapaAtual, registro);
         }
 
-        public void Finalizar(bool sucesso)
+        /// <summary>
+        /// Na execução cancelada, a etapa em andamento fica com erro, pois foi interrompida.
+        /// </summary>
+        public void Finalizar(bool sucesso, bool cancelada = false)
         {
             if (finalizada) return;
             if (etapaAtual != null)
                 terminar(etapaAtual, sucesso ? "ok" : "erro");
             finalizada = true;
             Sucesso = sucesso;
+            Cancelada = cancelada;
             NotificarTodas();
         }
 
@@ -132,6 +153,8 @@ namespace SelsaTro.Views
         {
             get
             {
+                if (Cancelada)
+                    return "Implantação cancelada";
                 if (!TemEtapas)
                 {
                     if (!finalizada) return "Implantação em andamento";
@@ -156,6 +179,8 @@ namespace SelsaTro.Views
         }
 
         public IList<string> EtapasComErro => Etapas.Where(e => e.Situacao == SituacaoEtapa.Erro).Select(e => e.Nome).ToList();
+
+        public IList<string> IdsConhecidosComErro => Etapas.Where(e => e.Situacao == SituacaoEtapa.Erro).Select(e => e.Id).ToList();
 
         private static string plural(int quantidade, string singular, string plural) => $"{quantidade} {(quantidade == 1 ? singular : plural)}";
 

@@ -50,11 +50,19 @@ namespace SelsaTro.Views
         private bool erroJaExibido;
         private Action<Window> cancelarImplantacao;
 
+        /// <summary>
+        /// Sem coleta de logs, o botão Logs fica oculto.
+        /// </summary>
+        public LogExecucaoWindow(EtapasExecucao etapas) : this(etapas, null)
+        {
+        }
+
         internal LogExecucaoWindow(EtapasExecucao etapas, Action<Window> abrirColetaDeLogs)
         {
             InitializeComponent();
             this.etapas = etapas;
             this.abrirColetaDeLogs = abrirColetaDeLogs;
+            btnColetarLogs.Visibility = abrirColetaDeLogs == null ? Visibility.Collapsed : Visibility.Visible;
             DataContext = etapas;
             // O filtro precisa entender o ciclo de vida, não apenas a configuração da execução.
             var view = (ListCollectionView)CollectionViewSource.GetDefaultView(etapas.Etapas);
