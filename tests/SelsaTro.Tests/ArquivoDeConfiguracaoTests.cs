@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Management.Automation;
 using System.Security.Cryptography;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
@@ -182,6 +184,51 @@ historicoInstalacoes:
             Assert.Equal("Release WEB 7", Valor(atualizada, "dadosRelease.referencia"));
             Assert.Equal(false, Valor(atualizada, "servicos.rest.configurar"));
             Assert.False(gerenciarVersoes.necessitaAtualizarVersao("s3nha"));
+        }
+
+        [Fact]
+        public void HistoricoInstalacoes_LeOHistoricoERestaurarGravaAsVersoesEscolhidas()
+        {
+            var arquivo = NovoArquivo(@"dadosRelease:
+  referencia: Release WEB 7
+enterprise:
+  imagem:
+    versao: 2.0.0
+historicoInstalacoes:
+  - 2026-09-04-17-00::Release WEB 6
+  - data ruim
+historicoImplantacoes:
+  - data: 2026-09-05-10-00
+    tipo: linux
+    etapasComErro: [Backup]
+    sistemas:
+      - chave: enterprise
+        caminho: enterprise.imagem.versao
+        versao: 1.9.0
+      - chave: fantasma
+        caminho: fantasma.versao
+        versao: 0.1
+  - data: 2026-09-06-10-00
+    releaseWeb: Release WEB 7
+");
+            var configuracoes = new ObterConfiguracoes().obter(Script, arquivo, null);
+            var ignoradas = new List<string>();
+
+            var historicos = HistoricoInstalacoes.Ler(configuracoes, ignoradas, false);
+
+            Assert.Equal(new[] { "data ruim" }, ignoradas);
+            Assert.Equal(new[] { "Release WEB 7", "Release WEB 6" }, historicos.Windows.Select(h => h.Referencia));
+            Assert.True(historicos.Windows[0].EhVersaoAtual);
+            var linux = Assert.Single(historicos.Linux);
+            Assert.Equal("Executar apenas sistemas Linux (com erro em Backup do galraroWeb)", linux.Tipo);
+            Assert.Equal("2.0.0", linux.Sistemas[0].VersaoAtual);
+
+            Assert.Equal(new[] { "fantasma.versao" }, linux.Restaurar(configuracoes));
+            historicos.Windows[1].Restaurar(configuracoes);
+            new AlterarConfiguracoes().salvar(arquivo, Script, configuracoes, null, ChavePublica, false);
+            var restaurada = new ObterConfiguracoes().obter(Script, arquivo, null);
+            Assert.Equal("1.9.0", HistoricoInstalacoes.ObterValor(restaurada, "enterprise.imagem.versao"));
+            Assert.Equal("Release WEB 6", HistoricoInstalacoes.ObterValor(restaurada, "dadosRelease.referencia"));
         }
 
         [Fact]
