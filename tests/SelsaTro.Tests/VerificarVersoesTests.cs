@@ -11,7 +11,11 @@ namespace SelsaTro.Tests
     {
         private readonly string pasta = Directory.CreateTempSubdirectory("selsatro-versoes-").FullName;
 
-        public void Dispose() => Directory.Delete(pasta, true);
+        public void Dispose()
+        {
+            Directory.Delete(pasta, true);
+            ConfiguracaoDeTeste.Definir();
+        }
 
         /// <summary>Publishes a version file in the temp folder and returns its file:// address.</summary>
         private string publicar(string nome, string versao)
