@@ -1,7 +1,7 @@
 /*
  * Runs an installation PowerShell script in-process, passes every stream record to LogEmitido as
- * text, and raises Concluido once the run ends, whether it succeeded or failed. The process
- * execution policy is set first. The script is then invoked through a wrapper that splats a
+ * text, and raises Concluido once the run ends, whether it succeeded or failed. On Windows the
+ * process execution policy is set first. The script is then invoked through a wrapper that splats a
  * hashtable of parameters and turns a non-zero native exit code into an error. Error records that
  * come from a native program's stderr (NativeCommandError) are logged without a prefix and do not
  * count as failures. Any other error record makes executar log a short message, write full details
