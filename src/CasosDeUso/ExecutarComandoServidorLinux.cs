@@ -4,7 +4,8 @@
  * host is trusted only when its SHA-256 fingerprint equals the stored one. When no fingerprint is
  * stored yet, the connection is always refused and the received fingerprint comes back with code
  * 21, so the caller can have it confirmed and retry with it filled in. Both paths share a
- * 15-second limit.
+ * 15-second limit. The connection data and the results of this command and of the PIX check are
+ * declared here too.
  */
 using Renci.SshNet;
 using Renci.SshNet.Common;
@@ -15,6 +16,67 @@ using System.Text;
 
 namespace SelsaTro.CasosDeUso
 {
+    public interface IExecutarComandoServidorLinux
+    {
+        ResultadoExecucaoComandoServidorLinux Executar(DadosConexaoServidorLinux conexao, string comando);
+    }
+
+    public sealed class DadosConexaoServidorLinux
+    {
+        public string TipoConexao { get; set; }
+        public string Host { get; set; }
+        public string Usuario { get; set; }
+        public string Senha { get; set; }
+        /// <summary>
+        /// The stored SHA-256 host key fingerprint. Blank means not yet confirmed, which makes the
+        /// SSH path refuse the connection and report the fingerprint it received.
+        /// </summary>
+        public string FingerprintHostSsh { get; set; }
+    }
+
+    public sealed class ResultadoExecucaoComandoServidorLinux
+    {
+        public ResultadoExecucaoComandoServidorLinux(int codigoRetorno, string fingerprintHostSsh = null)
+        {
+            CodigoRetorno = codigoRetorno;
+            FingerprintHostSsh = fingerprintHostSsh;
+        }
+
+        public int CodigoRetorno { get; private set; }
+        public string FingerprintHostSsh { get; private set; }
+    }
+
+    /// <summary>
+    /// Only Conclusivo and Indisponivel create instances. Conclusivo is for a check that ran, and
+    /// Indisponivel for one that could not run and carries a warning, so Configurados is always
+    /// false when FoiPossivelVerificar is false.
+    /// </summary>
+    public sealed class ResultadoVerificacaoCertificadosPix
+    {
+        private ResultadoVerificacaoCertificadosPix(bool foiPossivelVerificar, bool configurados, string aviso, string fingerprintHostSsh)
+        {
+            FoiPossivelVerificar = foiPossivelVerificar;
+            Configurados = configurados;
+            Aviso = aviso;
+            FingerprintHostSsh = fingerprintHostSsh;
+        }
+
+        public bool FoiPossivelVerificar { get; private set; }
+        public bool Configurados { get; private set; }
+        public string Aviso { get; private set; }
+        public string FingerprintHostSsh { get; private set; }
+
+        public static ResultadoVerificacaoCertificadosPix Conclusivo(bool configurados, string fingerprintHostSsh = null)
+        {
+            return new ResultadoVerificacaoCertificadosPix(true, configurados, null, fingerprintHostSsh);
+        }
+
+        public static ResultadoVerificacaoCertificadosPix Indisponivel(string aviso = null, string fingerprintHostSsh = null)
+        {
+            return new ResultadoVerificacaoCertificadosPix(false, false, aviso, fingerprintHostSsh);
+        }
+    }
+
     public sealed class ExecutarComandoServidorLinux : IExecutarComandoServidorLinux
     {
         /// <summary>

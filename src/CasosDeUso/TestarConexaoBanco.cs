@@ -14,6 +14,13 @@ using System.Text.RegularExpressions;
 
 namespace SelsaTro.CasosDeUso
 {
+    public enum SituacaoTesteConexao
+    {
+        Sucesso,
+        Aviso,
+        Falha
+    }
+
     public sealed class ResultadoTesteConexao
     {
         public ResultadoTesteConexao(SituacaoTesteConexao situacao, string mensagem)
