@@ -861,7 +861,7 @@ namespace SelsaTro.CasosDeUso
             string contexto = container.Nome + " " + container.Servico + " " + container.Imagem;
             bool enterprise = contexto.IndexOf("enterprise", StringComparison.OrdinalIgnoreCase) >= 0
                 && contexto.IndexOf("mongo", StringComparison.OrdinalIgnoreCase) < 0;
-            bool muWhatsapp = contexto.IndexOf("muwhatsapp", StringComparison.OrdinalIgnoreCase) >= 0
+            bool muWhatsapp = contexto.IndexOf("lorlavo", StringComparison.OrdinalIgnoreCase) >= 0
                 || contexto.IndexOf("wppconnect", StringComparison.OrdinalIgnoreCase) >= 0;
             bool nginx = Regex.IsMatch(contexto, "api[-_]?gateway|mtls", RegexOptions.IgnoreCase);
             bool cassini = contexto.IndexOf("cassini", StringComparison.OrdinalIgnoreCase) >= 0;

@@ -81,7 +81,7 @@ namespace SelsaTro.Views
         /// <summary>
         /// True when the name or the project contains a fixed substring, ignoring case.
         /// </summary>
-        public bool Critico => contem(Container.Nome, "muwhatsapp") || contem(Container.Projeto, "muwhatsapp");
+        public bool Critico => contem(Container.Nome, "lorlavo") || contem(Container.Projeto, "lorlavo");
 
         /// <summary>Enquanto uma ação roda neste container.</summary>
         public bool Ocupado

@@ -518,7 +518,7 @@ namespace SelsaTro.Views
         };
         private readonly HistoricoMetricas historico = new HistoricoMetricas();
         private ResumoServidorLinux ultimoResumo;
-        private DiagnosticoMuWhatsapp ultimoDiagnosticoMuWhatsapp;
+        private DiagnosticoLorlaVo ultimoDiagnosticoMuWhatsapp;
         private bool carregandoMuWhatsapp;
         private IList<ContainerDocker> ultimosContainers;
 
@@ -526,7 +526,7 @@ namespace SelsaTro.Views
         {
             ultimoResumo = resumo;
             historico.Registrar(resumo, containers);
-            abaMuWhatsapp.Visibility = containers.Any(c => c.Nome.IndexOf("muwhatsapp", StringComparison.OrdinalIgnoreCase) >= 0)
+            abaMuWhatsapp.Visibility = containers.Any(c => c.Nome.IndexOf("lorlavo", StringComparison.OrdinalIgnoreCase) >= 0)
                 ? Visibility.Visible : Visibility.Collapsed;
             atualizarGraficos();
             LeituraConcluida?.Invoke();
@@ -609,8 +609,8 @@ namespace SelsaTro.Views
 
             try
             {
-                int porta = DockerServidorLinux.PortaMuWhatsapp(await obterContainersConhecidos());
-                var diagnostico = await docker.ObterDiagnosticoMuWhatsappAsync(porta);
+                int porta = DockerServidorLinux.PortaLorlaVo(await obterContainersConhecidos());
+                var diagnostico = await docker.ObterDiagnosticoLorlaVoAsync(porta);
                 ultimoDiagnosticoMuWhatsapp = diagnostico;
 
                 int conectadas = diagnostico.Sessoes.Count(s => s.Conectada);
@@ -679,8 +679,8 @@ namespace SelsaTro.Views
 
             try
             {
-                int porta = DockerServidorLinux.PortaMuWhatsapp(await obterContainersConhecidos());
-                var resultado = await docker.EncerrarOrfaosMuWhatsappAsync(porta);
+                int porta = DockerServidorLinux.PortaLorlaVo(await obterContainersConhecidos());
+                var resultado = await docker.EncerrarOrfaosLorlaVoAsync(porta);
                 GravarLog.LogToFile($"[Servidor Linux] {Environment.UserName} encerrou {resultado.Item1} processos órfãos do MuWhatsapp em {sessao.Descricao} ({resultado.Item2} bytes)");
                 snackbarMensagens.MessageQueue.Enqueue(
                     $"{resultado.Item1} processos encerrados, {Formatar.Bytes(resultado.Item2)} liberados");

@@ -124,7 +124,7 @@ public partial class ServidorLinuxWindow : Window
     /// <summary>
     /// Kept so the orphan button's prompt can quote the count and memory from the last diagnosis.
     /// </summary>
-    private DiagnosticoMuWhatsapp? ultimoDiagnosticoMuWhatsapp;
+    private DiagnosticoLorlaVo? ultimoDiagnosticoMuWhatsapp;
     private bool carregandoMuWhatsapp;
     private bool imagensEVolumesCarregados;
     private bool carregandoImagensEVolumes;
@@ -927,9 +927,9 @@ public partial class ServidorLinuxWindow : Window
         // Kept for the chart maximums in AtualizarGraficos.
         ultimoResumo = resumo;
         historico.Registrar(resumo, containers);
-        // The messaging tab appears only while some container name contains the text "muwhatsapp",
+        // The messaging tab appears only while some container name contains the text "lorlavo",
         // compared without regard to case.
-        abaMuWhatsapp.Visibility = containers.Any(c => c.Nome.IndexOf("muwhatsapp", StringComparison.OrdinalIgnoreCase) >= 0)
+        abaMuWhatsapp.Visibility = containers.Any(c => c.Nome.IndexOf("lorlavo", StringComparison.OrdinalIgnoreCase) >= 0)
             ? Visibility.Visible : Visibility.Collapsed;
         AtualizarGraficos();
         LeituraConcluida?.Invoke();
@@ -1024,8 +1024,8 @@ public partial class ServidorLinuxWindow : Window
         try
         {
             // The port comes from the container list, reusing a complete read when one exists.
-            int porta = DockerServidorLinux.PortaMuWhatsapp(await ObterContainersConhecidos());
-            var diagnostico = await docker.ObterDiagnosticoMuWhatsappAsync(porta);
+            int porta = DockerServidorLinux.PortaLorlaVo(await ObterContainersConhecidos());
+            var diagnostico = await docker.ObterDiagnosticoLorlaVoAsync(porta);
             ultimoDiagnosticoMuWhatsapp = diagnostico;
 
             // Counts and memory are summed over all sessions; a session with no memory value
@@ -1104,8 +1104,8 @@ public partial class ServidorLinuxWindow : Window
         try
         {
             // The port is read again from the containers, as in CarregarMuWhatsapp.
-            int porta = DockerServidorLinux.PortaMuWhatsapp(await ObterContainersConhecidos());
-            var (encerrados, liberados) = await docker.EncerrarOrfaosMuWhatsappAsync(porta);
+            int porta = DockerServidorLinux.PortaLorlaVo(await ObterContainersConhecidos());
+            var (encerrados, liberados) = await docker.EncerrarOrfaosLorlaVoAsync(porta);
             GravarLog.LogToFile(
                 $"[Servidor Linux] {Environment.UserName} encerrou {encerrados} processos órfãos do MU WhatsApp em {sessao.Descricao} ({liberados} bytes)");
             snackbarMensagens.MessageQueue.Enqueue($"{encerrados} processos encerrados, {Formatar.Bytes(liberados)} liberados");
