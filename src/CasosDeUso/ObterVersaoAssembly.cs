@@ -10,13 +10,13 @@ namespace SelsaTro.CasosDeUso
     {
         public static string ObterVersaoCompleta()
         {
-            return $"v{typeof(MainWindow).Assembly.GetName().Version}";
+            return $"v{typeof(ObterVersaoAssembly).Assembly.GetName().Version}";
         }
 
         public static string ObterSomentePrincipalESecundaria()
         {
-            var versaoPrincipal = typeof(MainWindow).Assembly.GetName().Version.Major;
-            var versaoSecundaria = typeof(MainWindow).Assembly.GetName().Version.Minor;
+            var versaoPrincipal = typeof(ObterVersaoAssembly).Assembly.GetName().Version.Major;
+            var versaoSecundaria = typeof(ObterVersaoAssembly).Assembly.GetName().Version.Minor;
             return $"v{versaoPrincipal}.{versaoSecundaria}";
         }
     }

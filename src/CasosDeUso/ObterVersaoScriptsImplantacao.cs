@@ -16,7 +16,7 @@ namespace SelsaTro.CasosDeUso
             var conf = new ConfiguracoesAtualizador();
             var diretorio = conf.diretorioScriptsImplantacao();
 
-            PackageJsonScriptsImplantacao packageJsonPayload = JsonConvert.DeserializeObject<PackageJsonScriptsImplantacao>(System.IO.File.ReadAllText(diretorio + @"\package.json"));
+            PackageJsonScriptsImplantacao packageJsonPayload = JsonConvert.DeserializeObject<PackageJsonScriptsImplantacao>(System.IO.File.ReadAllText(Path.Combine(diretorio, "package.json")));
             return $"v{packageJsonPayload.Version}";
         }
     }
