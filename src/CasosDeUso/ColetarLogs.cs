@@ -198,16 +198,16 @@ namespace SelsaTro.CasosDeUso
                     // applicationHost.config.
                     coletarIis(pacote, desde, cancelamento);
                     // HTTP.sys, anterior ao IIS
-                    coletarWindows(pacote, Path.Combine(unidadeWindows, @"Windows\System32\LogFiles\HTTPERR"),
+                    coletarWindows(pacote, Path.Combine(unidadeWindows, "Windows", "System32", "LogFiles", "HTTPERR"),
                         "windows/httperr", desde, cancelamento);
                     if (!string.IsNullOrWhiteSpace(baseInstalacao))
                     {
                         // Enterprise log folders also hold extension-less and .json files, hence
                         // incluirSemExtensao.
-                        coletarWindows(pacote, baseInstalacao + @"\enterprise\logs", "windows/enterprise", desde, cancelamento, incluirSemExtensao: true);
-                        coletarWindows(pacote, baseInstalacao + @"\enterprise\logs-event-handler", "windows/enterprise-event-handler",
+                        coletarWindows(pacote, Path.Combine(baseInstalacao, "enterprise", "logs"), "windows/enterprise", desde, cancelamento, incluirSemExtensao: true);
+                        coletarWindows(pacote, Path.Combine(baseInstalacao, "enterprise", "logs-event-handler"), "windows/enterprise-event-handler",
                             desde, cancelamento, incluirSemExtensao: true);
-                        coletarWindows(pacote, baseInstalacao + @"\monitorFreteRapido\logs", "windows/monitor-frete-rapido", desde, cancelamento);
+                        coletarWindows(pacote, Path.Combine(baseInstalacao, "monitorFreteRapido", "logs"), "windows/monitor-frete-rapido", desde, cancelamento);
                         coletarMonitorWms(pacote, desde, cancelamento);
                     }
                     // A relative path would resolve against the working directory, so
@@ -275,16 +275,16 @@ namespace SelsaTro.CasosDeUso
             // Windows\System32 layout of that drive is assumed.
             string systemRoot = unidadeWindows == Path.GetPathRoot(Environment.SystemDirectory)
                 ? Environment.SystemDirectory
-                : Path.Combine(unidadeWindows, @"Windows\System32");
+                : Path.Combine(unidadeWindows, "Windows", "System32");
             // Keys are folder paths compared case-insensitively and values are ZIP prefixes. The
             // two default inetpub folders are always present and are walked recursively like every
             // other key.
             Dictionary<string, string> pastas = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
-                [Path.Combine(unidadeWindows, @"inetpub\logs\LogFiles")] = "windows/iis",
-                [Path.Combine(unidadeWindows, @"inetpub\logs\FailedReqLogFiles")] = "windows/iis-falhas"
+                [Path.Combine(unidadeWindows, "inetpub", "logs", "LogFiles")] = "windows/iis",
+                [Path.Combine(unidadeWindows, "inetpub", "logs", "FailedReqLogFiles")] = "windows/iis-falhas"
             };
-            string applicationHost = Path.Combine(systemRoot, @"inetsrv\config\applicationHost.config");
+            string applicationHost = Path.Combine(systemRoot, "inetsrv", "config", "applicationHost.config");
             try
             {
                 if (File.Exists(applicationHost))
