@@ -473,6 +473,7 @@ namespace SelsaTro
                     catch (Exception ex)
                     {
                         GravarLog.LogToFile("Falha ao restaurar versão\n" + ObterStackTraceCompleta.Obter(ex));
+                        this.Dispatcher.Invoke(() => this.liberarEsperaBloqueante());
                         Dialogo.Show("Falha ao restaurar versão. Contacte o suporte", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }).Start();
