@@ -77,14 +77,14 @@ namespace SelsaTro.Views
 
         private void atualizarGraficos()
         {
-            var azul = (System.Windows.Media.Brush)FindResource("MivoLia");
-            var laranja = (System.Windows.Media.Brush)FindResource("DorraRen");
+            var azul = (System.Windows.Media.Brush)FindResource("MuAzul");
+            var laranja = (System.Windows.Media.Brush)FindResource("MuLaranja");
 
             historico.CpuContainers.TryGetValue(container.Id, out var cpu);
             historico.MemoriaContainersBytes.TryGetValue(container.Id, out var memoria);
 
-            graficoCpu.Mostrar(new SerieGrafico { Nome = "CPU", Cor = azul, Valores = cpu != null ? cpu.ToList() : new List<double>() });
-            graficoMemoria.Mostrar(new SerieGrafico { Nome = "Memória", Cor = laranja, Valores = memoria != null ? memoria.ToList() : new List<double>() });
+            graficoCpu.Mostrar(new[] { new SerieGrafico { Nome = "CPU", Cor = azul, Valores = cpu != null ? cpu.ToList() : new List<double>() } });
+            graficoMemoria.Mostrar(new[] { new SerieGrafico { Nome = "Memória", Cor = laranja, Valores = memoria != null ? memoria.ToList() : new List<double>() } });
 
             var cpuAgora = cpu?.LastOrDefault(v => !double.IsNaN(v));
             var memoriaAgora = memoria?.LastOrDefault(v => !double.IsNaN(v));

@@ -1,6 +1,7 @@
 /*
  * Turns raw byte counts, percentages, time spans and container states from the server layer into
- * short pt-BR display texts for the row models. Also holds the plain data for one chart series.
+ * short pt-BR display texts and colour key names for the row models. Also holds the plain data for
+ * one chart series.
  */
 using System;
 using System.Collections.Generic;
@@ -65,6 +66,31 @@ namespace SelsaTro.Views
             return string.Format("{0} d", (int)duracao.TotalDays);
         }
 
+        /// <summary>Cor de referência que resume o estado do container, distinguindo um container que falhou de um que foi parado.</summary>
+        public static string IndicadorContainer(ContainerDocker c)
+        {
+            switch (c.Estado)
+            {
+                case "running":
+                    return c.Saude == "unhealthy" ? "Erro" : c.Saude == "starting" ? "MuLaranja" : "Sucesso";
+                case "restarting":
+                case "removing":
+                    return "MuLaranja";
+                case "dead":
+                    return "Erro";
+                case "exited":
+                    return SaidaComFalha(c) ? "Erro" : "Neutro400";
+                default:
+                    return "Neutro400";
+            }
+        }
+
+        private static bool SaidaComFalha(ContainerDocker c)
+        {
+            // 0 é saída limpa. 143 é SIGTERM — encerramento normal, não falha. Qualquer outra coisa é falha.
+            return c.CodigoSaida != 0 && c.CodigoSaida != 143;
+        }
+
         public static string StatusContainer(ContainerDocker c)
         {
             switch (c.Estado)
@@ -85,11 +111,13 @@ namespace SelsaTro.Views
                 case "exited":
                     // Shows the exit code and, when the finish time is known, how long ago the
                     // container stopped.
-                    return string.Format("Parado (código {0})", c.CodigoSaida)
+                    return string.Format("{0} (código {1})", SaidaComFalha(c) ? "Encerrado com erro" : "Parado", c.CodigoSaida)
                         + (c.FinalizadoEm.HasValue ? " há " + Tempo(DateTime.UtcNow - c.FinalizadoEm.Value) : "");
 
                 case "restarting":
                     return "Reiniciando";
+                case "removing":
+                    return "Removendo";
                 case "paused":
                     return "Pausado";
                 case "created":

@@ -108,6 +108,7 @@ namespace SelsaTro.Views
         }
 
         public string Status { get { return Formatar.StatusContainer(Container); } }
+        public string IndicadorEstado { get { return Formatar.IndicadorContainer(Container); } }
 
         /// <summary>Container do LorlaVo.</summary>
         public bool Critico
@@ -225,21 +226,32 @@ namespace SelsaTro.Views
             get { return Linhas.Any(l => l.Container.CpuPercentual != null || l.Container.MemoriaBytes != null); }
         }
 
+        public string IndicadorEstado
+        {
+            get
+            {
+                // Any "Erro" row wins, then any "MuLaranja" row, then the running count.
+                if (Linhas.Any(l => l.IndicadorEstado == "Erro")) return "Erro";
+                if (Linhas.Any(l => l.IndicadorEstado == "MuLaranja")) return "MuLaranja";
+                return TodosEmExecucao && AlgumEmExecucao ? "Sucesso" : (AlgumEmExecucao ? "MuAzul600" : "Neutro400");
+            }
+        }
+
         public string Status
         {
             get
             {
-                // The order of the tests matters: an empty group passes this first test and reads
-                // as running; a mixed group of 5 with 2 running gives "2 de 5 em execução".
-                if (TodosEmExecucao)
+                // A mixed group of 5 with 2 running gives "2 de 5 em execução"; an empty group
+                // reads as stopped.
+                string miolo = TodosEmExecucao && AlgumEmExecucao ? "Em execução"
+                    : AlgumEmExecucao ? EmExecucao + " de " + Linhas.Count + " em execução"
+                    : "Parado";
+                switch (IndicadorEstado)
                 {
-                    return "Em execução";
+                    case "Erro": return miolo + " · com falha";
+                    case "MuLaranja": return miolo + " · em transição";
+                    default: return miolo;
                 }
-                if (!AlgumEmExecucao)
-                {
-                    return "Parado";
-                }
-                return EmExecucao + " de " + Linhas.Count + " em execução";
             }
         }
 
@@ -248,6 +260,9 @@ namespace SelsaTro.Views
         {
             get { return Linhas.Any(l => l.Critico); }
         }
+
+        /// <summary>Livre quando o grupo tem containers e nenhum deles está ocupado.</summary>
+        public bool Livre { get { return Linhas.Count > 0 && Linhas.All(l => l.Livre); } }
 
         /// <summary>
         /// Bindings on these derived values get no notice on their own when Linhas or the wrapped
@@ -264,6 +279,8 @@ namespace SelsaTro.Views
             Notificar("CpuTexto");
             Notificar("MemoriaTexto");
             Notificar("Status");
+            Notificar("IndicadorEstado");
+            Notificar("Livre");
         }
     }
 
