@@ -1,14 +1,13 @@
 /*
  * Runs an installation PowerShell script in-process, passes every stream record to LogEmitido as
- * text, and raises Concluido once the run ends, whether it succeeded or failed. The process
- * execution policy is set first. The script is then invoked through a wrapper that splats a
+ * text, and raises Concluido once the run ends, whether it succeeded or failed. On Windows the
+ * process execution policy is set first. The script is then invoked through a wrapper that splats a
  * hashtable of parameters and turns a non-zero native exit code into an error. Error records that
  * come from a native program's stderr (NativeCommandError) are logged without a prefix and do not
  * count as failures. Any other error record makes executar log a short message, write full details
  * to the log file and throw.
  */
 using SelsaTro.Comum;
-using SelsaTro.Temporario;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +76,8 @@ namespace SelsaTro.CasosDeUso
                 {
                     // With Process scope, only the current process is affected, not machine or
                     // user settings.
-                    ps.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process -Force").Invoke();
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        ps.AddScript("Set-ExecutionPolicy Unrestricted -Scope Process -Force").Invoke();
                     var errosPolitica = obterErros(ps);
                     if (errosPolitica.Count > 0)
                         throw criarExcecaoPowerShell("Não foi possível configurar a política de execução do PowerShell.", errosPolitica);
