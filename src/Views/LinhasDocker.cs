@@ -9,33 +9,11 @@
  */
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using SelsaTro.CasosDeUso.ServidorLinux;
 
 namespace SelsaTro.Views
 {
-    public abstract class ModeloNotificavel : INotifyPropertyChanged
-    {
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        /// <summary>
-        /// CallerMemberName fills in the calling property's name, so a setter that calls
-        /// Notificar() with no argument announces itself.
-        /// </summary>
-        protected void Notificar([CallerMemberName] string propriedade = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propriedade));
-        }
-
-        protected void NotificarTodas()
-        {
-            // An empty property name tells WPF bindings that every property of the object changed.
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
-        }
-    }
-
     // --------------------------------------------------------------
     //  Containers
     // --------------------------------------------------------------
