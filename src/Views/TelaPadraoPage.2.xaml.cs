@@ -21,7 +21,7 @@ using System.Windows;
 using System.Windows.Controls;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
-using static SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
+using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
 using static SelsaTro.CasosDeUso.GravarLog;
 using static SelsaTro.CasosDeUso.ObterStackTraceCompleta;
 

@@ -1,4 +1,5 @@
 using MaterialDesignThemes.Wpf;
+using SelsaTro.CasosDeUso;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
 using SelsaTro.Util;
 using Newtonsoft.Json;
@@ -11,9 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static SelsaTro.Functions;
 using Application = System.Windows.Application;
-using ClipboardHelper = System.Windows.Clipboard;
 using Clipboard = System.Windows.Clipboard;
 using Cursors = System.Windows.Input.Cursors;
 using DataFormats = System.Windows.DataFormats;
@@ -34,15 +33,16 @@ namespace SelsaTro.Views
 
 
 
-        private void salvarConfiguracoes()
+        /// <summary>
+        /// Lê o arquivo de configuração e devolve uma cópia com os valores da tela, sem gravar e sem
+        /// alterar ConfiguracoesInstalacao.
+        /// </summary>
+        private PSObject obterConfiguracoesDaTela()
         {
-            excluirArquivosCertificadoPixEnterprise();
-           
             if (!usarCamposPorSistema())
             {
                 aplicarServidoresNosCamposPorSistema();
             }
-            var alterarConfiguracoes = new AlterarConfiguracoes();
             
             string nomeBranch = txtNomeBranch.Text.Trim();
             string usuarioBanco = txtUsuarioBanco.Text.Trim();
@@ -62,16 +62,11 @@ namespace SelsaTro.Views
             string versaoEnterprise = txtVersaoEnterprise.Text.Trim();
             bool configurarOrcamentoWeb = chkConfigurarOrcWeb.IsChecked.GetValueOrDefault();
             bool configurarRest = chkConfigurarRest.IsChecked.GetValueOrDefault();
-            bool configurarAuthServer = chkConfigurarAuthServer.IsChecked.GetValueOrDefault();
-            bool configurarSegurancaWeb = chkConfigurarSegurancaWeb.IsChecked.GetValueOrDefault();
             bool configurarCarrinhoDeCompra = chkConfigurarCarrinhoDeCompra.IsChecked.GetValueOrDefault();
             bool configurarFinanceiro = chkConfigurarFinanceiro.IsChecked.GetValueOrDefault();
             bool configurarOrdemDeCompra = chkConfigurarOrdemDeCompra.IsChecked.GetValueOrDefault();
             bool configurarLiberarPendencia = chkConfigurarLiberarPendencia.IsChecked.GetValueOrDefault();
             bool baixarReleaseWeb = chkBaixarReleaseWeb.IsChecked.GetValueOrDefault();
-            bool configurarImagensProdutos = chkConfigurarImagensProdutos.IsChecked.GetValueOrDefault();
-            bool configurarResourceServer = chkConfigurarResourceServer.IsChecked.GetValueOrDefault();
-            string apiKeyWebHookLiquidacaoBoletoTecnoSpeed = txtApiKeyWebHookLiquidacaoBoletoTecnoSpeed.Text.Trim();
             bool configurarMonitorWMS = chkConfigurarMonitorWMS.IsChecked.GetValueOrDefault();
             string versaoMonitorWMS = txtVersaoMonitorWMS.Text.Trim();
             string nomeBancoWMS = txtNomeBancoWMS.Text.Trim();
@@ -92,8 +87,8 @@ namespace SelsaTro.Views
             string portaFreteRapido = txtPortaFreteRapido.Text.Trim();
             string hostMicrokafkaMonitorFreteRapido = txtHostMicrokafkaMonitorFreteRapido.Text.Trim();
             bool apiMonitorFreteRapidoEhHTTPS = chkApiMonitorFreteRapidoEhHTTPS.IsChecked.GetValueOrDefault();
-            bool ativarEventHandlerEnterprise = chkAtivarEventHandlerEnterprise.IsChecked.GetValueOrDefault();
-            string hostMicrokafkaEnterpriseEventHandler = txtHostMicrokafkaEnterpriseEventHandler.Text.Trim();
+            bool ativarEventHandlerEnterprise = obterAtivacaoMicrokafkaEnterprise();
+            string hostMicrokafkaEnterpriseEventHandler = obterHostMicrokafkaEnterprise();
             bool configurarLBVendas = chkConfigurarLBVendas.IsChecked.GetValueOrDefault();
             string lbVendasDominioEmpresa = txtLBVendasDominioEmpresa.Text.Trim();
             string lbVendasSubominioVendas = txtLBVendasSubominioVendas.Text.Trim();
@@ -190,10 +185,10 @@ namespace SelsaTro.Views
             string hostRestLegadoCentralDeRelatorios = txtHostRestLegadoCentralDeRelatorios.Text.Trim();
             string portaRestLegadoCentralDeRelatorios = txtPortaRestLegadoCentralDeRelatorios.Text.Trim();
             bool configurarCassini = chkConfigurarCassini.IsChecked.GetValueOrDefault();
-            bool configurarApiWhatsApp= chkConfigurarMuWhatsappApi.IsChecked.GetValueOrDefault();
-            bool configurarMuWhatsapp = chkConfigurarMuWhatsapp.IsChecked.GetValueOrDefault();
-            string versaoMuWhatsapp= txtVersaoMuWhatsapp.Text.Trim();
-            string tipoMuWhatsapp = (cmbMuWhatsapp.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string;
+            bool configurarApiWhatsApp= chkConfigurarLorlaVoApi.IsChecked.GetValueOrDefault();
+            bool configurarMuWhatsapp = chkConfigurarLorlaVo.IsChecked.GetValueOrDefault();
+            string versaoMuWhatsapp= txtVersaoLorlaVo.Text.Trim();
+            string tipoMuWhatsapp = (cmbLorlaVo.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string;
             bool configurarAgateParaPesquisaProduto = chkConfigurarApiGatewayParaPesquisaProduto.IsChecked.GetValueOrDefault();
             bool configurarAgateParaColetaPreco = chkConfigurarApiGatewayParaColetaPreco.IsChecked.GetValueOrDefault();
             bool configurarAgateParaLiquidacaoAutomatica = chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto.IsChecked.GetValueOrDefault();
@@ -218,126 +213,146 @@ namespace SelsaTro.Views
             string enderecoKeyItau= txtKeyItau.Text.Trim();
 
             // Primeiro, obtém as configurações atuais do arquivo
-            this.ConfiguracoesInstalacao = new ObterConfiguracoes().obter(ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), this.senha());
+            var configuracoes = new ObterConfiguracoes().obter(ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), this.senha());
             
 
             // Para configurações booleanas que não estão na interface, mantemos os valores existentes no arquivo        
 
             // Atualiza valores na estrutura mantendo a estrutura original
-            ((ConfiguracoesInstalacao.Properties["dadosRelease"].Value as PSObject).Properties["referencia"].Value) = nomeBranch;
+            ((configuracoes.Properties["dadosRelease"].Value as PSObject).Properties["referencia"].Value) = nomeBranch;
 
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["host"].Value = hostBanco;
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["nomeBanco"].Value = nomeBanco;
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["usuario"].Value = usuarioBanco;
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["senha"].Value = senhaBanco != null ? senhaBanco.Pipe(CriptografiaSenha.Criptografar) : null;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["host"].Value = hostBanco;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["nomeBanco"].Value = nomeBanco;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["usuario"].Value = usuarioBanco;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["banco"].Value as PSObject).Properties["senha"].Value = senhaBanco != null ? senhaBanco.Pipe(CriptografiaSenha.Criptografar) : null;
 
-            ((ConfiguracoesInstalacao.Properties["enderecos"].Value as PSObject).Properties["urlImagensProdutos"].Value) = urlImagensProdutos == "" ? "http://localhost/fotos/" : urlImagensProdutos;
-            ((ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["imagensProdutos"].Value as PSObject).Properties["diretorioAbsolutoInstalacao"].Value = caminhoDiretorioAbsolutoImagensProdutos == "" ? @"c:\inetpubs\wwwroot\fotos" : caminhoDiretorioAbsolutoImagensProdutos;
+            ((configuracoes.Properties["enderecos"].Value as PSObject).Properties["urlImagensProdutos"].Value) = urlImagensProdutos == "" ? "http://localhost/fotos/" : urlImagensProdutos;
+            ((configuracoes.Properties["servicos"].Value as PSObject).Properties["imagensProdutos"].Value as PSObject).Properties["diretorioAbsolutoInstalacao"].Value = caminhoDiretorioAbsolutoImagensProdutos == "" ? @"c:\inetpubs\wwwroot\fotos" : caminhoDiretorioAbsolutoImagensProdutos;
 
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["usuarioAdministrador"].Value as PSObject).Properties["usuario"].Value = usuarioSistema;
-            ((ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["usuarioAdministrador"].Value as PSObject).Properties["senha"].Value = senhaSistema != null ? senhaSistema.Pipe(CriptografiaSenha.Criptografar) : null;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["usuarioAdministrador"].Value as PSObject).Properties["usuario"].Value = usuarioSistema;
+            ((configuracoes.Properties["acessos"].Value as PSObject).Properties["usuarioAdministrador"].Value as PSObject).Properties["senha"].Value = senhaSistema != null ? senhaSistema.Pipe(CriptografiaSenha.Criptografar) : null;
 
-            ((ConfiguracoesInstalacao.Properties["enderecos"].Value as PSObject).Properties["ipHost"].Value) = ipEnderecoHostAplicacao;
+            ((configuracoes.Properties["enderecos"].Value as PSObject).Properties["ipHost"].Value) = ipEnderecoHostAplicacao;
 
-            ConfiguracoesInstalacao.Properties["fazerBackupGalraroWeb"].Value = ativarBackupGalraroWeb;
+            configuracoes.Properties["fazerBackupGalraroWeb"].Value = ativarBackupGalraroWeb;
 
-            (ConfiguracoesInstalacao.Properties["performance"].Value as PSObject).Properties["ativarLogs"].Value = ativarLogsPerformance;
-            (ConfiguracoesInstalacao.Properties["centralDeCadastros"].Value as PSObject).Properties["configurar"].Value = configurarCentralDeCadastros;
-            (ConfiguracoesInstalacao.Properties["centralDeCadastros"].Value as PSObject).Properties["versao"].Value = versaoCentralDeCadastros;
-            (ConfiguracoesInstalacao.Properties["centralDeCadastros"].Value as PSObject).Properties["hostEnterprise"].Value = hostEnterpriseCentralDeCadastros;
-            (ConfiguracoesInstalacao.Properties["centralDeCadastros"].Value as PSObject).Properties["https"].Value = https;
+            (configuracoes.Properties["performance"].Value as PSObject).Properties["ativarLogs"].Value = ativarLogsPerformance;
+            (configuracoes.Properties["centralDeCadastros"].Value as PSObject).Properties["configurar"].Value = configurarCentralDeCadastros;
+            (configuracoes.Properties["centralDeCadastros"].Value as PSObject).Properties["versao"].Value = versaoCentralDeCadastros;
+            (configuracoes.Properties["centralDeCadastros"].Value as PSObject).Properties["hostEnterprise"].Value = hostEnterpriseCentralDeCadastros;
+            (configuracoes.Properties["centralDeCadastros"].Value as PSObject).Properties["https"].Value = https;
 
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["configurar"].Value = configurarEnterprise;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["imagem"].Value.Pipe(x => x as PSObject).Properties["versao"].Value = versaoEnterprise;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["ativar"].Value = chkAtivarReprocesamentoCustoMedioOnline.IsChecked.GetValueOrDefault();
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["hora"].Value = txtHoraReprocessamentoCustoMedioOnline.Text.Trim();
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["minuto"].Value = txtMinutoReprocessamentoCustoMedioOnline.Text.Trim();
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["configurar"].Value = configurarEnterprise;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["imagem"].Value.Pipe(x => x as PSObject).Properties["versao"].Value = versaoEnterprise;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["ativar"].Value = chkAtivarReprocesamentoCustoMedioOnline.IsChecked.GetValueOrDefault();
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["hora"].Value = txtHoraReprocessamentoCustoMedioOnline.Text.Trim();
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["minuto"].Value = txtMinutoReprocessamentoCustoMedioOnline.Text.Trim();
 
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["orcamentoWeb"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarOrcamentoWeb;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarRest;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["authServer"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarAuthServer;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["orcamentoWeb"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarOrcamentoWeb;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarRest;
 
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["segurancaWeb"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarSegurancaWeb;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["carrinhoDeCompra"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarCarrinhoDeCompra;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["financeiro"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarFinanceiro;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["ordemDeCompra"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarOrdemDeCompra;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["liberarPendencia"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarLiberarPendencia;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["imagensProdutos"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarImagensProdutos;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["resourceServer"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarResourceServer;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["carrinhoDeCompra"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarCarrinhoDeCompra;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["financeiro"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarFinanceiro;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["ordemDeCompra"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarOrdemDeCompra;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["liberarPendencia"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarLiberarPendencia;
 
-            (ConfiguracoesInstalacao.Properties["dadosRelease"].Value as PSObject).Properties["clonarRepositorio"].Value = baixarReleaseWeb;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["neocredit"].Value.Pipe(pso => pso as PSObject).Properties["urlWebhook"].Value = apiKeyWebHookLiquidacaoBoletoTecnoSpeed;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["eventHandler"].Value.Pipe(pso => pso as PSObject).Properties["configurar"].Value = ativarEventHandlerEnterprise;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["eventHandler"].Value.Pipe(pso => pso as PSObject).Properties["hostMicrokafka"].Value = hostMicrokafkaEnterpriseEventHandler;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["configurar"].Value = configurarMonitorWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["referencia"].Value = versaoMonitorWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value = usuarioBancoWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaBancoWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["nome"].Value = nomeBancoWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostBancoWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{enderecoHostRestMonitorWMS}:{portaRestMonitorWMS}/api/";
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value =usuarioApiRestMonitorWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaApiRestMonitorWMS;
-            (ConfiguracoesInstalacao.Properties["monitorWMS"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{hostApiEnterpriseMonitorWMS}:9988/api/";
-            (ConfiguracoesInstalacao.Properties["monitorFreteRapido"].Value as PSObject).Properties["configurar"].Value = configurarMonitorFreteRapido;
-            (ConfiguracoesInstalacao.Properties["monitorFreteRapido"].Value as PSObject).Properties["imagem"].Value.Pipe(x =>x as PSObject).Properties["versao"].Value = versaoMonitorFreteRapido;
-            (ConfiguracoesInstalacao.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoApi"].Value = $"{(apiMonitorFreteRapidoEhHTTPS?"https://":"http://")}{hostFreteRapido}:{portaFreteRapido}";
-            (ConfiguracoesInstalacao.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoHostKafka"].Value = hostMicrokafkaMonitorFreteRapido;
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["configurar"].Value = configurarLBVendas;
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsOrcamentoWeb"].Value = string.IsNullOrEmpty(lbVendasSubominioVendas) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioVendas}.{lbVendasDominioEmpresa}";
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsRest"].Value = string.IsNullOrEmpty(lbVendasSubominioRest) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioRest}.{lbVendasDominioEmpresa}";
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsSegurancaWeb"].Value = string.IsNullOrEmpty(lbVendasSubdominioSegurancaWeb) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubdominioSegurancaWeb}.{lbVendasDominioEmpresa}";
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsKey"].Value = lbVendasAWSKey;
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsSecret"].Value = lbVendasAWSSecret;
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["s3Imagens"].Value.Pipe(x => x as PSObject).Properties["bucket"].Value = lbVendasS3NomeBucket;
-            (ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["s3Imagens"].Value.Pipe(x => x as PSObject).Properties["regiao"].Value = lbVendasS3Regiao;
+            (configuracoes.Properties["dadosRelease"].Value as PSObject).Properties["clonarRepositorio"].Value = baixarReleaseWeb;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["eventHandler"].Value.Pipe(pso => pso as PSObject).Properties["configurar"].Value = ativarEventHandlerEnterprise;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["eventHandler"].Value.Pipe(pso => pso as PSObject).Properties["hostMicrokafka"].Value = hostMicrokafkaEnterpriseEventHandler;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["configurar"].Value = configurarMonitorWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["referencia"].Value = versaoMonitorWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value = usuarioBancoWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaBancoWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["nome"].Value = nomeBancoWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["banco"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostBancoWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{enderecoHostRestMonitorWMS}:{portaRestMonitorWMS}/api/";
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value =usuarioApiRestMonitorWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaApiRestMonitorWMS;
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{hostApiEnterpriseMonitorWMS}:9988/api/";
+            (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["configurar"].Value = configurarMonitorFreteRapido;
+            (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["imagem"].Value.Pipe(x =>x as PSObject).Properties["versao"].Value = versaoMonitorFreteRapido;
+            (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoApi"].Value = $"{(apiMonitorFreteRapidoEhHTTPS?"https://":"http://")}{hostFreteRapido}:{portaFreteRapido}";
+            (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoHostKafka"].Value = hostMicrokafkaMonitorFreteRapido;
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["configurar"].Value = configurarLBVendas;
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsOrcamentoWeb"].Value = string.IsNullOrEmpty(lbVendasSubominioVendas) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioVendas}.{lbVendasDominioEmpresa}";
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsRest"].Value = string.IsNullOrEmpty(lbVendasSubominioRest) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioRest}.{lbVendasDominioEmpresa}";
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsSegurancaWeb"].Value = string.IsNullOrEmpty(lbVendasSubdominioSegurancaWeb) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubdominioSegurancaWeb}.{lbVendasDominioEmpresa}";
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsKey"].Value = lbVendasAWSKey;
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsSecret"].Value = lbVendasAWSSecret;
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["s3Imagens"].Value.Pipe(x => x as PSObject).Properties["bucket"].Value = lbVendasS3NomeBucket;
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["s3Imagens"].Value.Pipe(x => x as PSObject).Properties["regiao"].Value = lbVendasS3Regiao;
 
 
-            (ConfiguracoesInstalacao.Properties["microkafka"].Value as PSObject).Properties["configurar"].Value = configurarMicroKafka;
-            (ConfiguracoesInstalacao.Properties["microkafka"].Value as PSObject).Properties["versaoMicrokafka"].Value = versaoMicrokafka ?? "";
-            (ConfiguracoesInstalacao.Properties["microkafka"].Value as PSObject).Properties["versaoConfigurarMicrokafka"].Value = versaoConfigurarMicrokafka ?? "";
-            (ConfiguracoesInstalacao.Properties["certificado"].Value as PSObject).Properties["configurar"].Value = configurarSitesComHttps;
+            (configuracoes.Properties["microkafka"].Value as PSObject).Properties["configurar"].Value = configurarMicroKafka;
+            (configuracoes.Properties["microkafka"].Value as PSObject).Properties["versaoMicrokafka"].Value = versaoMicrokafka ?? "";
+            (configuracoes.Properties["microkafka"].Value as PSObject).Properties["versaoConfigurarMicrokafka"].Value = versaoConfigurarMicrokafka ?? "";
+            (configuracoes.Properties["certificado"].Value as PSObject).Properties["configurar"].Value = configurarSitesComHttps;
 
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["orcamentoWeb"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["segurancaWeb"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["imagensProdutos"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["orcamentoWeb"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["segurancaWeb"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["imagensProdutos"].Value.Pipe(x => x as PSObject).Properties["configurarHttps"].Value = configurarSitesComHttps;
 
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["configurar"].Value = configurarWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["versao"].Value = versaoWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["microkafka"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostMicrokafkaWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiEnterpriseWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiEnterpriseWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value = usuarioApiEnterpriseWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaApiEnterpriseWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["diretorioLogs"].Value = diretorioLogsWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["navegador"].Value = navegadorWhatsappBot;
-            (ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject).Properties["interface"].Value = interfaceWhatsAppBot;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["hostEnterprise"].Value = ipEnderecoServidorApiEnterprise;
-            (ConfiguracoesInstalacao.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["portaEnterprise"].Value = portaServidorApiEnterprise;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["configurar"].Value = configurarWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["versao"].Value = versaoWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["microkafka"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostMicrokafkaWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiEnterpriseWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiEnterpriseWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value = usuarioApiEnterpriseWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaApiEnterpriseWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["diretorioLogs"].Value = diretorioLogsWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["navegador"].Value = navegadorWhatsappBot;
+            (configuracoes.Properties["whatsappBot"].Value as PSObject).Properties["interface"].Value = interfaceWhatsAppBot;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["hostEnterprise"].Value = ipEnderecoServidorApiEnterprise;
+            (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["portaEnterprise"].Value = portaServidorApiEnterprise;
 
             PSObject t(PSObject objeto, string nome) { var php = objeto.Properties[nome]; var sob = php?.Value as PSObject ?? new PSObject().Pipe(x => { if (php == null) objeto.Properties.Add(new PSNoteProperty(nome, x)); else php.Value = x; return x; }); return sob; };
             void l(PSObject objeto, string nome, object valor) { if (objeto.Properties[nome] == null) objeto.Properties.Add(new PSNoteProperty(nome, valor)); else objeto.Properties[nome].Value = valor; };
-            var lpp = t(ConfiguracoesInstalacao, "ecommerce");
+            var lpp = t(configuracoes, "ecommerce");
             var lpp2 = t(lpp, "processamentoPedidoVenda");
             var lpp4 = t(lpp2, "assincrono");
             l(lpp4, "habilitado", processamentoAssincronoHabilitado);
-            var lpp5 = t(ConfiguracoesInstalacao, "mongodbSitesIIS");
+            var lpp5 = t(configuracoes, "mongodbSitesIIS");
             l(lpp5, "configurar", configurarMongodbSitesIIS);
             l(lpp5, "endereco", hostMongodbSitesIIS);
             l(lpp5, "porta", portaMongodbSitesIIS);
             l(lpp5, "usuario", usuarioMongodbSitesIIS);
             l(lpp5, "senha", senhaMongodbSitesIIS);
 
-            var pppsop = ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject;
+            var pppsop = configuracoes.Properties["enterprise"].Value as PSObject;
             var pppsopo = t(pppsop,"mensageria");
             var mensageriaAtivarDisparoAutomatico = chkAtivarDisparoAutomaticoMensageria.IsChecked.GetValueOrDefault(true);
             l(pppsopo, "ativarDisparoAutomatico", mensageriaAtivarDisparoAutomatico);
             l(pppsopo, "ativarDisparoAutomaticoAniversariantes", mensageriaAtivarDisparoAutomatico && chkAtivarDisparoAutomaticoAniversariantes.IsChecked.GetValueOrDefault(true));
+            var contasAReceberAVencer = obterConfiguracaoContasAReceberAVencer();
+            var pppsopc = t(pppsopo, "contasAReceberAVencer");
+            l(pppsopc, "ativar", contasAReceberAVencer.Ativar);
+            l(pppsopc, "diasVencimento", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.DiasVencimento, CalcularDataInicioContasAReceberAVencer.DiasVencimentoPadrao));
+            l(pppsopc, "hora", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Hora, CalcularDataInicioContasAReceberAVencer.HoraPadrao));
+            l(pppsopc, "minuto", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Minuto, CalcularDataInicioContasAReceberAVencer.MinutoPadrao));
+            l(pppsopc, "dataInicio", contasAReceberAVencer.DataInicio);
+            l(t(pppsop, "encerramentoWhatsapp"), "ativarJob", chkAtivarEncerramentoWhatsapp.IsChecked.GetValueOrDefault(true));
+            var configuracoesWeb = t(configuracoes, "configuracoesWeb");
+            l(configuracoesWeb, "configurar", chkConfigurarConfiguracoesWeb.IsChecked.GetValueOrDefault(true));
+            l(configuracoesWeb, "versao", txtVersaoConfiguracoesWeb.Text.Trim());
 
-            salvarConfiguracaoServidores(t(ConfiguracoesInstalacao, "servidores"));
+            salvarConfiguracaoServidores(t(configuracoes, "servidores"));
 
-            var servidorLinux = (ConfiguracoesInstalacao.Properties["acessos"].Value as PSObject).Properties["servidorLinux"].Value as PSObject;
+            var liberacaoDePendencias = t(configuracoes, "liberacaoDePendencias");
+            l(liberacaoDePendencias, "configurar", chkConfigurarLiberacaoDePendencias.IsChecked.GetValueOrDefault());
+            l(liberacaoDePendencias, "versao", txtVersaoLiberacaoDePendencias.Text.Trim());
+            l(liberacaoDePendencias, "porta", txtPortaLiberacaoDePendencias.Text.Trim());
+            l(liberacaoDePendencias, "hostEnterprise", txtHostEnterpriseLiberacaoDePendencias.Text.Trim());
+            l(liberacaoDePendencias, "https", chkHostEnterpriseLiberacaoDePendenciasUsaHttps.IsChecked.GetValueOrDefault());
+            var gestaoDocumentosFiscais = t(configuracoes, "gestaoDocumentosFiscais");
+            l(gestaoDocumentosFiscais, "configurar", chkConfigurarGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
+            l(gestaoDocumentosFiscais, "versao", txtVersaoGestaoDocumentosFiscais.Text.Trim());
+            l(gestaoDocumentosFiscais, "porta", txtPortaGestaoDocumentosFiscais.Text.Trim());
+            var gatewayGestaoDocumentosFiscais = t(gestaoDocumentosFiscais, "api-gateway");
+            l(gatewayGestaoDocumentosFiscais, "host", txtHostApiGatewayGestaoDocumentosFiscais.Text.Trim());
+            l(gatewayGestaoDocumentosFiscais, "porta", txtPortaApiGatewayGestaoDocumentosFiscais.Text.Trim());
+
+            var servidorLinux = (configuracoes.Properties["acessos"].Value as PSObject).Properties["servidorLinux"].Value as PSObject;
             var servidorLinuxHost = !configurarServidorLinux ? "HOST" : txtHostSevidorLinux.Text.Trim();
             var servidorLinuxTipoConexao = !configurarServidorLinux ? "NAO_DEFINIDO" : chkUsarConexaoWSL.IsChecked.GetValueOrDefault(false) ? "WSL" : "SSH";
             var servidorLinuxTipoConexaoOuHostAlterado = !string.Equals(servidorLinux.Properties["host"]?.Value as string, servidorLinuxHost, StringComparison.OrdinalIgnoreCase) || !string.Equals(servidorLinux.Properties["tipoConexao"]?.Value as string, servidorLinuxTipoConexao, StringComparison.OrdinalIgnoreCase);
@@ -350,64 +365,66 @@ namespace SelsaTro.Views
 
             if (servidorLinuxTipoConexaoOuHostAlterado) { l(servidorLinux, "fingerprintHostSsh", ""); };
 
-            (ConfiguracoesInstalacao.Properties["cassini"].Value as PSObject).Properties["numeroDeDiasDeLogs"].Value = numeroDiasLogs;
+            (configuracoes.Properties["cassini"].Value as PSObject).Properties["numeroDeDiasDeLogs"].Value = numeroDiasLogs;
 
 
-            (ConfiguracoesInstalacao.Properties["intercompany"].Value as PSObject).Properties["configurar"].Value = configurarIntecompany;
-            (ConfiguracoesInstalacao.Properties["intercompany"].Value as PSObject).Properties["versao"].Value = versaoIntercompany;
-            (ConfiguracoesInstalacao.Properties["intercompany"].Value as PSObject).Properties["hostEnterprise"].Value = hostEnterpriseInterCompany;
+            (configuracoes.Properties["intercompany"].Value as PSObject).Properties["configurar"].Value = configurarIntecompany;
+            (configuracoes.Properties["intercompany"].Value as PSObject).Properties["versao"].Value = versaoIntercompany;
+            (configuracoes.Properties["intercompany"].Value as PSObject).Properties["hostEnterprise"].Value = hostEnterpriseInterCompany;
 
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["configurar"].Value = configurarColetaDePrecos;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["gateway"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiGatewayColetaDePrecos;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["gateway"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiGatewayColetaDePrecos;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["usuario"].Value = usuarioColetaPreco;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["senha"].Value = senhaColetaPreco;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["versao"].Value = versaoColetaPreco;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["agenda"].Value.Pipe(x => x as PSObject).Properties["ativar"].Value = ativarAgendamentoColetaPreco;
-            (ConfiguracoesInstalacao.Properties["coletaPrecos"].Value as PSObject).Properties["agenda"].Value.Pipe(x => x as PSObject).Properties["hora"].Value = horaAgendamentoColetaPreco;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["configurar"].Value = configurarColetaDePrecos;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["gateway"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiGatewayColetaDePrecos;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["gateway"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiGatewayColetaDePrecos;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["usuario"].Value = usuarioColetaPreco;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["senha"].Value = senhaColetaPreco;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["versao"].Value = versaoColetaPreco;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["agenda"].Value.Pipe(x => x as PSObject).Properties["ativar"].Value = ativarAgendamentoColetaPreco;
+            (configuracoes.Properties["coletaPrecos"].Value as PSObject).Properties["agenda"].Value.Pipe(x => x as PSObject).Properties["hora"].Value = horaAgendamentoColetaPreco;
 
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["configurar"].Value = configurarApiGateway;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["porta"].Value = portaServicoApiGateway;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["configurarParaPesquisaProduto"].Value = configurarAgateParaPesquisaProduto;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["configurarParaColetaPrecos"].Value = configurarAgateParaColetaPreco;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["configurarParaLiquidacaoAutomaticaBoleto"].Value = configurarAgateParaLiquidacaoAutomatica;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["configurarParaPixAPrazo"].Value = configurarApiGatewayParaPixAPrazo;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarValidacaoTlsApiGateway;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["nomeServidor"].Value = nomeServidorTls;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoCrt"].Value = enderecoCRT;
-            (ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoKey"].Value = enderecoKey;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurar"].Value = configurarApiGateway;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["porta"].Value = portaServicoApiGateway;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaPesquisaProduto"].Value = configurarAgateParaPesquisaProduto;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaColetaPrecos"].Value = configurarAgateParaColetaPreco;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaLiquidacaoAutomaticaBoleto"].Value = configurarAgateParaLiquidacaoAutomatica;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaPixAPrazo"].Value = configurarApiGatewayParaPixAPrazo;
+            l(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaConfirmacaoEntrega", chkConfigurarApiGatewayParaConfirmacaoEntrega.IsChecked.GetValueOrDefault());
+            l(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaGestaoDocumentosFiscais", chkConfigurarApiGatewayParaGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarValidacaoTlsApiGateway;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["nomeServidor"].Value = nomeServidorTls;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoCrt"].Value = enderecoCRT;
+            (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoKey"].Value = enderecoKey;
 
 
             Func<string, PSObject> lBackEndPorNome = (string nome) =>
             {
-                var backend = (((ConfiguracoesInstalacao.Properties["api-gateway"].Value as PSObject).Properties["backends"].Value) as object[]).First(x => (((x as PSObject).Properties["nome"].Value) as string) == nome) as PSObject;
+                var backend = (((configuracoes.Properties["api-gateway"].Value as PSObject).Properties["backends"].Value) as object[]).First(x => (((x as PSObject).Properties["nome"].Value) as string) == nome) as PSObject;
                 return backend;
             };
 
-            (ConfiguracoesInstalacao.Properties["pesquisaProduto"].Value as PSObject).Properties["configurar"].Value = configurarPesquisaProduto;
-            (ConfiguracoesInstalacao.Properties["pesquisaProduto"].Value as PSObject).Properties["versao"].Value = versaoPesquisaProduto;
-            (ConfiguracoesInstalacao.Properties["pesquisaProduto"].Value as PSObject).Properties["api-gateway"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiGatewayPesquisaProduto;
-            (ConfiguracoesInstalacao.Properties["pesquisaProduto"].Value as PSObject).Properties["api-gateway"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiGatewayPesquisaProduto;
+            (configuracoes.Properties["pesquisaProduto"].Value as PSObject).Properties["configurar"].Value = configurarPesquisaProduto;
+            (configuracoes.Properties["pesquisaProduto"].Value as PSObject).Properties["versao"].Value = versaoPesquisaProduto;
+            (configuracoes.Properties["pesquisaProduto"].Value as PSObject).Properties["api-gateway"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostApiGatewayPesquisaProduto;
+            (configuracoes.Properties["pesquisaProduto"].Value as PSObject).Properties["api-gateway"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaApiGatewayPesquisaProduto;
 
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["tokenAcessoLogs"].Value = tokenAcessoLogs;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["configurar"].Value = configurarCentralDeRelatorios;
-            (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["renderizador"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarCentralDeRelatorios || configurarEnterprise;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["versao"].Value = versaoCentralDeRelatorios;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["enterprise"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostEnterpriseCentralDeRelatorios;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["enterprise"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaEnterpriseCentralDeRelatorios;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostRestLegadoCentralDeRelatorios;
-            (ConfiguracoesInstalacao.Properties["centralDeRelatorios"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaRestLegadoCentralDeRelatorios;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["tokenAcessoLogs"].Value = tokenAcessoLogs;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["configurar"].Value = configurarCentralDeRelatorios;
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["renderizador"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarCentralDeRelatorios || configurarEnterprise;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["versao"].Value = versaoCentralDeRelatorios;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["enterprise"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostEnterpriseCentralDeRelatorios;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["enterprise"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaEnterpriseCentralDeRelatorios;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["host"].Value = hostRestLegadoCentralDeRelatorios;
+            (configuracoes.Properties["centralDeRelatorios"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["porta"].Value = portaRestLegadoCentralDeRelatorios;
 
-            (ConfiguracoesInstalacao.Properties["cassini"].Value as PSObject).Properties["configurar"].Value = configurarCassini;
-            (ConfiguracoesInstalacao.Properties["muWhatsapp"].Value as PSObject).Properties["configurarApi"].Value = configurarApiWhatsApp;
-            (ConfiguracoesInstalacao.Properties["muWhatsapp"].Value as PSObject).Properties["configurar"].Value = cmbMuWhatsapp.SelectedItem != null;
-            (ConfiguracoesInstalacao.Properties["muWhatsapp"].Value as PSObject).Properties["versao"].Value = versaoMuWhatsapp;
-            (ConfiguracoesInstalacao.Properties["muWhatsapp"].Value as PSObject).Properties["tipo"].Value = tipoMuWhatsapp;
+            (configuracoes.Properties["cassini"].Value as PSObject).Properties["configurar"].Value = configurarCassini;
+            (configuracoes.Properties["lorlaVo"].Value as PSObject).Properties["configurarApi"].Value = configurarApiWhatsApp;
+            (configuracoes.Properties["lorlaVo"].Value as PSObject).Properties["configurar"].Value = cmbLorlaVo.SelectedItem != null;
+            (configuracoes.Properties["lorlaVo"].Value as PSObject).Properties["versao"].Value = versaoMuWhatsapp;
+            (configuracoes.Properties["lorlaVo"].Value as PSObject).Properties["tipo"].Value = tipoMuWhatsapp;
 
             //Flag para a interface do mw que verifica se pode utilizar o Itau
             if (string.IsNullOrEmpty(txtCrtItau.Text) || string.IsNullOrEmpty(txtKeyItau.Text))
             {
-                (ConfiguracoesInstalacao.Properties["enterprise"].Value as PSObject).Properties["certificadosPix"].Value.Pipe(x => x as PSObject).Properties["configurado"].Value = false;
+                (configuracoes.Properties["enterprise"].Value as PSObject).Properties["certificadosPix"].Value.Pipe(x => x as PSObject).Properties["configurado"].Value = false;
             }
 
             var apiGatewayApiEnterprise = lBackEndPorNome("ApiEnterprise");
@@ -418,7 +435,7 @@ namespace SelsaTro.Views
             apiGatewayRest.Properties["host"].Value = hostRestLegado;
             apiGatewayRest.Properties["porta"].Value = portaRestLegado;
 
-            alterarConfiguracoes.salvar(ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), this.ConfiguracoesInstalacao, senha(), ConfiguracoesAtualizador.enderecoChavePublica(), ConfiguracoesAtualizador.forcarUsoDeArquivosCriptografados());
+            return configuracoes;
         }
     }
 }

@@ -22,6 +22,7 @@ using Microsoft.Win32;
 using NativeFormControls = System.Windows.Forms;
 using System.IO;
 using System.Text.RegularExpressions;
+using ObterStackTraceCompleta = SelsaTro.CasosDeUso.ObterStackTraceCompleta;
 
 namespace SelsaTro.Views
 {
@@ -67,14 +68,14 @@ namespace SelsaTro.Views
         }
 
         /// <summary>
-        /// Loads the page in the background. The server is asked about the PIX certificates only
-        /// when the user has not already picked both certificate files in this session. With both
-        /// picked, the result stays null and the pending display is never applied, so the session's
-        /// selection is left on screen.
+        /// Loads the page in the background. The loader reads the configuration and only then asks
+        /// the server about the PIX certificates, unless the user has already picked both
+        /// certificate files in this session.
         /// </summary>
         private void atualizarDados()
         {
-            // Called here and again in RunWorkerCompleted, bracketing the whole background load.
+            // Released by the loader on every path it ends, or by the completion handler on a
+            // cancellation or an error.
             OnEsperaBloqueante();
             // Both encrypted texts must be non-empty; a single selected file does not count as a
             // selection.
@@ -85,26 +86,14 @@ namespace SelsaTro.Views
             // to the UI thread by sincronizarStatusCertificadosPix itself.
             worker.DoWork += delegate
             {
-                ResultadoVerificacaoCertificadosPix resultadoVerificacaoCertificadosPix =
-                    certificadosPixSelecionadosNestaSessao
-                        ? null
-                        : verificarESincronizarStatusCertificadosPixNoServidorLinux();
-
-                carregarTela();
-                // If the server could not answer, the stored state cannot be confirmed, so the PIX
-                // fields show the pending texts and are locked. This UI work has to go through
-                // Dispatcher because DoWork is not on the UI thread.
-                if (resultadoVerificacaoCertificadosPix != null && !resultadoVerificacaoCertificadosPix.FoiPossivelVerificar)
-                {
-                    Dispatcher.Invoke(atualizarExibicaoCertificadosPixPendentes);
-                }
+                carregarTela(certificadosPixSelecionadosNestaSessao);
             };
+            worker.RunWorkerCompleted += StartVerificarAtualizacoes_RunWorkerCompleted;
             // Runs on the UI thread after DoWork, so the e-commerce panels are laid out from the
             // checkbox values just loaded.
             worker.RunWorkerCompleted += delegate
             {
                 atualizarVisibilidadeEcommerce();
-                OnEsperaBloqueante();
             };
             worker.RunWorkerAsync();
         }
@@ -280,12 +269,12 @@ namespace SelsaTro.Views
         #endregion
 
         #region Listar Versoes MU WhatsApp
-        private void btnListarVersoesMuWhatsapp_Click(object sender, RoutedEventArgs e)
+        private void btnListarVersoesLorlaVo_Click(object sender, RoutedEventArgs e)
         {
             listarVersoes(
                          btnListarVersoesMuWhataspp,
                          "muWhatsapp\\listarImagensETagsExistentes.js",
-                         txtVersaoMuWhatsapp,
+                         txtVersaoLorlaVo,
                          "MU WhatsApp",
                          true);
         }
@@ -659,7 +648,7 @@ namespace SelsaTro.Views
         /// is busy. Unlike the Linux reset, it does not save the screen first, so the script reads
         /// the configuration file as last saved.
         /// </summary>
-        private void btnHardResetMuWhatsapp_Click(object sender, RoutedEventArgs e)
+        private void btnHardResetLorlaVo_Click(object sender, RoutedEventArgs e)
         {
             var resultado = Dialogo.Show(
                 "Esta operação irá:\n\n" +
@@ -683,13 +672,13 @@ namespace SelsaTro.Views
                 return;
             }
 
-            btnHardResetMuWhatsapp.IsEnabled = false;
+            btnHardResetLorlaVo.IsEnabled = false;
 
             IExecutarScriptInstalacao executarScriptInstalacao = new ExecutarScriptInstalacao();
             // Both events can arrive from the worker thread, so logging and re-enabling the button
             // are marshalled to the UI thread.
             executarScriptInstalacao.LogEmitido += (log) => Dispatcher.Invoke(() => GravarLog.LogToFile(log));
-            executarScriptInstalacao.Concluido += () => Dispatcher.Invoke(() => btnHardResetMuWhatsapp.IsEnabled = true);
+            executarScriptInstalacao.Concluido += () => Dispatcher.Invoke(() => btnHardResetLorlaVo.IsEnabled = true);
 
             worker = new AbortableBackgroundWorker();
             worker.DoWork += (s, args) =>
@@ -708,7 +697,7 @@ namespace SelsaTro.Views
                 if (args.Cancelled)
                 {
                     GravarLog.LogToFile("Hard Reset MU WhatsApp cancelado pelo usuário.");
-                    btnHardResetMuWhatsapp.IsEnabled = true;
+                    btnHardResetLorlaVo.IsEnabled = true;
                     return;
                 }
 
@@ -716,7 +705,7 @@ namespace SelsaTro.Views
                 {
                     GravarLog.LogToFile("Erro ao executar Hard Reset MU WhatsApp\n" + ObterStackTraceCompleta.Obter(args.Error) + ")");
                     Dialogo.Show(obterMensagemErroExecucao("O Hard Reset do MU WhatsApp", args.Error), "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
-                    btnHardResetMuWhatsapp.IsEnabled = true;
+                    btnHardResetLorlaVo.IsEnabled = true;
                 }
             };
 

@@ -7,134 +7,12 @@ using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
 using SelsaTro.CasosDeUso;
 using SelsaTro.Comum;
+using ArquivoDeConfiguracao = SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
 
 namespace SelsaTro.Views
 {
     public partial class TelaPadraoPage : Page
     {
-        private void btnExecutarLinux_Click(object sender, RoutedEventArgs e)
-        {
-            if (worker?.IsBusy == true)
-            {
-                if (!abrirLogExecucao())
-                {
-                    Dialogo.Show("Existe uma execução em andamento", "Aviso", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                }
-                return;
-            }
-
-            if (!validarConfiguracaoPixEnterprise())
-            {
-                return;
-            }
-
-            salvarArquivosCertificadoPixEnterprise();
-
-            if (worker?.IsBusy == true)
-            {
-                Dialogo.Show("Existe uma execução em andamento", "Aviso", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
-            }
-
-            IExecutarScriptInstalacao executarScriptInstalacao = new ExecutarScriptInstalacao();
-            executarScriptInstalacao.LogEmitido += log =>
-            {
-                Dispatcher.Invoke(() => { GravarLog.LogToFile(log); });
-            };
-            executarScriptInstalacao.Concluido += () =>
-            {
-                Dispatcher.Invoke(() => { finalizarAcompanhamentoExecucao(null); });
-            };
-
-            salvarConfiguracoes();
-            bool certificadosEsperadosAposImplantacao = certificadosPixDevemExistir();
-
-            worker = new AbortableBackgroundWorker();
-            worker.DoWork += (s, args) =>
-            {
-                string enderecoScript = ConfiguracoesAtualizador.enderecoScriptInstalacaoLinux();
-                string enderecoChavePublica = ConfiguracoesAtualizador.enderecoChavePublica();
-                executarScriptInstalacao.executar(enderecoScript, ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), enderecoChavePublica, senha());
-                args.Result = verificarESincronizarStatusCertificadosPixNoServidorLinux();
-            };
-            worker.RunWorkerCompleted += (s, args) =>
-            {
-                if (args.Cancelled)
-                {
-                    finalizarAcompanhamentoExecucao(false);
-                    GravarLog.LogToFile("Execução da instalação Linux cancelada pelo usuário.");
-                    finalizarAcompanhamentoExecucao(null);
-                    return;
-                }
-
-                if (args.Error != null)
-                {
-                    GravarLog.LogToFile("Erro executar instalação Linux\n" + ObterStackTraceCompleta.Obter(args.Error) + ")");
-                    finalizarAcompanhamentoExecucao(false);
-                    Dialogo.Show(obterMensagemErroImplantacao("A instalação Linux", args.Error), "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
-                    finalizarAcompanhamentoExecucao(null);
-                    return;
-                }
-
-                finalizarAcompanhamentoExecucao(true);
-                aplicarResultadoVerificacaoCertificadosPixAposImplantacao(args.Result as ResultadoVerificacaoCertificadosPix, certificadosEsperadosAposImplantacao);
-            };
-
-            iniciarAcompanhamentoExecucao(btnExecutarLinux, executarScriptInstalacao);
-            worker.RunWorkerAsync();
-        }
-
-        private void btnSalvarConfiguracoes_Click(object sender, RoutedEventArgs e)
-        {
-            salvarPelaTela(btnSalvarConfiguracoes);
-        }
-
-        private void OnAbaSelecionada(object sender, RoutedEventArgs e)
-        {
-            TabItem aba = sender as TabItem;
-
-            switch (aba.Name)
-            {
-                case "tabCentralDeRelatorios":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaCentralDeRelatorios, lblAvisoServidorLinuxNaoConfiguradoCentralDeRelatorios);
-                    break;
-                case "tabApiEnterprise":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaApiEnterprise, lblAvisoServidorLinuxNaoConfiguradoApiEnterprise);
-                    break;
-                case "tabCentralDeCadastros":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaCentralDeCadastros, lblAvisoServidorLinuxNaoConfiguradoCentralDeCadastros);
-                    break;
-                case "tabServicosIIS":
-                    dadosServidorLinuxConfigurados();
-                    break;
-                case "tabMicrokafka":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaMicrokafka, lblAvisoServidorLinuxNaoConfiguradoMicrokafka);
-                    break;
-                case "tabMonitorFreteRapido":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaMonitorFreteRapido, lblAvisoServidorLinuxNaoConfiguradoMonitorFreteRapido);
-                    break;
-                case "tabIntercompany":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaIntercompany, lblAvisoServidorLinuxNaoConfiguradoIntercompany);
-                    break;
-                case "tabColetaDePreco":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaColetaDePreco, lblAvisoServidorLinuxNaoConfiguradoColetaPreco);
-                    break;
-                case "tabPesquisaProduto":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaPesquisaProduto, lblAvisoServidorLinuxNaoConfiguradoPesquisaProduto);
-                    break;
-                case "tabLorlaVo":
-                    exibirConteudoAbaSeServidorLinuxConfigurado(stackPanelConteudoAbaLorlaVoApi, lblAvisoServidorLinuxNaoConfiguradoLorlaVoApi);
-                    break;
-            }
-        }
-
-        private void exibirConteudoAbaSeServidorLinuxConfigurado(UIElement conteudo, UIElement aviso)
-        {
-            bool configurado = dadosServidorLinuxConfigurados();
-            conteudo.Visibility = configurado ? Visibility.Visible : Visibility.Collapsed;
-            aviso.Visibility = configurado ? Visibility.Collapsed : Visibility.Visible;
-        }
-
         private void chkConfigurarServidorLinux_Click(object sender, RoutedEventArgs e)
         {
         }
@@ -262,6 +140,40 @@ namespace SelsaTro.Views
 
             chkAtivarDisparoAutomaticoAniversariantes.IsChecked = false;
             chkAtivarDisparoAutomaticoAniversariantes.Visibility = Visibility.Collapsed;
+        }
+
+        private void txtContasAReceberAVencer_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            atualizarAvisosContasAReceberAVencer();
+        }
+
+        private void dtpDataInicioContasAReceberAVencer_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        {
+            atualizarAvisosContasAReceberAVencer();
+        }
+
+        private ConfiguracaoContasAReceberAVencer obterConfiguracaoContasAReceberAVencer()
+        {
+            return new ConfiguracaoContasAReceberAVencer
+            {
+                Ativar = chkAtivarContasAReceberAVencer.IsChecked.GetValueOrDefault(),
+                DiasVencimento = txtDiasVencimentoContasAReceberAVencer.Text,
+                Hora = txtHoraContasAReceberAVencer.Text,
+                Minuto = txtMinutoContasAReceberAVencer.Text,
+                DataInicio = dtpDataInicioContasAReceberAVencer.SelectedDate?.ToString(CalcularDataInicioContasAReceberAVencer.FormatoData, System.Globalization.CultureInfo.InvariantCulture)
+            };
+        }
+
+        // Mostra os problemas dos campos e o aviso quando a hora cai no silêncio operacional.
+        private void atualizarAvisosContasAReceberAVencer()
+        {
+            var mensagens = CalcularDataInicioContasAReceberAVencer.ObterMensagensValidacao(obterConfiguracaoContasAReceberAVencer());
+            lblValidacaoContasAReceberAVencer.Text = string.Join("\n", mensagens);
+            lblValidacaoContasAReceberAVencer.Visibility = mensagens.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            lblAvisoSilencioContasAReceberAVencer.Text = "A hora informada fica no silêncio operacional (20:00 até 08:59).";
+            lblAvisoSilencioContasAReceberAVencer.Visibility = CalcularDataInicioContasAReceberAVencer.EstaNoHorarioDeSilencio(txtHoraContasAReceberAVencer.Text)
+                ? Visibility.Visible
+                : Visibility.Collapsed;
         }
 
         private void txtEnderecoIpServidorApiEnterprise_TextChanged(object sender, TextChangedEventArgs e)

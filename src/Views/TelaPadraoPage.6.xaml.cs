@@ -15,20 +15,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Dispatcher = System.Windows.Threading.Dispatcher;
-using SelsaTro.CasosDeUso.Atualizador;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
-using System.Windows.Forms;
 using System.Management.Automation;
 using SelsaTro.Util;
-using System.ComponentModel.DataAnnotations;
-using WindowsPowerShell;
 using Newtonsoft.Json;
-using SelsaTro.CasosDeUso.Whasapp;
 using Renci.SshNet;
 using SelsaTro.CasosDeUso.ServidorLinux;
 using System.Net.Sockets;
 using SelsaTro.CasosDeUso;
-using SelsaTro.Exceptions;
 using System.Threading;
 
 
@@ -39,8 +33,52 @@ namespace SelsaTro.Views
     /// </summary>
     public partial class TelaPadraoPage: Page
     {
+        /// <summary>
+        /// Runs the loader on the calling thread, which is the page's background worker.
+        /// </summary>
+        private void carregarTela(bool certificadosPixSelecionadosNestaSessao)
+        {
+            new dk { afp = this, certificadosPixSelecionadosNestaSessao = certificadosPixSelecionadosNestaSessao }.afw(this, null);
+        }
+
+        /// <summary>
+        /// Liberação de Pendências e Gestão de Documentos Fiscais. Arquivos antigos não têm essas
+        /// seções; os campos ficam então vazios e as caixas desmarcadas.
+        /// </summary>
+        private void carregarConfiguracoesDosNovosAplicativos()
+        {
+            var liberacaoDePendencias = ConfiguracoesInstalacao.Properties["liberacaoDePendencias"]?.Value as PSObject;
+            chkConfigurarLiberacaoDePendencias.IsChecked = liberacaoDePendencias?.Properties["configurar"]?.Value as bool? ?? false;
+            txtVersaoLiberacaoDePendencias.Text = obterValorTexto(liberacaoDePendencias?.Properties["versao"]?.Value);
+            txtPortaLiberacaoDePendencias.Text = obterValorTexto(liberacaoDePendencias?.Properties["porta"]?.Value);
+            txtHostEnterpriseLiberacaoDePendencias.Text = obterValorTexto(liberacaoDePendencias?.Properties["hostEnterprise"]?.Value);
+            chkHostEnterpriseLiberacaoDePendenciasUsaHttps.IsChecked = liberacaoDePendencias?.Properties["https"]?.Value as bool? ?? false;
+
+            var gestaoDocumentosFiscais = ConfiguracoesInstalacao.Properties["gestaoDocumentosFiscais"]?.Value as PSObject;
+            var gateway = gestaoDocumentosFiscais?.Properties["api-gateway"]?.Value as PSObject;
+            chkConfigurarGestaoDocumentosFiscais.IsChecked = gestaoDocumentosFiscais?.Properties["configurar"]?.Value as bool? ?? false;
+            txtVersaoGestaoDocumentosFiscais.Text = obterValorTexto(gestaoDocumentosFiscais?.Properties["versao"]?.Value);
+            txtPortaGestaoDocumentosFiscais.Text = obterValorTexto(gestaoDocumentosFiscais?.Properties["porta"]?.Value);
+            txtHostApiGatewayGestaoDocumentosFiscais.Text = obterValorTexto(gateway?.Properties["host"]?.Value);
+            txtPortaApiGatewayGestaoDocumentosFiscais.Text = obterValorTexto(gateway?.Properties["porta"]?.Value);
+            chkConfigurarApiGatewayParaGestaoDocumentosFiscais.IsChecked =
+                (ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)?.Properties["configurarParaGestaoDocumentosFiscais"]?.Value as bool? ?? false;
+        }
+
         private sealed partial class dk
         {
+            internal TelaPadraoPage afp;
+            internal bool certificadosPixSelecionadosNestaSessao;
+
+            private ResultadoObterConfiguracoes afx()
+            {
+                return new ObterConfiguracoes().obterComDiagnostico(
+                        afp.ConfiguracoesAtualizador.enderecoScriptConfiguracoes(),
+                        afp.ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
+                        afp.senha()
+                    );
+            }
+
             /// <summary>
             /// Matches the BackgroundWorker DoWork signature, so it runs off the UI thread. Neither
             /// e nor args is used: results reach the page only through afp's callbacks and
@@ -329,24 +367,14 @@ namespace SelsaTro.Views
                                         as string;
 
                     //txtEnderecoHostRestMonitorWMS
-                    Func<string> enderecoHostRestMonitorWMS =
-                        () => (afp.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)
-                            ?.Properties?["apiRest"]?.Value
-                                .Pipe(ks => ks as PSObject)
-                                    ?.Properties?["host"]?.Value
-                                        as string;
+                    Func<string> enderecoHostRestMonitorWMS = afp.ObterHostApiRestMonitorWms;
 
                     //txtPortaRestMonitorWMS
-                    Func<string> portaHostRestMonitorWMS =
-                        () => (afp.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)
-                            ?.Properties?["apiRest"]?.Value
-                                .Pipe(ks => ks as PSObject)
-                                    ?.Properties?["porta"]?.Value
-                                        as string;
+                    Func<string> portaHostRestMonitorWMS = afp.ObterPortaApiRestMonitorWms;
 
 
                     // Both helpers are invoked immediately, so the REST host and port are read
-                    // once, at this point, from the stored configuration.
+                    // once, at this point, from the apiRest.endereco URL the save writes.
                     afp.txtEnderecoHostRestMonitorWMS.Text = enderecoHostRestMonitorWMS();
                     afp.txtPortaRestMonitorWMS.Text = portaHostRestMonitorWMS();
 
@@ -370,13 +398,8 @@ namespace SelsaTro.Views
                                         as string;
 
                     // Same one-shot helper pattern, here for the enterprise API host used by the
-                    // WMS monitor.
-                    Func<string> enderecoHostApiEnterpriseMonitorWMS =
-                        () => (afp.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)
-                            ?.Properties?["apiEnterprise"]?.Value
-                                .Pipe(ks => ks as PSObject)
-                                    ?.Properties?["host"]?.Value
-                                        as string;
+                    // WMS monitor, taken from the apiEnterprise.endereco URL.
+                    Func<string> enderecoHostApiEnterpriseMonitorWMS = afp.ObterHostApiEnterpriseMonitorWms;
 
                     // The helper is called once; later edits to the configuration object do not
                     // refresh this field.
@@ -557,10 +580,10 @@ namespace SelsaTro.Views
                         eVersaoEspecifica,
                         enderecoHost,
                         portaHost
-                    ) = montarInformacoesDoEnderecoDoMonitorFreteRapido();
+                    ) = afp.ObterEnderecoApiFreteRapido();
 
 
-                    // The tuple from montarInformacoesDoEnderecoDoMonitorFreteRapido is split into
+                    // The tuple from ObterEnderecoApiFreteRapido is split into
                     // the https flag, the host and the port, and each goes straight into its
                     // control.
                     afp.chkApiMonitorFreteRapidoEhHTTPS.IsChecked = eVersaoEspecifica;
@@ -584,16 +607,10 @@ namespace SelsaTro.Views
                     afp.chkConfigurarLBVendas.IsChecked =
                         (afp.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value as PSObject)?.Properties?["configurar"]?.Value as bool? ?? false;
 
-                    // Despite its name, the helper returns the stored enderecoDnsOrcamentoWeb
-                    // unchanged, because both trailing Pipe steps return their input. The
-                    // company-domain field therefore shows the whole address, for example
-                    // vendas.exemplo.com.
-                    Func<string> dominioOrcamentoWitoutSubDominio = () => afp.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value
-                        .Pipe(lbValue => lbValue as PSObject)
-                            ?.Properties?["enderecoDnsOrcamentoWeb"].Value
-                                .Pipe(result => result as string)
-                                    .Pipe(uri => uri)
-                                        .Pipe(uri => uri);
+                    // The company domain is what follows the first dot of the stored
+                    // enderecoDnsOrcamentoWeb, the part the save joins to the subdomain. For
+                    // example, vendas.exemplo.com shows exemplo.com.
+                    Func<string> dominioOrcamentoWitoutSubDominio = afp.ObterDominioOrcamentoWeb;
 
                     // Returns the text before the first dot, so "vendas.exemplo.com" gives
                     // "vendas". With no dot, IndexOf returns -1 and Substring throws
@@ -849,15 +866,13 @@ namespace SelsaTro.Views
                     afp.chkAtivarEncerramentoWhatsapp.IsChecked = encerramentoWhatsapp?.Properties?["ativarJob"]?.Value as bool? ?? true;
 
                     //---------------------------------   CONFIGURAR APIs DO API GATEWAY  ----------------------------------------------
-                    Func<string, PSObject> montaObjetoApis = (string apiDeExibicao) => {
-                        // Looks up the named entry of the api-gateway section and returns it as a
-                        // PSObject. A value that is not an object gives null.
-                        return (afp.ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)?.Properties?[apiDeExibicao].Value as PSObject;
-                    };
+                    // Looks up the api-gateway backend with the given nome, the entry the save
+                    // writes to.
+                    Func<string, PSObject> montaObjetoApis = afp.ObterBackendApiGateway;
 
-                    // The ApiEnterprise and Rest entries are used as objects directly, so both are
-                    // expected in api-gateway. Their ports must be boxed Int32 values to show;
-                    // anything else gives empty text.
+                    // The ApiEnterprise and Rest backends are used as objects directly, so both are
+                    // expected in api-gateway.backends. Their ports must be boxed Int32 values to
+                    // show; anything else gives empty text.
                     PSObject apiEnterprise = montaObjetoApis("ApiEnterprise");
                     afp.txtHostApiEnterpriseApiGateway.Text = apiEnterprise.Properties["host"].Value as string;
                     afp.txtPortaApiEnterpriseApiGateway.Text = (apiEnterprise.Properties["porta"].Value as int?)?.ToString() ?? "";

@@ -9,15 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.PowerShell;
 using SelsaTro.CasosDeUso;
-using SelsaTro.Controls;
-using SelsaTro.Helpers;
-using SelsaTro.Model;
-using SelsaTro.Thrift;
-using SelsaTro.Thrift.VCL;
 using Newtonsoft.Json;
 using Renci.SshNet;
-using AppContext = SelsaTro.Model.AppContext;
-using Executable = SelsaTro.CasosDeUso.Executable;
 
 namespace SelsaTro.Views
 {
