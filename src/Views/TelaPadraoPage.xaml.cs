@@ -113,9 +113,9 @@ namespace SelsaTro.Views
             ButtonProgressAssist.SetIsIndicatorVisible(botao, true);
             try
             {
-                // The await resumes on the UI thread before the window, which gets the current
-                // text, trimmed, is created.
-                var versoes = await SelsaTro.CasosDeUso.ListarVersoes.ListarAsync(script);
+                // The current text, trimmed, goes to the listing, and the await resumes on the UI
+                // thread before the window is created.
+                var versoes = await SelsaTro.CasosDeUso.ListarVersoes.ListarAsync(script, campoVersao.Text.Trim());
 
                 var janela = new SelecionarVersaoWindow(versoes, campoVersao.Text.Trim(), sistema, incluirMaster)
                 {
