@@ -1,10 +1,12 @@
+using System.IO;
 using System.Management.Automation;
+using SelsaTro.CasosDeUso;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
 using Xunit;
 
 namespace SelsaTro.Tests
 {
-    public class ConfiguracaoVendasIisTests
+    public class CredenciaisAdministradorTests
     {
         private static PSObject Objeto(params (string Nome, object Valor)[] propriedades)
         {
@@ -34,6 +36,24 @@ namespace SelsaTro.Tests
 
             Assert.Equal(new[] { (@"C:\GalraroWeb", true), (@"C:\inetpub\fotos", false) }, ConfiguracaoVendasIis.ObterPastas(configuracoes));
             Assert.Empty(ConfiguracaoVendasIis.ObterPastas(Objeto(("enderecos", Objeto(("diretorioBaseInstalacao", " "))))));
+        }
+
+        [Fact]
+        public void TestarCredenciaisAdministrador_AvisaPastaAusenteEGravaNaExistente()
+        {
+            var existente = Directory.CreateTempSubdirectory("selsatro-pasta-").FullName;
+            var ausente = Path.Combine(existente, "nao-existe");
+            try
+            {
+                var avisos = TestarCredenciaisAdministrador.VerificarPastas(new[] { (existente, true), (ausente, false) });
+
+                Assert.Equal(new[] { $"A pasta {ausente} não existe." }, avisos);
+                Assert.Empty(Directory.EnumerateFileSystemEntries(existente));
+            }
+            finally
+            {
+                Directory.Delete(existente, true);
+            }
         }
     }
 }
