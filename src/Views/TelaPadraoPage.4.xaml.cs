@@ -406,9 +406,9 @@ namespace SelsaTro.Views
         /// <summary>
         /// The snackbar shares a Grid cell with the main DockPanel and is added after it, so it
         /// draws on top of the tabs. VerticalAlignment.Bottom keeps it at the lower edge instead of
-        /// stretching over the page.
+        /// stretching over the page. Its queue receives the save confirmation.
         /// </summary>
-        internal Snackbar snackbarMensagens = new Snackbar();
+        internal Snackbar snackbarMensagens = new Snackbar { MessageQueue = new SnackbarMessageQueue() };
 
         /// <summary>
         /// Builds each tab in a fixed order: attach handlers, fill the innermost panels, then wrap
