@@ -18,9 +18,9 @@ namespace SelsaTro.Tests
     /// </summary>
     public class ColetarLogsTests
     {
-        static readonly string Host = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_HOST") ?? "127.0.0.1";
-        static readonly string Usuario = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_USUARIO") ?? "selsatro";
-        static readonly string SenhaSsh = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_SENHA") ?? "selsatro-teste";
+        static readonly string Host = ServidorLinuxTests.Host;
+        static readonly string Usuario = ServidorLinuxTests.Usuario;
+        static readonly string SenhaSsh = ServidorLinuxTests.Senha;
         const string SenhaCriptografia = "cripto-S3nha";
         const string SenhaBanco = "banco-S3nha";
         const string ApiKey = "apikey-9f8e7d6c";

@@ -19,9 +19,9 @@ namespace SelsaTro.Tests
     /// </summary>
     public class ServidorLinuxTests
     {
-        static readonly string Host = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_HOST") ?? "127.0.0.1";
-        static readonly string Usuario = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_USUARIO") ?? "selsatro";
-        static readonly string Senha = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_SENHA") ?? "selsatro-teste";
+        internal static readonly string Host = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_HOST") ?? "127.0.0.1";
+        internal static readonly string Usuario = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_USUARIO") ?? "selsatro";
+        internal static readonly string Senha = Environment.GetEnvironmentVariable("SERVIDOR_LINUX_SENHA") ?? "selsatro-teste";
         static readonly Lazy<Task<string>> FingerprintDoServidor = new Lazy<Task<string>>(LerFingerprint);
 
         static DadosConexaoServidorLinux Conexao(string fingerprint, string usuario = null, string senha = null)
