@@ -6,9 +6,7 @@
  * status inventory. TarefasQUAVOTO later reads ObterListaDeTarefasPendentes to decide what each
  * station runs.
  */
-using SelsaTro.QUAVOTO.CasosDeUso.Estacoes;
 using SelsaTro.QUAVOTO.MLib;
-using SelsaTro.QUAVOTO.Negocios;
 using YamlDotNet.Serialization;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -11,7 +11,7 @@ namespace SelsaTro.QUAVOTO.Modelos {
         public AcaoQUAVOTO Acao { get; set; }
         public string NovaVersao { get; set; }
 
-        public bool Pendente { get { return Acao != AcaoQUAVOTO.NAO_CONFIGURADA; } }
+        public bool Pendente { get { return Acao != AcaoQUAVOTO.NENHUMA; } }
         public bool PacoteInstalado { get { return Versao != null; } }
         public string DescricaoVersao { get { return Versao == null ? "Não instalado" : "Versão Instalada: " + Versao; } }
 

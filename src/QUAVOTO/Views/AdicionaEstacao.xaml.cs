@@ -25,7 +25,7 @@ namespace SelsaTro.QUAVOTO.Views
     /// Set only by a successful validation and cleared at each new validation or reset, so null
     /// always means no station has been validated yet.
     /// </summary>
-    private Modelos.Estacao estacao = null;
+    private QUAVOTO.Modelos.Estacao estacao = null;
     public event Func<Estacao, bool> adicionarEstacaoCallback;
 
     /// <summary>

@@ -3,10 +3,8 @@
  * remove buttons, systems appear in a tree, and arrow buttons move entries into the right-hand
  * list before OK or Cancel.
  */
-using SelsaTro.QUAVOTO.CasosDeUso.Estacoes;
 using SelsaTro.QUAVOTO.MLib;
 using SelsaTro.QUAVOTO.Modelos;
-using SelsaTro.QUAVOTO.Negocios;
 using System.Windows;
 using System.Windows.Controls;
 

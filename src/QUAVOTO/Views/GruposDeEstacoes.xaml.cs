@@ -2,10 +2,8 @@
  * Window for building groups of stations: groups are listed on the left, catalogued stations in
  * the middle, and arrow buttons move stations into or out of the group shown on the right.
  */
-using SelsaTro.QUAVOTO.CasosDeUso.Estacoes;
 using SelsaTro.QUAVOTO.MLib;
 using SelsaTro.QUAVOTO.Modelos;
-using SelsaTro.QUAVOTO.Negocios;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,6 @@
  */
 using SelsaTro.QUAVOTO.Modelos;
 using SelsaTro.QUAVOTO.MLib;
-using SelsaTro.QUAVOTO.Negocios;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -43,7 +42,7 @@ namespace SelsaTro.QUAVOTO.Views
             btnCancelarTarefas.IsEnabled = false;
         }
 
-        public void ConfiguraTarefas(List<Modelos.Estacao> estacoes)
+        public void ConfiguraTarefas(List<QUAVOTO.Modelos.Estacao> estacoes)
         {
             foreach (var estacao in estacoes)
             {
