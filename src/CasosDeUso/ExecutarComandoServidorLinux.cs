@@ -82,7 +82,7 @@ namespace SelsaTro.CasosDeUso
         /// <summary>
         /// Used for the SSH connection, the SSH command and the wait on the WSL process.
         /// </summary>
-        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+        internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
         /// <summary>
         /// VerificarCertificadosPixNoServidorLinux checks for this same value.
         /// </summary>
@@ -118,16 +118,7 @@ namespace SelsaTro.CasosDeUso
                 cliente.HostKeyReceived += (sender, args) =>
                 {
                     fingerprintRecebido = args.FingerPrintSHA256;
-                    // Needs a non-blank fingerprint and an ordinal, case-sensitive match after
-                    // trimming both sides; the short-circuit keeps the stored value from being
-                    // trimmed while it is blank.
-                    args.CanTrust =
-                        !String.IsNullOrWhiteSpace(fingerprintRecebido)
-                        && !fingerprintAindaNaoConfirmado
-                        && String.Equals(
-                            conexao.FingerprintHostSsh.Trim(),
-                            fingerprintRecebido.Trim(),
-                            StringComparison.Ordinal);
+                    args.CanTrust = ChaveConfere(conexao.FingerprintHostSsh, fingerprintRecebido);
                 };
                 cliente.KeepAliveInterval = TimeSpan.FromSeconds(5);
                 try
@@ -156,20 +147,38 @@ namespace SelsaTro.CasosDeUso
             }
         }
 
-        private static ResultadoExecucaoComandoServidorLinux ExecutarNoWsl(string comando)
+        /// <summary>
+        /// Needs a non-blank fingerprint on both sides and an ordinal, case-sensitive match after
+        /// trimming them; the short-circuit keeps the confirmed value from being trimmed while it
+        /// is blank. SessaoServidorLinux trusts a host by the same rule.
+        /// </summary>
+        internal static bool ChaveConfere(string confirmada, string recebida)
         {
-            // The command travels as base64, so its quotes and special characters survive the
-            // Windows command line; the Linux shell decodes it and pipes it into sh.
+            return !String.IsNullOrWhiteSpace(recebida)
+                && !String.IsNullOrWhiteSpace(confirmada)
+                && String.Equals(confirmada.Trim(), recebida.Trim(), StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// The command travels as base64, so its quotes and special characters survive the
+        /// Windows command line; the Linux shell decodes it and pipes it into sh.
+        /// </summary>
+        internal static ProcessStartInfo InicioNoWsl(string comando)
+        {
             string comandoCodificado = Convert.ToBase64String(Encoding.UTF8.GetBytes(comando));
-            var startInfo = new ProcessStartInfo
+            return new ProcessStartInfo
             {
                 FileName = "wsl.exe",
                 Arguments = $"-- sh -lc \"printf %s {comandoCodificado} | base64 -d | sh\"",
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
+        }
+
+        private static ResultadoExecucaoComandoServidorLinux ExecutarNoWsl(string comando)
+        {
             // Output is not redirected; only the exit code is used.
-            using (var processo = Process.Start(startInfo))
+            using (var processo = Process.Start(InicioNoWsl(comando)))
             {
                 if (processo == null)
                     throw new InvalidOperationException("Não foi possível iniciar a consulta ao WSL.");

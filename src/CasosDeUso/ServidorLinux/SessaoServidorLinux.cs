@@ -21,10 +21,10 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
     public sealed class SessaoServidorLinux : IDisposable
     {
         /// <summary>
-        /// Limit of the SSH connection and of a command run without tempoLimite, the same 15
-        /// seconds of ExecutarComandoServidorLinux.
+        /// Limit of the SSH connection and of a command run without tempoLimite, the one of
+        /// ExecutarComandoServidorLinux.
         /// </summary>
-        private static readonly TimeSpan TempoLimitePadrao = TimeSpan.FromSeconds(15);
+        private static readonly TimeSpan TempoLimitePadrao = ExecutarComandoServidorLinux.Timeout;
         private readonly DadosConexaoServidorLinux conexao;
         /// <summary>
         /// Lets one caller connect at a time, so concurrent first commands share one connection.
@@ -92,9 +92,7 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
                 novo.HostKeyReceived += (sender, args) =>
                 {
                     recebido = args.FingerPrintSHA256;
-                    args.CanTrust = !string.IsNullOrWhiteSpace(recebido)
-                        && !string.IsNullOrWhiteSpace(esperado)
-                        && string.Equals(esperado.Trim(), recebido.Trim(), StringComparison.Ordinal);
+                    args.CanTrust = ExecutarComandoServidorLinux.ChaveConfere(esperado, recebido);
                 };
                 novo.KeepAliveInterval = TimeSpan.FromSeconds(5);
                 try
@@ -120,20 +118,10 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
 
         private static async Task<SaidaComandoLinux> executarNoWslAsync(string comando, TimeSpan limite)
         {
-            // As in ExecutarComandoServidorLinux, base64 keeps the command's quotes away from the
-            // Windows command line; here the output is read too.
-            string comandoCodificado = Convert.ToBase64String(Encoding.UTF8.GetBytes(comando));
-            var inicio = new ProcessStartInfo
-            {
-                FileName = "wsl.exe",
-                Arguments = $"-- sh -lc \"printf %s {comandoCodificado} | base64 -d | sh\"",
-                UseShellExecute = false,
-                CreateNoWindow = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                StandardOutputEncoding = Encoding.UTF8,
-                StandardErrorEncoding = Encoding.UTF8
-            };
+            // The start of ExecutarComandoServidorLinux; here the output is read too.
+            var inicio = ExecutarComandoServidorLinux.InicioNoWsl(comando);
+            inicio.RedirectStandardOutput = inicio.RedirectStandardError = true;
+            inicio.StandardOutputEncoding = inicio.StandardErrorEncoding = Encoding.UTF8;
             using (var processo = Process.Start(inicio))
             {
                 if (processo == null)
