@@ -224,6 +224,7 @@ namespace SelsaTro.Views
                 var enderecoChavePublica = ConfiguracoesAtualizador.enderecoChavePublica();
                 executarScriptInstalacao.executar(enderecoScript, ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), enderecoChavePublica, senha(),
                     revisao.ReleaseWebRevisado, revisao.VersoesDockerRevisadas);
+                ConfiguracoesInstalacao = new ObterConfiguracoes().obter(ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), senha());
                 args.Result = verificarESincronizarStatusCertificadosPixNoServidorLinux();
             };
             // Cancellation is checked before Error, so a cancelled run is reported as cancelled,

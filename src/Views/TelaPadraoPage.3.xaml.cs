@@ -771,6 +771,7 @@ namespace SelsaTro.Views
                 var chavePublica = ConfiguracoesAtualizador.enderecoChavePublica();
                 executarScriptInstalacao.executar(scriptHardResetLinux, ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
                     chavePublica, senha(), null, null);
+                ConfiguracoesInstalacao = new ObterConfiguracoes().obter(ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), senha());
 
                 // Runs right after the script on the worker thread, and any fingerprint prompt is
                 // marshalled to the UI. The result reaches the completed handler through

@@ -53,6 +53,7 @@ namespace SelsaTro.Views
         internal TextBox txtUrlImagens = new TextBox();
         internal TextBox txtCaminhoBaseImagens = new TextBox();
         internal CheckBox chkAtivarBackupGalraroWeb = new CheckBox();
+        internal Button btnAcessoGalraro = new Button();
 
         /// <summary>
         /// Servidores tab. The on-screen order follows the arguments passed to CriarPainel for
@@ -218,7 +219,7 @@ namespace SelsaTro.Views
         internal TabItem tabLorlaVo = new TabItem();
         internal CheckBox chkConfigurarLorlaVo = new CheckBox();
         internal StackPanel stackPanelEscolhaLorlaVo = new StackPanel();
-        internal ComboBox cmbLorlaVo = new ComboBox();
+        internal ComboBox cmbLorlaVo = new ComboBox { SelectedValuePath = "Tag" };
         internal StackPanel stackPanelLorlaVoApi = new StackPanel();
         internal StackPanel stackPanelConteudoAbaLorlaVoApi = new StackPanel();
         internal CheckBox chkConfigurarLorlaVoApi = new CheckBox();
@@ -435,6 +436,7 @@ namespace SelsaTro.Views
             txtSenhaBanco.PasswordChanged += campoConexaoBanco_Alterado;
             btnTestarConexaoBanco.Click += btnTestarConexaoBanco_Click;
             txtCaminhoBaseImagens.TextChanged += credenciaisAdministrador_Alteradas;
+            btnAcessoGalraro.Click += btnAcessoGalraro_Click;
 
             MontarAba(tabGeral, CriarPainel(
                 txtUsuarioSistema,
@@ -450,7 +452,8 @@ namespace SelsaTro.Views
                 statusConexaoBancoLinux,
                 txtUrlImagens,
                 txtCaminhoBaseImagens,
-                chkAtivarBackupGalraroWeb));
+                chkAtivarBackupGalraroWeb,
+                btnAcessoGalraro));
 
             // Servidores
             chkConfigurarServidorLinux.Checked += chkConfigurarServidorLinux_Checked;
@@ -471,6 +474,7 @@ namespace SelsaTro.Views
 
             var linkLiberacaoDePendenciasLinux = new Hyperlink();
             linkLiberacaoDePendenciasLinux.Click += AbrirLiberacaoDePendenciasLinux_Click;
+            atualizarAtalhoParaSistemaLinux();
 
             MontarGrupo(gbConexaoEnterpriseIIS, CriarPainel(
                 txtEnderecoIpServidorApiEnterprise,
@@ -638,6 +642,8 @@ namespace SelsaTro.Views
             btnHardResetLorlaVo.Click += btnHardResetLorlaVo_Click;
             btnListarVersoesWhatsappBot.Click += btnListarVersoesWhatsappBot_Click;
 
+            cmbLorlaVo.Items.Add(new ComboBoxItem { Tag = "api", Content = "api" });
+            cmbLorlaVo.Items.Add(new ComboBoxItem { Tag = "bot", Content = "bot" });
             PreencherPainel(stackPanelEscolhaLorlaVo, cmbLorlaVo);
 
             MontarGrupo(grpContasAReceberAVencer, CriarPainel(
