@@ -10,7 +10,7 @@ param([Parameter(Mandatory)][string]$enderecoArquivoConfiguracao)
 $acps = @(
     @{ id = '2026-09-cassini-dias-de-logs'; caminho = 'cassini.numeroDeDiasDeLogs'; valor = 7 }
     @{ id = '2026-10-porta-api-gateway'; caminho = 'api-gateway.porta'; valor = 8090 }
-    @{ id = '2026-11-hora-reprocessamento-custo-medio'; caminho = 'enterprise.reprocessamentoCustoMedioOnline.hora'; valor = 2 }
+    @{ id = '2026-11-hora-reprocessamento-custo-medio'; caminho = 'enterprise.reprocessamentoCustoMedioOnline.hora'; valor = '2' }
 )
 
 $configuracoes = mu.lerArquivoConfiguracao $enderecoArquivoConfiguracao
