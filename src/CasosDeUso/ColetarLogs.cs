@@ -543,9 +543,9 @@ namespace SelsaTro.CasosDeUso
         /// <summary>Tempo limite de cada comando executado no servidor Linux.</summary>
         private static readonly TimeSpan TempoComando = TimeSpan.FromSeconds(15);
 
-        /// <summary>Prefixos dos logs temporários de instalação e atualização aceitos na pasta temp.</summary>
+        /// <summary>Prefixos dos logs temporários de instalação e atualização e do log do próprio programa aceitos na pasta temp.</summary>
         private static readonly Regex LogsTemporarios = new Regex(
-            @"^(?:mu(?:atualizador|instalador|dbtools|projetoweb|web|[-_.])|instalador|python-instalacao|(?:saida|erro)-comando-python|micro(?:universo|[-_.])|enterprise|api[-_]?gateway|nginx|cassini|f[eê]nix|iis|u_ex|rest|vendas|ecommerce|orcweb|authserver|seguranca|configuracoesweb|checkout)",
+            @"^(?:selsatro|mu(?:atualizador|instalador|dbtools|projetoweb|web|[-_.])|instalador|python-instalacao|(?:saida|erro)-comando-python|micro(?:universo|[-_.])|enterprise|api[-_]?gateway|nginx|cassini|f[eê]nix|iis|u_ex|rest|vendas|ecommerce|orcweb|authserver|seguranca|configuracoesweb|checkout)",
             RegexOptions.IgnoreCase);
 
         /// <summary>

@@ -1,7 +1,8 @@
 /*
  * Masks secrets in the text that goes into the log package. The secrets are the values handed in
  * (the encryption password and the SSH password) plus every text the configuration holds under a
- * sensitive name (senha, token, secret, key...) at any depth, database passwords included. Aplicar
+ * sensitive name (senha, token, secret, key...) at any depth, database passwords included; a number
+ * counts by its text, and a password stored with CriptografiaSenha counts in clear too. Aplicar
  * replaces each occurrence, longest secret first; AplicarJson reads the JSON and masks each text
  * value, so a secret escaped in the JSON is found too. Matching has a time limit, so a
  * RegexMatchTimeoutException reaches the caller, as does a JsonException for invalid JSON.
@@ -15,6 +16,7 @@ using System.Management.Automation;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SelsaTro.Util;
 
 namespace SelsaTro.CasosDeUso
 {
@@ -61,10 +63,15 @@ namespace SelsaTro.CasosDeUso
         private static void coletar(string nome, object valor, HashSet<string> valores)
         {
             if (valor is PSObject objeto && !(objeto.BaseObject is PSCustomObject)) valor = objeto.BaseObject;
+            if (valor is int || valor is long) valor = valor.ToString();
             switch (valor)
             {
                 case string texto:
-                    if (nome != null && NomeSensivel.IsMatch(nome) && !string.IsNullOrWhiteSpace(texto)) valores.Add(texto);
+                    if (nome == null || !NomeSensivel.IsMatch(nome) || string.IsNullOrWhiteSpace(texto)) break;
+                    valores.Add(texto);
+                    // Stored with CriptografiaSenha.Criptografar: the clear form is a secret too.
+                    string claro = CriptografiaSenha.Descriptografar(texto);
+                    if (!string.IsNullOrWhiteSpace(claro) && CriptografiaSenha.Criptografar(claro) == texto) valores.Add(claro);
                     break;
                 case PSObject psObject:
                     foreach (PSPropertyInfo propriedade in psObject.Properties) coletar(propriedade.Name, propriedade.Value, valores);

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using SelsaTro.CasosDeUso;
 using SelsaTro.CasosDeUso.ArquivoDeConfiguracao;
 using SelsaTro.CasosDeUso.ServidorLinux;
+using SelsaTro.Util;
 using Xunit;
 
 namespace SelsaTro.Tests
@@ -24,6 +25,8 @@ namespace SelsaTro.Tests
         const string SenhaCriptografia = "cripto-S3nha";
         const string SenhaBanco = "banco-S3nha";
         const string ApiKey = "apikey-9f8e7d6c";
+        const string SenhaAdministrador = "admin-S3nha";
+        const string SenhaNumerica = "445566778";
         const int MiB = 1024 * 1024;
         static readonly string Script;
 
@@ -73,6 +76,10 @@ acessos:
   banco:
     usuario: sa
     senha: {SenhaBanco}
+  usuarioAdministrador:
+    senha: '{CriptografiaSenha.Criptografar(SenhaAdministrador)}'
+mongodbSitesIIS:
+  senha: {SenhaNumerica}
 whatsappBot:
   apiEnterprise:
     apikey: {ApiKey}
@@ -89,6 +96,8 @@ historicoImplantacoes:
 ");
             Gravar(Path.Combine(unidade, "temp", "muatualizador-1.log"), $"conexão com o banco: senha={SenhaBanco}\n");
             Gravar(Path.Combine(unidade, "temp", "outro-programa.log"), "fora dos prefixos\n");
+            string logDoPrograma = "SelsaTro." + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+            Gravar(Path.Combine(unidade, "temp", logDoPrograma), $"login {SenhaAdministrador} mongodb {SenhaNumerica}\n");
             Gravar(Path.Combine(baseInstalacao, "enterprise", "logs", "stdout"), $"x-api-key: {ApiKey}\n");
             var conexao = await ConexaoConfirmada();
             string nome = "coleta-" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -109,7 +118,7 @@ historicoImplantacoes:
                 Assert.Subset(nomes.ToHashSet(), new[]
                 {
                     "atualizador/resumo-da-configuracao.txt", "atualizador/historico-de-implantacoes.json", "atualizador/ultima-implantacao.txt",
-                    "windows/temp/muatualizador-1.log", "windows/enterprise/stdout", "linux/estado-do-servidor.txt",
+                    "windows/temp/muatualizador-1.log", "windows/temp/" + logDoPrograma, "windows/enterprise/stdout", "linux/estado-do-servidor.txt",
                     "linux/docker/containers.txt", "linux/docker/inventario.json", $"linux/docker/{nome}-{id.Substring(0, 12)}.log",
                     $"linux/aplicacoes/enterprise/logs/{nome}.log", "LEIAME.md"
                 }.ToHashSet());
@@ -122,7 +131,7 @@ historicoImplantacoes:
                 foreach (string entrada in nomes)
                 {
                     string texto = Texto(zip, entrada);
-                    Assert.DoesNotContain(new[] { SenhaSsh, SenhaBanco, SenhaCriptografia, ApiKey }, s => texto.Contains(s));
+                    Assert.DoesNotContain(new[] { SenhaSsh, SenhaBanco, SenhaCriptografia, ApiKey, SenhaAdministrador, SenhaNumerica }, s => texto.Contains(s));
                 }
                 foreach (string entrada in new[] { "atualizador/ultima-implantacao.txt", "windows/temp/muatualizador-1.log", "windows/enterprise/stdout", $"linux/aplicacoes/enterprise/logs/{nome}.log" })
                     Assert.Contains("********", Texto(zip, entrada));
