@@ -21,9 +21,7 @@ namespace SelsaTro.CasosDeUso
             var teste = Convert.ToString(myp[e.Index]) ?? "";
             GravarLog.LogToFile(teste);
         }
-        public void executarAcpsAntigas() => executar();
-
-        public void executar()
+        public void executarAcpsAntigas()
         {
             ConfiguracoesAtualizador conf = new ConfiguracoesAtualizador();
 

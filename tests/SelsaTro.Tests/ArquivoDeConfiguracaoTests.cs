@@ -173,7 +173,6 @@ historicoInstalacoes:
                 ("forcarUsoDeArquivosCriptografados", "true"));
             var gerenciarVersoes = new GerenciarVersoes();
 
-            Assert.True(gerenciarVersoes.necessitaAtualizarVersao("s3nha"));
             Assert.True(gerenciarVersoes.necessitaAtualizarVersao(new ObterConfiguracoes().obterComDiagnostico(Script, arquivo, "s3nha")));
 
             gerenciarVersoes.atualizarArquivoConfiguracao("s3nha");
@@ -183,7 +182,7 @@ historicoInstalacoes:
             Assert.Equal(3, Valor(atualizada, "versao"));
             Assert.Equal("Release WEB 7", Valor(atualizada, "dadosRelease.referencia"));
             Assert.Equal(false, Valor(atualizada, "servicos.rest.configurar"));
-            Assert.False(gerenciarVersoes.necessitaAtualizarVersao("s3nha"));
+            Assert.False(gerenciarVersoes.necessitaAtualizarVersao(new ObterConfiguracoes().obterComDiagnostico(Script, arquivo, "s3nha")));
         }
 
         [Fact]

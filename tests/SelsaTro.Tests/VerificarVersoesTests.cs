@@ -43,6 +43,9 @@ namespace SelsaTro.Tests
             Assert.Equal(RespostaVerificacaoVersaoSoftware.VERSAO_ATUALIZADA, VerificarVersaoAtualizador.Verificar());
             // 1.9.0 < 1.10.0 as versions, not as text.
             Assert.Equal(RespostaVerificacaoVersaoSoftware.VERSAO_DESATUALIZADA, VerificarVersaoScriptsImplantacao.Verificar());
+            // Missing parts count as 0: the installed 1.9.0 is the published 1.9.0.0.
+            publicar("scripts.txt", "1.9.0.0");
+            Assert.Equal(RespostaVerificacaoVersaoSoftware.VERSAO_ATUALIZADA, VerificarVersaoScriptsImplantacao.Verificar());
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace SelsaTro.Tests
             File.WriteAllText(arquivo, "cassini: {numeroDeDiasDeLogs: ''}\napi-gateway: {porta: 9000}\nenterprise: {reprocessamentoCustoMedioOnline: {hora: NAO_DEFINIDO}}\n");
             ConfiguracaoDeTeste.Definir(("enderecoArquivoConfiguracao", arquivo));
 
-            new ExecutarACPs().executar();
+            new ExecutarACPs().executarAcpsAntigas();
             File.WriteAllText(arquivo, File.ReadAllText(arquivo).Replace("numeroDeDiasDeLogs: 7", "numeroDeDiasDeLogs: ''"));
             new ExecutarACPs().executarAcpsAntigas();
 

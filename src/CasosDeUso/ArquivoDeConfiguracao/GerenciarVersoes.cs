@@ -78,14 +78,6 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
 			}
 		}
 
-		public bool necessitaAtualizarVersao(string senhaArquivoCriptografado)
-		{
-			int versaoDoModelo = obterVersaoArquivoConfiguracaoModelo();
-			int versaoDaConfiguracao = obterVersaoArquivoConfiguracaoAtual(senhaArquivoCriptografado);
-
-			return versaoDoModelo > versaoDaConfiguracao;
-		}
-
 		/// <summary>
 		/// Atualiza arquivo de configuração através de powershell
 		/// </summary>

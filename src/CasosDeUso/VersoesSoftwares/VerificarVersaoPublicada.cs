@@ -20,7 +20,7 @@ namespace SelsaTro.CasosDeUso.VersoesSoftwares
             Version instalada;
             try
             {
-                instalada = Version.Parse(obterVersaoInstalada().TrimStart('v'));
+                instalada = lerVersao(obterVersaoInstalada().TrimStart('v'));
             }
             catch (Exception ex)
             {
@@ -42,9 +42,16 @@ namespace SelsaTro.CasosDeUso.VersoesSoftwares
                 return RespostaVerificacaoVersaoSoftware.FALHA_FTP;
             }
 
-            return instalada < Version.Parse(publicada.Trim().TrimStart('v'))
+            return instalada < lerVersao(publicada.Trim().TrimStart('v'))
                 ? RespostaVerificacaoVersaoSoftware.VERSAO_DESATUALIZADA
                 : RespostaVerificacaoVersaoSoftware.VERSAO_ATUALIZADA;
+        }
+
+        /// <summary>As partes que faltam contam como 0: 1.2.0 é igual a 1.2.0.0.</summary>
+        private static Version lerVersao(string texto)
+        {
+            Version versao = Version.Parse(texto);
+            return new Version(versao.Major, versao.Minor, Math.Max(versao.Build, 0), Math.Max(versao.Revision, 0));
         }
     }
 }
