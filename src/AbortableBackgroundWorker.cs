@@ -23,12 +23,16 @@ namespace SelsaTro
                 e.Cancel = true; //We must set Cancel property to true!
                 Thread.ResetAbort(); //Prevents ThreadAbortException propagation
             }
+            finally
+            {
+                workerThread = null;
+            }
         }
 
 
         /// <summary>
-        /// Does nothing if work has not started or was already aborted, and clearing the field
-        /// makes repeated calls do nothing.
+        /// Does nothing if work has not started, has finished or was already aborted, and clearing
+        /// the field makes repeated calls do nothing.
         /// </summary>
         public void Abort()
         {
