@@ -335,6 +335,8 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
                     .AddParameter("enderecoArquivoDecriptografado", configuracoesAtualizador.enderecoArquivoConfiguracao())
                     .AddParameter("senha", senha);
                 powerShell.Invoke();
+                if (powerShell.Streams.Error.Count > 0)
+                    throw new GerenciarVersoesException("Erro ao decriptografar arquivo de configuração: " + string.Join("; ", powerShell.Streams.Error.Select(erro => erro.ToString())));
             }
         }
 
@@ -351,6 +353,8 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
                     .AddParameter("enderecoModeloArquivoConfiguracaoAtualizado", configuracoesAtualizador.enderecoArquivoConfiguracaoModelo())
                     .AddParameter("enderecoArquivoConfiguracaoAtualizado", configuracoesAtualizador.enderecoArquivoConfiguracao());
                 powerShell.Invoke();
+                if (powerShell.Streams.Error.Count > 0)
+                    throw new GerenciarVersoesException("Erro ao atualizar arquivo de configuração: " + string.Join("; ", powerShell.Streams.Error.Select(erro => erro.ToString())));
             }
         }
     }
