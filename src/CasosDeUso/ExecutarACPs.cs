@@ -25,7 +25,10 @@ namespace SelsaTro.CasosDeUso
         {
             ConfiguracoesAtualizador conf = new ConfiguracoesAtualizador();
 
-            PowerShell.Create().AddScript("Set-ExecutionPolicy Unrestricted").Invoke();
+            using (var politica = PowerShell.Create())
+            {
+                politica.AddScript("Set-ExecutionPolicy Unrestricted").Invoke();
+            }
 
             var script = System.IO.Path.Combine(conf.diretorioScriptsImplantacao(), "atualizacoes-configuracoes-padrao", "executarAcps.ps1");
 
@@ -48,6 +51,10 @@ namespace SelsaTro.CasosDeUso
             catch (Exception e)
             {
                 GravarLog.LogToFile(e.Message);
+            }
+            finally
+            {
+                ps.Dispose();
             }
         }
     }
