@@ -27,7 +27,7 @@ namespace SelsaTro.CasosDeUso
             string referenciaReleaseWebRevisada = null, string versoesDockerRevisadas = null)
         {
             string path = Path.Combine(Environment.CurrentDirectory, "scriptFake.ps1");
-            var ps = PowerShell.Create().AddScript(path);
+            var ps = PowerShell.Create().AddCommand(path);
             ps.Streams.Information.DataAdded += LogMessage<InformationRecord>;
             ps.Streams.Progress.DataAdded += LogMessage<ProgressRecord>;
             ps.Streams.Warning.DataAdded += LogMessage<WarningRecord>;
@@ -48,6 +48,7 @@ namespace SelsaTro.CasosDeUso
                 // Raised in finally, so listeners learn of completion whether the script succeeded
                 // or threw. Both events are invoked directly, so subscribers must be attached
                 // before executar is called.
+                ps.Dispose();
                 Concluido();
             }
         }
