@@ -34,17 +34,20 @@ namespace SelsaTro.CasosDeUso
                     Arguments = System.IO.Path.Combine("crm", "storybook", "listarImagensETagsExistentes.js") + " " + token
                 };
 
-                Process porcessoCommandLine = Process.Start(info);
+                using (Process porcessoCommandLine = Process.Start(info))
+                {
+                    porcessoCommandLine.BeginErrorReadLine();
 
-                //Capturar o output da command-line no terminal
-                string saida = porcessoCommandLine.StandardOutput.ReadToEnd();
-                // Standard output is read to the end before waiting, because waiting first could
-                // stall once the script fills the redirected pipe.
-                porcessoCommandLine.WaitForExit();
+                    //Capturar o output da command-line no terminal
+                    string saida = porcessoCommandLine.StandardOutput.ReadToEnd();
+                    // Standard output is read to the end before waiting, because waiting first could
+                    // stall once the script fills the redirected pipe.
+                    porcessoCommandLine.WaitForExit();
 
-                // Standard error is not part of the result, so a failing script yields only
-                // whatever it wrote to standard output.
-                return saida;
+                    // Standard error is not part of the result, so a failing script yields only
+                    // whatever it wrote to standard output.
+                    return saida;
+                }
 
             })();
         }
