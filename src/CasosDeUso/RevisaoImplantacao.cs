@@ -215,10 +215,11 @@ namespace SelsaTro.CasosDeUso
                 // For example, {"linhas":[…],"acoes":["texto"]} gives one action with only
                 // Descricao set, empty excluded lists and both restart flags false.
                 Linhas = mensagem["linhas"].ToObject<List<LinhaRevisaoImplantacao>>();
-                Acoes = mensagem["acoes"].Select(acao =>
+                Acoes = (mensagem["acoes"] as JArray)?.Select(acao =>
                     acao.Type == JTokenType.String
                         ? new AcaoRevisaoImplantacao { Descricao = (string)acao }
-                        : acao.ToObject<AcaoRevisaoImplantacao>()).ToList();
+                        : acao.ToObject<AcaoRevisaoImplantacao>()).ToList()
+                    ?? new List<AcaoRevisaoImplantacao>();
                 ForaDaExecucao = mensagem["foraDaExecucao"]?.ToObject<List<string>>()
                     ?? new List<string>();
                 ForaDaExecucaoLinux = mensagem["foraDaExecucaoLinux"]?.ToObject<List<string>>()
