@@ -11,12 +11,13 @@ namespace SelsaTro.CasosDeUso
     {
         public bool versaoCorreta()
         {
-            PowerShell ps = PowerShell.Create();
+            using (PowerShell ps = PowerShell.Create())
+            {
+                ps.AddScript("$PSVersionTable.psversion.major -ge 5");
+                var coll = ps.Invoke();
 
-            ps.AddScript("$PSVersionTable.psversion.major -ge 5");
-            var coll = ps.Invoke();
-
-            return (coll[0].BaseObject as bool?).GetValueOrDefault();
+                return (coll[0].BaseObject as bool?).GetValueOrDefault();
+            }
         }
     }
 }
