@@ -61,7 +61,11 @@ namespace SelsaTro
                         resultadoValidacaoConfiguracao.Tipo == ArquivoDeConfiguracao.TipoResultadoValidacaoConfiguracao.SenhaInvalida,
                         resultadoValidacaoConfiguracao.Mensagem
                     );
-                    senhaPage.SenhaInformada += receberSenhaERedirecionar;
+                    senhaPage.SenhaInformada += (senhaInformada) =>
+                    {
+                        this.SenhaArquivoConfiguracao = senhaInformada;
+                        receberSenhaERedirecionar(senhaInformada);
+                    };
                     content.Content = senhaPage;
                 });
             };
@@ -359,6 +363,7 @@ namespace SelsaTro
                     }
                     catch (Exception exception)
                     {
+                        Dispatcher.Invoke(liberarEsperaBloqueante);
                         GravarLog.LogToFile($"Falha ao restaurar versão\n{ObterStackTraceCompleta.Obter(exception)}");
                         Dialogo.Show(
                             "Falha ao restaurar versão. Contacte o suporte",
