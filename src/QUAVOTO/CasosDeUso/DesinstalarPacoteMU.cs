@@ -19,7 +19,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
 
             RespostaPadrao resposta = clt.Executa<RespostaPadrao>();
 
-            return resposta.sucesso;
+            return resposta != null && resposta.sucesso;
         }
     }
 }
