@@ -93,7 +93,9 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
                     foreach (Match ver in versions) {
                         string v = Regex.Match(ver.Groups[1].ToString(), @"\d{5}r\d{3}d").Value;
 
-                        versoes.Add(v);
+                        if (v.Length > 0) {
+                            versoes.Add(v);
+                        }
 
                         count++;
                     }
@@ -113,7 +115,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
         }
 
         public static string ObterVersao() {
-            return ObterPacotes().versao;
+            return ObterPacotes()?.versao;
         }
 
         public static PacotesMU Obter() {
