@@ -90,6 +90,7 @@ namespace SelsaTro.QUAVOTO.MLib
 			}
             catch (Exception)
             {
+                _soq.Close();
                 return false;
             }
             return false;
@@ -119,7 +120,8 @@ namespace SelsaTro.QUAVOTO.MLib
                 // Sets the TTL to maxHops and forbids fragmenting the 21-byte ASCII payload.
                 PingOptions options = new PingOptions(maxHops, true);
 
-                return pingSender.Send(ip, timeout, buffer, options).Status;
+                using (pingSender)
+                    return pingSender.Send(ip, timeout, buffer, options).Status;
             }
             catch (Exception)
             {
@@ -139,10 +141,10 @@ namespace SelsaTro.QUAVOTO.MLib
             bool alcancavel = false;
 
             int timeout = 0;
-            // Every attempt runs even after a success, and only the last attempt's status decides
+            // Attempts stop at the first success, and any successful attempt decides
             // the result; with retentativasAtual at 1 this is a single ping waiting timeoutAtual
             // milliseconds.
-            while (timeout < retentativasAtual)
+            while (timeout < retentativasAtual && !alcancavel)
             {
                 alcancavel = Send(ip, timeoutAtual) == IPStatus.Success;
                 timeout++;
@@ -161,9 +163,9 @@ namespace SelsaTro.QUAVOTO.MLib
             bool servidorQUAVOTO = false;
 
             int timeout = 0;
-            // Same pattern as ehAlcancavel: all retentativasAtual probes run and the last one
-            // decides.
-            while (timeout < retentativasAtual)
+            // Same pattern as ehAlcancavel: up to retentativasAtual probes run and the first
+            // success decides.
+            while (timeout < retentativasAtual && !servidorQUAVOTO)
             {
                 servidorQUAVOTO = testMUPP(ip);
                 timeout++;
@@ -196,7 +198,7 @@ namespace SelsaTro.QUAVOTO.MLib
         {
             // Matched against the start of the dotted text of the destination, so "192.0." covers
             // only addresses beginning 192.0, not every address starting with 192.
-            string[] ipsInvalidos = new string[] { "0.", "100.64", "127.", "169.254", "192.0.", "198.18", "198.51", "203.0.", "224.", "240." };
+            string[] ipsInvalidos = new string[] { "0.", "100.64", "127.", "169.254", "192.0.", "198.18.", "198.51", "203.0.", "224.", "240." };
             string ipStr = ip.ToString();
             int mascaraCIDR = IpHelpers.MaskToCidr(mascara.ToString());
             bool invalido = true;
@@ -281,6 +283,7 @@ namespace SelsaTro.QUAVOTO.MLib
             }
             catch 
             {
+                sockTeste.Close();
                 // Any failure, such as having no route to the destination, yields this fixed
                 // record instead of an exception.
                 return new RegistroDeIP() { ip = IPAddress.Parse("169.254.1.1"), mascara = IPAddress.Parse("255.255.0.0") };
