@@ -37,7 +37,7 @@ namespace SelsaTro.QUAVOTO.MLib
         {
             // For example, "tarefa_de_teste__util" becomes "Tarefa de Teste". Only " De " and " Do
             // " between words are lowered back.
-            return TitleCase(NomeSemGrupo(nome).Replace('_', ' ')).Replace(" De ", " de ").Replace(" Do ", " do ");
+            return TitleCase(NomeSemGrupo(nome)).Replace(" De ", " de ").Replace(" Do ", " do ");
         }
 
         public static string[] NomeDaAbaDeGrupo(string grupo)
