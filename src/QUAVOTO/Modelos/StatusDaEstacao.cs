@@ -90,7 +90,7 @@ namespace SelsaTro.QUAVOTO.Modelos
     /// </summary>
     public class StatusDaEstacaoCompleto : StatusDaEstacaoBasico
     {
-        [YamlMember(Order = 9)]
+        [YamlMember(Order = 11)]
         public List<Localizacao> instalacoes { get; set; }
     }
 }
