@@ -331,8 +331,9 @@ namespace SelsaTro.QUAVOTO
                 File.WriteAllText(dir.FullName + "\\" + ARQUIVO_ESTACAO, yaml);                
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SelsaTro.CasosDeUso.GravarLog.LogToFile("QUAVOTO: Não foi possível salvar as configurações da estação. " + SelsaTro.CasosDeUso.ObterStackTraceCompleta.Obter(ex));
                 return false;
             }
             
