@@ -115,6 +115,8 @@ namespace SelsaTro.QUAVOTO.UserControls
 
         internal void ExecutaRoteiro(RoteiroDeTarefas Roteiro = null, Action Callback = null)
         {
+            flagCancelaRoteiro = false;
+            flagForcar = cbForcar.IsChecked == true;
             if (Roteiro == null)
             {
                 CarregaRoteiro(estacao);
@@ -191,13 +193,10 @@ namespace SelsaTro.QUAVOTO.UserControls
             };
             // roteiro was loaded or assigned above. It is read here on the UI thread before the
             // worker starts.
-            pbProgressoTarefas.Maximum = roteiro.tarefas.Count;
-            try
-            {
-                btnCancelaRoteiro.IsEnabled = true;
-                Task t = Task.Run(processador);
-            }
-            finally
+            pbProgressoTarefas.Maximum = roteiro?.tarefas.Count ?? 0;
+            btnCancelaRoteiro.IsEnabled = true;
+            Task t = Task.Run(processador);
+            t.ContinueWith(_ =>
             {
                 btnCancelaTarefa.IsEnabled = false;
                 btnCancelaRoteiro.IsEnabled = false;
@@ -205,7 +204,7 @@ namespace SelsaTro.QUAVOTO.UserControls
                 {
                     Callback();
                 }
-            }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         private TarefaQUAVOTO ObterDescritorTarefaPorPacote(string pacote)
         {
