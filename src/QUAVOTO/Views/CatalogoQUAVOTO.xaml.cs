@@ -174,9 +174,8 @@ namespace SelsaTro.QUAVOTO.Views
                     IPSegment ipSegment = new IPSegment(subrede.destino.ToString(), subrede.mascara.ToString());
                     uint contador_de_ips = 0;
                     int cidr = IpHelpers.MaskToCidr(subrede.mascara.ToString());
-                    // Resets the bar for each subnet. No value is passed, so the bar gets the
-                    // default 0.
-                    pbAcaoProgresso.Dispatcher.BeginInvoke(PbAcaoProgressoEditarProp, DispatcherPriority.Inactive);
+                    // Resets the bar to 0 for each subnet.
+                    pbAcaoProgresso.Dispatcher.BeginInvoke(PbAcaoProgressoEditarProp, (uint)0);
                     foreach (uint ip in ipSegment.Hosts())
                     {
                         if (interroperProcessamento) break;
@@ -217,7 +216,7 @@ namespace SelsaTro.QUAVOTO.Views
 
         private void btnFechar_Click(object sender, RoutedEventArgs e)
         {
-            if (ExistemAlteracoesNaoSalvas)
+            if (ExistemAlteracoesNaoSalvas && btnLocalizar.IsEnabled)
             {
                 if (MessageBox.Show(
                     "Existem alterações não salvas. Deseja realmente sair?"
@@ -249,10 +248,9 @@ namespace SelsaTro.QUAVOTO.Views
             if (dgEstacoes.SelectedItem != null && ((dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP).Pipe(obterEstadoDaEstacao) != null)
             {
                 StatusDaEstacaoCompleto statusDaEstacao = obterEstadoDaEstacao((dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP);
-                // Uses the grid index into Estacoes, which depends on the grid being built in the
-                // same order as Estacoes.
-                int i = dgEstacoes.SelectedIndex;
-                Estacao temp = Estacoes[i];
+                // Looks the station up by IP, since the grid's view order can differ from Estacoes.
+                Estacao temp = Estacoes.First(estacao_ => estacao_.enderecoIP == (dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP);
+                int i = Estacoes.IndexOf(temp);
 
                 if (dgEstacoes.SelectedIndex >= 0
                     && MessageBoxWrapper.Show($"Confirma a exclusão de {statusDaEstacao.nome_da_estacao}?"
