@@ -93,8 +93,9 @@ namespace SelsaTro.QUAVOTO.Views
         {
             // redução da contagem de executores ativos
             executoresAtivos--;
-            // habilita o botão de cancelar se não houver mais tarefas em execução
-            btnCancelarTarefas.IsEnabled = executoresAtivos == 0;
+            // desabilita o botão de cancelar se não houver mais tarefas em execução
+            if (executoresAtivos == 0)
+                btnCancelarTarefas.IsEnabled = false;
         }
 
         private void btnCancelarTarefas_Click(object sender, RoutedEventArgs e)
