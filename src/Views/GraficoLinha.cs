@@ -34,7 +34,7 @@ namespace SelsaTro.Views
                 return;
             dc.DrawRectangle(Brushes.Transparent, null, new Rect(0, 0, largura, altura));
 
-            double atual = series.SelectMany(s => s.Valores).Where(v => !double.IsNaN(v)).DefaultIfEmpty(0).Max();
+            double atual = series.SelectMany(s => s.Valores ?? Enumerable.Empty<double>()).Where(v => !double.IsNaN(v)).DefaultIfEmpty(0).Max();
             double maximo = Maximo ?? (EmBytes ? escalaBytes(atual) : escalaAgradavel(atual));
             int capacidade = Math.Max(PontosMinimos, series.Select(serie => serie.Valores?.Count ?? 0).DefaultIfEmpty(0).Max());
             double margemEsquerda = Compacto ? 0 : 56;
