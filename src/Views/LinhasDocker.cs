@@ -287,6 +287,7 @@ namespace SelsaTro.Views
             Notificar("Memoria");
             Notificar("MemoriaTexto");
             Notificar("Tempo");
+            Notificar("TempoSegundos");
             Notificar("Estado");
             Notificar("Container");
         }
