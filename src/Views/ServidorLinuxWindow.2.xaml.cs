@@ -117,9 +117,11 @@ namespace SelsaTro.Views
             }
             catch (Exception ex) when (desembrulhar(ex) is ChaveSshNaoConfirmadaException chave)
             {
-                atualizando = false;
                 if (confirmarChaveSsh(chave.Fingerprint))
+                {
+                    atualizando = false;
                     await atualizar(pedidoPeloUsuario);
+                }
             }
             catch (Exception ex)
             {
