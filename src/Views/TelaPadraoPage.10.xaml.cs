@@ -168,7 +168,7 @@ namespace SelsaTro.Views
                     icone = PackIconKind.CheckCircle;
                     break;
                 case SituacaoTesteConexao.Aviso:
-                    recurso = "DorraRen";
+                    recurso = "MuLaranja";
                     recursoFundo = "AvisoFundo";
                     icone = PackIconKind.AlertOutline;
                     break;
