@@ -386,7 +386,7 @@ namespace SelsaTro.Views
         /// In a single-host Linux setup, MicroKafka integration follows the Linux server, so
         /// nothing is configured by hand.
         /// </summary>
-        private bool configurarIntegracaoMicrokafkaManualmente() => chkConfigurarServidorLinux.IsChecked == true && chkInstalacaoDistribuida.IsChecked == true;
+        private bool configurarIntegracaoMicrokafkaManualmente() => chkConfigurarServidorLinux.IsChecked != true || chkInstalacaoDistribuida.IsChecked == true;
 
         private bool usarMicrokafkaExternoNoEnterprise() => configurarIntegracaoMicrokafkaManualmente() && chkAtivarEventHandlerEnterprise.IsChecked == true && chkConfigurarMicroKafka.IsChecked != true;
         /// <summary>
