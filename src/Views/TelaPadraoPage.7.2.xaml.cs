@@ -662,6 +662,15 @@ namespace SelsaTro.Views
                         return;
                     }));
                 };
+            worker.RunWorkerCompleted += (s, args) =>
+            {
+                if (args.Error != null)
+                {
+                    GravarLog.LogToFile($"Falha ao carregar configurações: {args.Error}");
+                    OnLiberarEsperaBloqueante();
+                    OnError(args.Error.Message);
+                }
+            };
             worker.RunWorkerAsync();
         }
     }
