@@ -52,13 +52,13 @@ namespace SelsaTro.Views
             // lambda then returns null instead of a host.
             Func<string> hostWMS = () =>
             {
-                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
                 return endereco?.Pipe(enderecoCompleto => new Regex(@"^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[1].Value);
             };
 
             Func<string> portaWMS = () =>
             {
-                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
                 // Same pattern as the host lookup, but group 2 is taken, giving "8080" for the
                 // example above.
                 return endereco?.Pipe(enderecoCompleto => new Regex(@"^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[2].Value);
@@ -68,7 +68,7 @@ namespace SelsaTro.Views
             {
                 // The enterprise API sits under monitorWMS as well, and only its host is
                 // extracted.
-                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiEnterprise"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                string endereco = ((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?.Properties["apiEnterprise"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
                 return endereco?.Pipe(enderecoCompleto => new Regex(@"^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[1].Value);
             };
 
@@ -76,7 +76,7 @@ namespace SelsaTro.Views
             // "").
             Func<(bool, string, string)> httpsAtivado = () =>
             {
-                string enderecoApiRestCompleto = (ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)?.Properties["enderecoApi"].Value as string;
+                string enderecoApiRestCompleto = (ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)?.Properties["enderecoApi"]?.Value as string;
                 if (string.IsNullOrEmpty(enderecoApiRestCompleto))
                     return (false, "", "");
                 try
