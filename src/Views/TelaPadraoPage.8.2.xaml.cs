@@ -160,7 +160,7 @@ namespace SelsaTro.Views
                 
                 this.chkConfigurarLimpezaImagensDocker.IsChecked = 
                     ((((this.ConfiguracoesInstalacao.Properties["acessos"]?.Value as PSObject)
-                        ?.Properties["servidorLinux"].Value as PSObject)
+                        ?.Properties["servidorLinux"]?.Value as PSObject)
                             ?.Properties["limpezaImagensDocker"]?.Value as PSObject)?.Properties["configurar"]?.Value as bool?)
                     is true && this.chkConfigurarServidorLinux.IsChecked is true;
                 
@@ -245,7 +245,7 @@ namespace SelsaTro.Views
                 this.txtPortaFreteRapido.Text = portaFreteRapido;
                 
                 this.txtVersaoMonitorFreteRapido.Text = ((((this.ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value)as PSObject)?.Properties["imagem"]?.Value)as PSObject)
-                .Properties["versao"].Value as string;
+                ?.Properties["versao"]?.Value as string;
 
                 this.txtHostMicrokafkaMonitorFreteRapido.Text = ((((this.ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value)as PSObject)?.Properties["enderecoHostKafka"]?.Value)as string);
 
