@@ -76,7 +76,7 @@ namespace SelsaTro.Views
             // The enterprise version comes from the nested imagem sub-section, not from a versao
             // key directly under enterprise.
             txtVersaoEnterprise.Text = ((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)
-                ?.Properties?["imagem"]?.Value as PSObject)?.Properties?["versao"].Value as string;
+                ?.Properties?["imagem"]?.Value as PSObject)?.Properties?["versao"]?.Value as string;
 
             // The online reprocessing flag sits two levels down, under
             // enterprise.reprocessamentoCustoMedioOnline.ativar, and only a boolean true checks
@@ -135,7 +135,7 @@ namespace SelsaTro.Views
             // The WMS database password is put into the box exactly as stored, without the
             // Descriptografar call used for the main database password.
             txtSenhaBancoWMS.Password = (((ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)
-                    ?.Properties?["banco"]?.Value as PSObject)?.Properties?["senha"].Value
+                    ?.Properties?["banco"]?.Value as PSObject)?.Properties?["senha"]?.Value
             ) as string;
             // The WMS REST host is not read from the configuration. It is copied from the
             // application server IP box filled earlier, and the port is always "9000".
@@ -206,9 +206,9 @@ namespace SelsaTro.Views
             // The schedule sub-section is reached through coletaPrecos.agenda, and both the
             // activation flag and the hour come from there.
             chkAtivarAgendamentoPeriodicoColetaPreco.IsChecked = ((((ConfiguracoesInstalacao.Properties["coletaPrecos"]?.Value as PSObject)
-                    ?.Properties["agenda"].Value) as PSObject)?.Properties?["ativar"]?.Value) as bool? == true;
+                    ?.Properties["agenda"]?.Value) as PSObject)?.Properties?["ativar"]?.Value) as bool? == true;
             txtHoraAgendamentoColetaPreco.Text = (((ConfiguracoesInstalacao.Properties["coletaPrecos"]?.Value as PSObject)
-                    ?.Properties["agenda"].Value) as PSObject)?.Properties?["hora"]?.Value as string;
+                    ?.Properties["agenda"]?.Value) as PSObject)?.Properties?["hora"]?.Value as string;
             chkConfigurarCassini.IsChecked =
                 (((ConfiguracoesInstalacao.Properties["cassini"]?.Value as PSObject)
                     ?.Properties?["configurar"]?.Value)) as bool? == true;
@@ -249,7 +249,7 @@ namespace SelsaTro.Views
             txtHostFreteRapido.Text = host;
             txtPortaFreteRapido.Text = porta;
             txtVersaoMonitorFreteRapido.Text = (((ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)
-                    ?.Properties?["imagem"]?.Value) as PSObject).Properties?["versao"]?.Value as string;
+                    ?.Properties?["imagem"]?.Value) as PSObject)?.Properties?["versao"]?.Value as string;
             txtHostMicrokafkaMonitorFreteRapido.Text = (((ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)
                     ?.Properties?["enderecoHostKafka"]?.Value)) as string;
             // The load balancer section is optional, so a missing section or configurar key leaves
@@ -379,7 +379,7 @@ namespace SelsaTro.Views
             // The log retention days must be stored as an int. Any other type or a missing key
             // shows "7". For example, a stored 15 shows "15".
             txtNumeroDiasLogsCassini.Text = ((((ConfiguracoesInstalacao.Properties["cassini"]?.Value) as PSObject)
-                    .Properties["numeroDeDiasDeLogs"].Value) as int?) ?.ToString() ?? "7";
+                    ?.Properties["numeroDeDiasDeLogs"]?.Value) as int?) ?.ToString() ?? "7";
 
             // The api-gateway section drives one main switch plus one switch per feature routed
             // through the gateway, and each is checked only by a boolean true.
@@ -516,22 +516,22 @@ namespace SelsaTro.Views
             };
 
             var apiOrcamentoWebConfig = ObterConfiguracaoAPIGateway("ApiEnterprise");
-            // The result is dereferenced directly, so the ApiEnterprise entry must exist.
-            txtHostApiEnterpriseApiGateway.Text = apiOrcamentoWebConfig.Properties["host"].Value as string;
+            // A missing ApiEnterprise entry leaves the host box empty.
+            txtHostApiEnterpriseApiGateway.Text = apiOrcamentoWebConfig?.Properties["host"]?.Value as string;
             // The port must be stored as an int to be shown. A string or any other type gives an
             // empty box.
-            txtPortaApiEnterpriseApiGateway.Text = (apiOrcamentoWebConfig.Properties["porta"].Value as int?)?.ToString() ?? "";
+            txtPortaApiEnterpriseApiGateway.Text = (apiOrcamentoWebConfig?.Properties["porta"]?.Value as int?)?.ToString() ?? "";
 
             var restApiConfig = ObterConfiguracaoAPIGateway("Rest");
             // The Rest entry follows the same rules: the host must be a string and the port an
             // int, or the box is left empty.
-            txtHostRestApiGateway.Text = restApiConfig.Properties["host"].Value as string;
-            txtPortaRestApiGateway.Text = (restApiConfig.Properties["porta"].Value as int?)?.ToString() ?? "";
+            txtHostRestApiGateway.Text = restApiConfig?.Properties["host"]?.Value as string;
+            txtPortaRestApiGateway.Text = (restApiConfig?.Properties["porta"]?.Value as int?)?.ToString() ?? "";
 
             // The gateway's own port is read from api-gateway.porta, and only an int value is
             // shown.
             txtPortaApiGateway.Text = ((((ConfiguracoesInstalacao.Properties["api-gateway"]?.Value) as PSObject)
-                    ?.Properties["porta"].Value) as int?) ?.ToString() ?? "";
+                    ?.Properties["porta"]?.Value) as int?) ?.ToString() ?? "";
 
             // A stored token equal to the literal TOKEN_ACESSO_LOGS is shown as an empty box. Any
             // other token is shown as stored.
