@@ -21,7 +21,7 @@ namespace SelsaTro.Views
         private string ObterHostApiRestMonitorWms()
         {
             var endereco = ((this.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?
-                .Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                .Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
             if (endereco == null)
             {
                 return null;
@@ -33,7 +33,7 @@ namespace SelsaTro.Views
         private string ObterPortaApiRestMonitorWms()
         {
             var endereco = ((this.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?
-                .Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                .Properties["apiRest"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
             if (endereco == null)
             {
                 return null;
@@ -45,7 +45,7 @@ namespace SelsaTro.Views
         private string ObterHostApiEnterpriseMonitorWms()
         {
             var endereco = ((this.ConfiguracoesInstalacao.Properties["monitorWMS"]?.Value as PSObject)?
-                .Properties["apiEnterprise"]?.Value as PSObject)?.Properties["endereco"].Value as string;
+                .Properties["apiEnterprise"]?.Value as PSObject)?.Properties["endereco"]?.Value as string;
             if (endereco == null)
             {
                 return null;
@@ -57,7 +57,7 @@ namespace SelsaTro.Views
         private (bool usaHttps, string host, string porta) ObterEnderecoApiFreteRapido()
         {
             var enderecoApi = (this.ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)?
-                .Properties["enderecoApi"].Value as string;
+                .Properties["enderecoApi"]?.Value as string;
             if (string.IsNullOrEmpty(enderecoApi))
             {
                 return (false, "", "");
