@@ -256,7 +256,7 @@ namespace SelsaTro.Views
                     // enterprise.imagem.versao.
                     afp.txtVersaoEnterprise.Text =
                         (afp.ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["imagem"]?.Value
-                            .Pipe(imagem => imagem as PSObject)?.Properties["versao"].Value as string;
+                            .Pipe(imagem => imagem as PSObject)?.Properties["versao"]?.Value as string;
 
                     // The reprocessing schedule lives in
                     // enterprise.reprocessamentoCustoMedioOnline. Its ativar key drives this
@@ -522,12 +522,12 @@ namespace SelsaTro.Views
                     // checkbox, and hora fills the text box below.
                     afp.chkAtivarAgendamentoPeriodicoColetaPreco.IsChecked =
                         ((afp.ConfiguracoesInstalacao.Properties["coletaPrecos"]?.Value
-                            as PSObject)?.Properties?["agenda"].Value as PSObject)?.Properties?["ativar"]?.Value
+                            as PSObject)?.Properties?["agenda"]?.Value as PSObject)?.Properties?["ativar"]?.Value
                                 as bool? ?? false;
 
                     afp.txtHoraAgendamentoColetaPreco.Text =
                         ((afp.ConfiguracoesInstalacao.Properties["coletaPrecos"]?.Value
-                            as PSObject)?.Properties?["agenda"].Value as PSObject)?.Properties?["hora"]?.Value
+                            as PSObject)?.Properties?["agenda"]?.Value as PSObject)?.Properties?["hora"]?.Value
                                 as string;
                     //---------------------------------   FIM Coleta de Preco   ----------------------------------------------------
 
@@ -594,7 +594,7 @@ namespace SelsaTro.Views
                     // a direct key of the same monitorFreteRapido section.
                     afp.txtVersaoMonitorFreteRapido.Text =
                         (afp.ConfiguracoesInstalacao.Properties["monitorFreteRapido"]?.Value as PSObject)?.Properties?["imagem"]?.Value
-                            .Pipe(imagem => imagem as PSObject).Properties["versao"].Value as string;
+                            .Pipe(imagem => imagem as PSObject)?.Properties["versao"]?.Value as string;
 
 
                     afp.txtHostMicrokafkaMonitorFreteRapido.Text =
@@ -709,7 +709,7 @@ namespace SelsaTro.Views
 
                     // numeroDeDiasDeLogs must be a boxed Int32 to be used. A string or an Int64
                     // makes as int? yield null, so the field shows "7".
-                    afp.txtNumeroDiasLogsCassini.Text = ((afp.ConfiguracoesInstalacao.Properties["cassini"].Value as PSObject)?.Properties?["numeroDeDiasDeLogs"].Value as int?
+                    afp.txtNumeroDiasLogsCassini.Text = ((afp.ConfiguracoesInstalacao.Properties["cassini"]?.Value as PSObject)?.Properties?["numeroDeDiasDeLogs"]?.Value as int?
                         ?? 7).ToString();
 
                     // The api-gateway flags are independent booleans, and each defaults to false
@@ -885,7 +885,7 @@ namespace SelsaTro.Views
                     // text. After this, the logs token loads (the literal TOKEN_ACESSO_LOGS shows
                     // as empty), then the new-app and server settings, and the wait is released
                     // last.
-                    afp.txtPortaApiGateway.Text = ((afp.ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)?.Properties?["porta"].Value as int?)?.ToString() ?? "";
+                    afp.txtPortaApiGateway.Text = ((afp.ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)?.Properties?["porta"]?.Value as int?)?.ToString() ?? "";
                     //---------------------------------   FIM CONFIGURAR APIs DO API GATEWAY  ------------------------------------------
 
                     //---------------------------------   ACESSO MODO OBSERVAÇÃO DE LOGS  ----------------------------------------------
