@@ -297,13 +297,16 @@ public partial class ServidorLinuxWindow : Window
         }
         catch (Exception ex) when (Desembrulhar(ex) is ChaveSshNaoConfirmadaException chave)
         {
-            // Reset before the retry because the guard would otherwise make the nested call return
-            // at once. The outer finally runs after the retry and resets it again.
-            atualizando = false;
             // On confirmation the whole read is repeated with the same flag. On refusal,
             // ConfirmarChaveSsh has already set conexaoRecusada and shown the error.
             if (ConfirmarChaveSsh(chave.Fingerprint))
+            {
+                // Reset only after the prompt, so timer ticks while it is open return through the
+                // guard, and before the retry, which the guard would otherwise return at once. The
+                // outer finally runs after the retry and resets it again.
+                atualizando = false;
                 await Atualizar(pedidoPeloUsuario);
+            }
         }
         catch (Exception ex)
         {
