@@ -221,6 +221,7 @@ namespace SelsaTro.Views
             Notificar(nameof(Memoria));
             Notificar(nameof(MemoriaTexto));
             Notificar(nameof(Tempo));
+            Notificar(nameof(TempoSegundos));
             Notificar(nameof(Estado));
             Notificar(nameof(Container));
         }
