@@ -287,7 +287,7 @@ namespace SelsaTro.QUAVOTO.UserControls
         {
             RespostaLog log = new ObterLog(estacao.enderecoIP).Obter();
             // An empty or null log list adds nothing to the list box or the file.
-            if (log.log != null && log.log.Count > 0)
+            if (log?.log != null && log.log.Count > 0)
             {
                 lbLog.Dispatcher.BeginInvoke(RegistraLogs, log.log);
             }
