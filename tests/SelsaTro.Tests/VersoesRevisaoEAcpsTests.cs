@@ -38,13 +38,19 @@ namespace SelsaTro.Tests
         [Fact]
         public async Task ListarVersoes_ScriptAusenteOuFalhaDoNode()
         {
-            ConfiguracaoDeTeste.Definir(("diretorioScriptsImplantacao",
-                pastaCom(Path.Combine("falha", "listarImagensETagsExistentes.js"), "console.error('Token sem acesso'); process.exit(3);")));
+            var pasta = pastaCom(Path.Combine("falha", "listarImagensETagsExistentes.js"), "console.error('Token sem acesso'); process.exit(3);");
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(pasta, "crm", "storybook")).FullName, "listarImagensETagsExistentes.js"),
+                "process.stderr.write('aviso\\n'.repeat(100000)); console.log('storybook-1.0.0');");
+            ConfiguracaoDeTeste.Definir(("diretorioScriptsImplantacao", pasta));
 
             Assert.Equal("Token sem acesso", (await Assert.ThrowsAsync<ListarVersoesException>(
                 () => ListarVersoes.ListarAsync("falha\\listarImagensETagsExistentes.js"))).Message);
             Assert.StartsWith("Script de listagem não encontrado", (await Assert.ThrowsAsync<ListarVersoesException>(
                 () => ListarVersoes.ListarAsync("ausente\\listarImagensETagsExistentes.js"))).Message);
+            // Muito texto no erro padrão não trava a listagem do storybook.
+            var storybook = Task.Run(() => new ListarVersoesStorybookCRM()._(null));
+            Assert.True(storybook.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("storybook-1.0.0\n", storybook.Result);
         }
 
         [Fact]
@@ -72,6 +78,7 @@ namespace SelsaTro.Tests
         [InlineData("print('{\"linhas\": [], \"acoes\": []}', flush=True)\nimport time\ntime.sleep(60)", null)]
         [InlineData("print('sem json')", typeof(JsonReaderException))]
         [InlineData("import sys\nsys.exit(1)", typeof(InvalidOperationException))]
+        [InlineData("print('{\"linhas\": []}')\nimport sys\nsys.exit(1)", null)]
         public async Task RevisaoImplantacao_TempoLimiteOuSaidaInvalida(string script, Type excecao)
         {
             var pasta = pastaCom(Path.Combine("scriptsPython", "prever_implantacao.py"), script);
