@@ -17,9 +17,8 @@ namespace SelsaTro.CasosDeUso
         /// </summary>
         private void LogMessage<T>(object sender, DataAddedEventArgs e)
         {
-            PSDataCollection<T> myp = (PSDataCollection<T>)sender;
-            var teste = Convert.ToString(myp[e.Index]) ?? "";
-            GravarLog.LogToFile(teste);
+            PSDataCollection<T> registros = (PSDataCollection<T>)sender;
+            GravarLog.LogToFile(Convert.ToString(registros[e.Index]) ?? "");
         }
         public void executarAcpsAntigas()
         {

@@ -16,9 +16,8 @@ namespace SelsaTro.CasosDeUso
 
         private void LogMessage<T>(object sender, DataAddedEventArgs e)
         {
-            PSDataCollection<T> myp = (PSDataCollection<T>)sender;
-            T d = myp[e.Index];
-            LogEmitido(Convert.ToString(d) ?? "");
+            PSDataCollection<T> registros = (PSDataCollection<T>)sender;
+            LogEmitido(Convert.ToString(registros[e.Index]) ?? "");
         }
         /// <summary>
         /// All six arguments are ignored; only the fixed script path is used.

@@ -12,7 +12,7 @@ namespace SelsaTro.CasosDeUso
 {
     public class ListarVersoesStorybookCRM
     {
-        public string _(string senha)
+        public string listar(string senha)
         {
             ConfiguracoesAtualizador configuracoesAtualizador = new ConfiguracoesAtualizador();
 
@@ -34,15 +34,15 @@ namespace SelsaTro.CasosDeUso
                     Arguments = System.IO.Path.Combine("crm", "storybook", "listarImagensETagsExistentes.js") + " " + token
                 };
 
-                using (Process porcessoCommandLine = Process.Start(info))
+                using (Process processo = Process.Start(info))
                 {
-                    porcessoCommandLine.BeginErrorReadLine();
+                    processo.BeginErrorReadLine();
 
                     //Capturar o output da command-line no terminal
-                    string saida = porcessoCommandLine.StandardOutput.ReadToEnd();
+                    string saida = processo.StandardOutput.ReadToEnd();
                     // Standard output is read to the end before waiting, because waiting first could
                     // stall once the script fills the redirected pipe.
-                    porcessoCommandLine.WaitForExit();
+                    processo.WaitForExit();
 
                     // Standard error is not part of the result, so a failing script yields only
                     // whatever it wrote to standard output.

@@ -32,7 +32,7 @@ namespace SelsaTro.Tests
             Assert.Equal(new DateTimeOffset(2026, 12, 8, 14, 5, 0, TimeSpan.Zero).LocalDateTime, versoes[0].Data);
             Assert.Same(listagem, ListarVersoes.ListarAsync("enterprise\\listarImagensETagsExistentes.js", "3.18.1"));
             Assert.NotSame(listagem, ListarVersoes.ListarAsync("enterprise\\listarImagensETagsExistentes.js", "3.19.0"));
-            Assert.Equal("storybook-1.2.0\nstorybook-1.1.0\n", new ListarVersoesStorybookCRM()._(null));
+            Assert.Equal("storybook-1.2.0\nstorybook-1.1.0\n", new ListarVersoesStorybookCRM().listar(null));
         }
 
         [Fact]
@@ -48,7 +48,7 @@ namespace SelsaTro.Tests
             Assert.StartsWith("Script de listagem não encontrado", (await Assert.ThrowsAsync<ListarVersoesException>(
                 () => ListarVersoes.ListarAsync("ausente\\listarImagensETagsExistentes.js"))).Message);
             // Muito texto no erro padrão não trava a listagem do storybook.
-            var storybook = Task.Run(() => new ListarVersoesStorybookCRM()._(null));
+            var storybook = Task.Run(() => new ListarVersoesStorybookCRM().listar(null));
             Assert.True(storybook.Wait(TimeSpan.FromSeconds(30)));
             Assert.Equal("storybook-1.0.0\n", storybook.Result);
         }
