@@ -735,8 +735,8 @@ namespace SelsaTro.CasosDeUso
             try
             {
                 cancelamento.ThrowIfCancellationRequested();
-                double mais = (DateTimeOffset.UtcNow - desde).TotalMinutes;
-                int idade = Math.Max(1, (int)Math.Ceiling(mais));
+                double minutos = (DateTimeOffset.UtcNow - desde).TotalMinutes;
+                int idade = Math.Max(1, (int)Math.Ceiling(minutos));
                 SaidaComandoLinux arquivo = await executar($"test -f {argumento} && find {argumento} -type f -mmin -{idade} -print0").ConfigureAwait(false);
                 // A file that exists but is older than the period makes find print nothing, which
                 // counts as found with nothing added, so no unavailable warning follows; a missing

@@ -41,7 +41,7 @@ namespace SelsaTro.Comum
             };
         }
 
-        public S RBang()
+        public S ObterResultadoOuLancar()
         {
             if (this.Status == StatusOperacao.ERRO)
                 throw new Exception(this.Erro!.ToString());                

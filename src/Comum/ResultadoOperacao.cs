@@ -58,7 +58,7 @@ namespace SelsaTro.Comum
         /// Caso a operação resulte falha a execução é intrrompida com uma excessão.
         /// </summary>
         /// <returns>Retorna o resutado da opração, caso ela tenha executado com sucesso</returns>
-        public S RBang()
+        public S ObterResultadoOuLancar()
         {
             if (Status == StatusOperacao.ERRO)
             {

@@ -54,13 +54,13 @@ namespace SelsaTro.Tests
         }
 
         [Fact]
-        public void ResultadoOperacao_RBangDevolveResultadoOuLancaOErro()
+        public void ResultadoOperacao_ObterResultadoOuLancarDevolveResultadoOuLancaOErro()
         {
-            Assert.Equal(42, ResultadoOperacao<int>.Sucesso(42).RBang());
+            Assert.Equal(42, ResultadoOperacao<int>.Sucesso(42).ObterResultadoOuLancar());
 
             var falha = ResultadoOperacao<int>.ErroValidacao("porta inválida");
             Assert.Equal(StatusOperacao.ERRO, falha.Status);
-            var excecao = Assert.Throws<Exception>(() => falha.RBang());
+            var excecao = Assert.Throws<Exception>(() => falha.ObterResultadoOuLancar());
             Assert.Equal("E000A - porta inválida", excecao.Message);
         }
 

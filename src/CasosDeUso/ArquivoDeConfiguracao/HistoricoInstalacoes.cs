@@ -90,12 +90,12 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
             // Non-string entries become empty text, fail the regex and are reported as ignored.
             var entradas = comoLista(configuracoes.Properties["historicoInstalacoes"]?.Value)
                 .Select(entrada => (entrada as string ?? "").Trim());
-            foreach (var teste in entradas) {
-                var partes = formatoEntradaAntiga.Match(teste);
+            foreach (var entrada in entradas) {
+                var partes = formatoEntradaAntiga.Match(entrada);
                 // Strings that match the pattern but hold an impossible date, such as month 13,
                 // are reported as ignored too.
                 if (!partes.Success || !tentarLerData(partes.Groups[1].Value, out var dataInstalacao)) {
-                    entradasIgnoradas.Add(teste);
+                    entradasIgnoradas.Add(entrada);
                     continue;
                 }
                 yield return new HistoricoInstalacao {

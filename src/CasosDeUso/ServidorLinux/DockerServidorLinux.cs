@@ -179,13 +179,13 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
                 // "MemTotal:  16318356 kB" splits on spaces and colons into MemTotal, 16318356 and
                 // kB; the value is KiB and is multiplied by 1024 to get bytes.
                 string[] pedaco = linha.Split(new char[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
-                long kib = long.Parse(pedaco[1], CultureInfo.InvariantCulture) * 1024;
+                long bytes = long.Parse(pedaco[1], CultureInfo.InvariantCulture) * 1024;
                 switch (pedaco[0])
                 {
-                    case "MemTotal": resumo.MemoriaTotalBytes = kib; break;
-                    case "MemAvailable": resumo.MemoriaDisponivelBytes = kib; break;
-                    case "SwapTotal": resumo.SwapTotalBytes = kib; break;
-                    case "SwapFree": resumo.SwapLivreBytes = kib; break;
+                    case "MemTotal": resumo.MemoriaTotalBytes = bytes; break;
+                    case "MemAvailable": resumo.MemoriaDisponivelBytes = bytes; break;
+                    case "SwapTotal": resumo.SwapTotalBytes = bytes; break;
+                    case "SwapFree": resumo.SwapLivreBytes = bytes; break;
                 }
             }
 
@@ -825,9 +825,9 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
 
             // The interval comes from the two uptime readings rather than the nominal one second;
             // a non-positive value is replaced by 1 to avoid dividing by zero.
-            double segundosDeVida = segundosLigado(secoes["b"][0]) - segundosLigado(secoes["a"][0]);
-            if (segundosDeVida <= 0)
-                segundosDeVida = 1;
+            double intervaloSegundos = segundosLigado(secoes["b"][0]) - segundosLigado(secoes["a"][0]);
+            if (intervaloSegundos <= 0)
+                intervaloSegundos = 1;
 
             Dictionary<int, string> containerDoProcesso = new Dictionary<int, string>();
             foreach (string linha in secoes.ContainsKey("cgroup") ? secoes["cgroup"] : new List<string>())
@@ -863,7 +863,7 @@ namespace SelsaTro.CasosDeUso.ServidorLinux
                     Estado = colunas[4],
                     Nome = depois.ContainsKey(pid) ? depois[pid].Nome : comando.Split(' ')[0],
                     Comando = comando,
-                    CpuPercentual = Math.Max(0, 100.0 * ticksUsados / ticks / segundosDeVida / cpus),
+                    CpuPercentual = Math.Max(0, 100.0 * ticksUsados / ticks / intervaloSegundos / cpus),
                     Container = containerDoProcesso.TryGetValue(pid, out string dono) ? dono : null
                 });
             }

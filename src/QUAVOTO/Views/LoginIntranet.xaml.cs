@@ -20,7 +20,7 @@ namespace SelsaTro.QUAVOTO.Views
 
         private void btnAutenticar_Click(object sender, RoutedEventArgs e)
         {
-            var Ret = new AutenticarUsuario(null).Autenticar(txtUsuario.Text, txtSenha.Password).RBang();
+            var Ret = new AutenticarUsuario(null).Autenticar(txtUsuario.Text, txtSenha.Password).ObterResultadoOuLancar();
 
             // Without a token the window stays open for another try.
             if (!string.IsNullOrEmpty(Ret.Token))
