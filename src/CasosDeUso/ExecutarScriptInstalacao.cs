@@ -37,9 +37,7 @@ namespace SelsaTro.CasosDeUso
             var collection = sender as PSDataCollection<T>;
             var data = collection[e.Index];
 
-            bool saidaDePrograma;
-            var registroErro = data as System.Management.Automation.ErrorRecord;
-            saidaDePrograma = registroErro != null && ehSaidaDePrograma(registroErro);
+            bool saidaDePrograma = data is ErrorRecord registroErro && ehSaidaDePrograma(registroErro);
 
             // An ErrorRecord from native stderr gets no prefix, any other ErrorRecord gets "[ERRO]
             // " and a WarningRecord gets "[WARN] "; information, progress, verbose and debug
@@ -65,12 +63,12 @@ namespace SelsaTro.CasosDeUso
 
             using (PowerShell ps = PowerShell.Create())
             {
-                ps.Streams.Information.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<InformationRecord>);
-                ps.Streams.Progress.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<ProgressRecord>);
-                ps.Streams.Warning.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<WarningRecord>);
-                ps.Streams.Error.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<ErrorRecord>);
-                ps.Streams.Verbose.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<VerboseRecord>);
-                ps.Streams.Debug.DataAdded += new EventHandler<System.Management.Automation.DataAddedEventArgs>(LogMessage<DebugRecord>);
+                ps.Streams.Information.DataAdded += LogMessage<InformationRecord>;
+                ps.Streams.Progress.DataAdded += LogMessage<ProgressRecord>;
+                ps.Streams.Warning.DataAdded += LogMessage<WarningRecord>;
+                ps.Streams.Error.DataAdded += LogMessage<ErrorRecord>;
+                ps.Streams.Verbose.DataAdded += LogMessage<VerboseRecord>;
+                ps.Streams.Debug.DataAdded += LogMessage<DebugRecord>;
 
                 try
                 {

@@ -14,9 +14,7 @@ namespace SelsaTro.CasosDeUso
             using (PowerShell ps = PowerShell.Create())
             {
                 ps.AddScript("$PSVersionTable.psversion.major -ge 5");
-                var coll = ps.Invoke();
-
-                return (coll[0].BaseObject as bool?).GetValueOrDefault();
+                return (ps.Invoke()[0].BaseObject as bool?).GetValueOrDefault();
             }
         }
     }

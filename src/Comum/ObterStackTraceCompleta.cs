@@ -14,9 +14,7 @@ namespace SelsaTro.Comum
         /// <returns></returns>
         public static string Obter(Exception exception)
         {
-            int contador = 1;
-            int tamanhoExceptionAux = CalcularTamanhoStackTrace(exception, contador);
-            return ObterLogParaExcecao(exception, tamanhoExceptionAux);
+            return ObterLogParaExcecao(exception, CalcularTamanhoStackTrace(exception, 1));
         }
 
         /// <summary>

@@ -54,12 +54,10 @@ namespace SelsaTro.Comum
         {
             foreach (var caso in Casos)
             {
-                var execCaso = caso.Caso;
-                var execFuncao = caso.Executar;
                 // Only the chosen result function runs; conditions after the first match are never
                 // evaluated.
-                if (execCaso())
-                    return execFuncao();
+                if (caso.Caso())
+                    return caso.Executar();
             }
 
             throw new NenhumCasoSatisfeitoSwitchException();

@@ -81,7 +81,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
                     // Success needs both a boolean true as the first output object and the output
                     // file on disk. A string "True", an empty output, or a true without the file
                     // all count as a password that did not decrypt.
-                    if (!(resultado.Count > 0 && resultado[0].BaseObject is bool && (bool)resultado[0].BaseObject) || !File.Exists(enderecoArquivoDecriptografado))
+                    if (!(resultado.Count > 0 && resultado[0].BaseObject is true) || !File.Exists(enderecoArquivoDecriptografado))
                     {
                         return Falhar(
                             "A senha informada não descriptografou o arquivo de configuração.",

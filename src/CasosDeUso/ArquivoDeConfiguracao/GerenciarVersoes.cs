@@ -202,8 +202,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
 
 			// A missing versao property yields null, and TryParse then fails. A value such as "7"
 			// or the integer 7 gives 7, while "7.1" or a blank value raises an exception.
-			object versaoValor = resultado.Configuracoes.Properties["versao"]?.Value;
-			string versaoTexto = versaoValor == null ? null : versaoValor.ToString();
+			string versaoTexto = resultado.Configuracoes.Properties["versao"]?.Value?.ToString();
 
 			if (!int.TryParse(versaoTexto, out int versao))
 			{
