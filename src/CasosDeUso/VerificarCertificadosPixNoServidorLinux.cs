@@ -101,10 +101,10 @@ namespace SelsaTro.CasosDeUso
             // non-zero result becomes 20.
             return
                 "docker info >/dev/null 2>&1 || exit 20; " +
-                "docker volume inspect enterprise_certs_volume >/dev/null 2>&1 || exit 10; " +
+                "docker volume inspect enterprise_certs_volume >/dev/null 2>&1 || exit " + CODIGO_VOLUME_NAO_EXISTE + "; " +
                 "[ \"$(docker inspect -f '{{.State.Running}}' enterprise 2>/dev/null)\" = true ] || exit 20; " +
                 "docker exec enterprise sh -c 'test -s /certs/" + certificado + " && test -s /certs/" + chave + "' >/dev/null 2>&1; " +
-                "codigo=$?; if [ $codigo -eq 0 ]; then exit 0; fi; if [ $codigo -eq 1 ]; then exit 11; fi; exit 20";
+                "codigo=$?; if [ $codigo -eq 0 ]; then exit 0; fi; if [ $codigo -eq 1 ]; then exit " + CODIGO_ARQUIVOS_NAO_EXISTEM + "; fi; exit 20";
         }
     }
 }

@@ -52,7 +52,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
             var windows = implantacoes.Where(implantacao => !string.IsNullOrWhiteSpace(implantacao.Referencia))
                 .Select(implantacao => new HistoricoInstalacao
                 {
-                    ChaveOrigem = "windows",
+                    ChaveOrigem = HistoricoInstalacao.ORIGEM_WINDOWS,
                     Data = implantacao.Data,
                     PrimeiraData = implantacao.Data,
                     Tipo = implantacao.Tipo,
@@ -67,7 +67,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
                 historico.EhVersaoAtual = string.Equals(historico.Referencia, versaoWindowsAtual, StringComparison.OrdinalIgnoreCase);
             var linux = implantacoes.Where(implantacao => implantacao.Sistemas.Any()).Select(implantacao => new HistoricoInstalacao
             {
-                ChaveOrigem = "linux",
+                ChaveOrigem = HistoricoInstalacao.ORIGEM_LINUX,
                 Data = implantacao.Data,
                 PrimeiraData = implantacao.Data,
                 Tipo = implantacao.Tipo,
@@ -99,7 +99,7 @@ namespace SelsaTro.CasosDeUso.ArquivoDeConfiguracao
                     continue;
                 }
                 yield return new HistoricoInstalacao {
-                    ChaveOrigem = "windows",
+                    ChaveOrigem = HistoricoInstalacao.ORIGEM_WINDOWS,
                     Data = dataInstalacao,
                     PrimeiraData = dataInstalacao,
                     Tipo = "Instalação completa",
