@@ -174,7 +174,7 @@ namespace SelsaTro.Views
 
         private void btnListarVersoesReleaseWeb_Click(object sender, RoutedEventArgs e)
         {
-            listarVersoes(btnListarVersoesListarVersoesReleaseWeb, "ReleaseWeb\\listarImagensETagsExistentes.js", txtNomeBranch, "Sistemas do IIS (ReleaseWeb)", true);
+            listarVersoes(btnListarVersoesReleaseWeb, "ReleaseWeb\\listarImagensETagsExistentes.js", txtNomeBranch, "Sistemas do IIS (ReleaseWeb)", true);
         }
 
         private void btnListarVersoesMicroKafka_Click(object sender, RoutedEventArgs e)
@@ -212,7 +212,7 @@ namespace SelsaTro.Views
         private void btnListarVersoesMuWhatsapp_Click(object sender, RoutedEventArgs e)
         {
             listarVersoes(
-                btnListarVersoesMuWhataspp,
+                btnListarVersoesMuWhatsapp,
                 "muWhatsapp\\listarImagensETagsExistentes.js",
                 txtVersaoMuWhatsapp,
                 "MuWhatsapp",
@@ -385,8 +385,8 @@ namespace SelsaTro.Views
             txtCrtItau.IsEnabled = !configurados;
             txtKeyItau.IsEnabled = !configurados;
 
-            btnAdiconarCrtItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
-            btnAdiconarKeyItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
+            btnAdicionarCrtItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
+            btnAdicionarKeyItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
         }
 
         private void atualizarExibicaoCertificadosPixPendentes()
@@ -396,8 +396,8 @@ namespace SelsaTro.Views
             txtCrtItau.IsEnabled = false;
             txtKeyItau.IsEnabled = false;
 
-            btnAdiconarCrtItau.Visibility = Visibility.Collapsed;
-            btnAdiconarKeyItau.Visibility = Visibility.Collapsed;
+            btnAdicionarCrtItau.Visibility = Visibility.Collapsed;
+            btnAdicionarKeyItau.Visibility = Visibility.Collapsed;
         }
 
         private void atualizarVisibilidadeEcommerce()

@@ -140,7 +140,7 @@ namespace SelsaTro.Views
             var psServidorLinux = psAcessos?.Properties["servidorLinux"]?.Value as PSObject;
             var hostSalvo = psServidorLinux?.Properties["host"]?.Value as string;
 
-            var hostTela = txtHostSevidorLinux.Text.Trim();
+            var hostTela = txtHostServidorLinux.Text.Trim();
 
             return new DadosConexaoServidorLinux
             {

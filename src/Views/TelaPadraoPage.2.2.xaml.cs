@@ -102,7 +102,7 @@ namespace SelsaTro.Views
             }
 
             var configurado = chkUsarConexaoWSL.IsChecked == true
-                              || (txtHostSevidorLinux.Text.Trim() != ""
+                              || (txtHostServidorLinux.Text.Trim() != ""
                                   && txtUsuarioServidorLinux.Text.Trim() != ""
                                   && txtSenhaServidorLinux.Password != "");
             if (chkConfigurarServidorLinux.IsChecked != true || !configurado)
@@ -125,7 +125,7 @@ namespace SelsaTro.Views
             var configuracoes = ConfiguracoesInstalacao?.Properties["acessos"]?.Value as PSObject;
             var servidorLinux = configuracoes?.Properties["servidorLinux"]?.Value as PSObject;
             var hostAtual = servidorLinux?.Properties["host"]?.Value as string;
-            if (servidorLinux == null || !string.Equals(hostAtual, txtHostSevidorLinux.Text.Trim(),
+            if (servidorLinux == null || !string.Equals(hostAtual, txtHostServidorLinux.Text.Trim(),
                                                         StringComparison.OrdinalIgnoreCase))
             {
                 return;
@@ -188,7 +188,7 @@ namespace SelsaTro.Views
                 txtHostRestLegadoCentralDeRelatorios
             };
 
-        private string hostServidorLinux() => txtHostSevidorLinux.Text.Trim();
+        private string hostServidorLinux() => txtHostServidorLinux.Text.Trim();
         private string hostServidorWindows() => txtEnderecoIpServidorAplicacao.Text.Trim();
 
         private bool usarCamposPorSistema()

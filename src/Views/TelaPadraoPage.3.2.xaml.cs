@@ -91,8 +91,8 @@ namespace SelsaTro.Views
             string hostMicrokafkaEnterpriseEventHandler = obterHostMicrokafkaEnterprise();
             bool configurarLBVendas = chkConfigurarLBVendas.IsChecked.GetValueOrDefault();
             string lbVendasDominioEmpresa = txtLBVendasDominioEmpresa.Text.Trim();
-            string lbVendasSubominioVendas = txtLBVendasSubominioVendas.Text.Trim();
-            string lbVendasSubominioRest = txtLBVendasSubominioRest.Text.Trim();
+            string lbVendasSubdominioVendas = txtLBVendasSubdominioVendas.Text.Trim();
+            string lbVendasSubdominioRest = txtLBVendasSubdominioRest.Text.Trim();
             string lbVendasSubdominioSegurancaWeb = txtLBVendasSubdominioSegurancaWeb.Text.Trim();
             string lbVendasAWSKey = txtLBVendasAWSKey.Text.Trim();
             string lbVendasAWSSecret = txtLBVendasAWSSecret.Password.Trim();
@@ -113,7 +113,7 @@ namespace SelsaTro.Views
             string portaServidorApiEnterprise = txtPortaServidorApiEnterprise.Text.Trim();
             bool processamentoAssincronoHabilitado = chkProcessamentoPedidoVendaAssincronoHabilitado.IsChecked.GetValueOrDefault();
             bool configurarMongodbSitesIIS = processamentoAssincronoHabilitado && chkConfigurarServidorLinux.IsChecked.GetValueOrDefault() && chkConfigurarMongoDbSitesIIS.IsChecked.GetValueOrDefault();
-            string hostMongodbSitesIIS = configurarMongodbSitesIIS ? txtHostSevidorLinux.Text.Trim() : txtEnderecoMongoDbSitesIIS.Text.Trim();
+            string hostMongodbSitesIIS = configurarMongodbSitesIIS ? txtHostServidorLinux.Text.Trim() : txtEnderecoMongoDbSitesIIS.Text.Trim();
             string portaMongodbSitesIIS = txtPortaMongoDbSitesIIS.Text.Trim();
             string usuarioMongodbSitesIIS = txtUsuarioMongoDbSitesIIS.Text.Trim();
             string senhaMongodbSitesIIS= txtSenhaMongoDbSitesIIS.Password.Trim();
@@ -121,7 +121,7 @@ namespace SelsaTro.Views
             bool https = chkHostEnterpriseCentralDeCadastrosUsaHttps.IsChecked.GetValueOrDefault();
             bool configurarServidorLinux = chkConfigurarServidorLinux.IsChecked.GetValueOrDefault();
             string versao = txtVersaoCentralDeCadastros.Text.Trim();
-            bool configurarIntecompany = chkConfigurarIntecompany.IsChecked.GetValueOrDefault();
+            bool configurarIntercompany = chkConfigurarIntercompany.IsChecked.GetValueOrDefault();
             string hostEnterpriseInterCompany = txtHostEnterpriseInterCompany.Text.Trim();
             string versaoIntercompany = txtVersaoIntercompany.Text.Trim();
             bool configurarColetaDePrecos = chkConfigurarColetaDePreco.IsChecked.GetValueOrDefault();
@@ -174,7 +174,7 @@ namespace SelsaTro.Views
                 }
             });
 
-            bool configurarPesquisaProduto = chkConfigurPesquisaProduto.IsChecked.GetValueOrDefault();
+            bool configurarPesquisaProduto = chkConfigurarPesquisaProduto.IsChecked.GetValueOrDefault();
             string hostApiGatewayPesquisaProduto=txtHostApiGatewayPesquisaProduto.Text.Trim();
             string portaApiGatewayPesquisaProduto = txtPortaApiGatewayPesquisaProduto.Text.Trim();
             string versaoPesquisaProduto = txtVersaoPesquisaDeProduto.Text.Trim();
@@ -204,8 +204,8 @@ namespace SelsaTro.Views
                     return 10;
                 }
             })(); 
-            bool configurarzLimpezaImagensDockerWSL = chkConfigurarLimpezaImagensDocker.IsChecked.GetValueOrDefault();
-            string tokenAcessoLogs = FunctionalExtensions.Pipe(txtTokenAcessoLogsEnteprise.Password.Trim(), token =>
+            bool configurarLimpezaImagensDocker = chkConfigurarLimpezaImagensDocker.IsChecked.GetValueOrDefault();
+            string tokenAcessoLogs = FunctionalExtensions.Pipe(txtTokenAcessoLogsEnterprise.Password.Trim(), token =>
             {
                 return string.IsNullOrEmpty(token) ? "TOKEN_ACESSO_LOGS" : token;
             });
@@ -244,7 +244,7 @@ namespace SelsaTro.Views
 
             (configuracoes.Properties["enterprise"].Value as PSObject).Properties["configurar"].Value = configurarEnterprise;
             (configuracoes.Properties["enterprise"].Value as PSObject).Properties["imagem"].Value.Pipe(x => x as PSObject).Properties["versao"].Value = versaoEnterprise;
-            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["ativar"].Value = chkAtivarReprocesamentoCustoMedioOnline.IsChecked.GetValueOrDefault();
+            (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["ativar"].Value = chkAtivarReprocessamentoCustoMedioOnline.IsChecked.GetValueOrDefault();
             (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["hora"].Value = txtHoraReprocessamentoCustoMedioOnline.Text.Trim();
             (configuracoes.Properties["enterprise"].Value as PSObject).Properties["reprocessamentoCustoMedioOnline"].Value.Pipe(pso => pso as PSObject).Properties["minuto"].Value = txtMinutoReprocessamentoCustoMedioOnline.Text.Trim();
 
@@ -274,8 +274,8 @@ namespace SelsaTro.Views
             (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoApi"].Value = $"{(apiMonitorFreteRapidoEhHTTPS?"https://":"http://")}{hostFreteRapido}:{portaFreteRapido}";
             (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoHostKafka"].Value = hostMicrokafkaMonitorFreteRapido;
             (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["configurar"].Value = configurarLBVendas;
-            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsOrcamentoWeb"].Value = string.IsNullOrEmpty(lbVendasSubominioVendas) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioVendas}.{lbVendasDominioEmpresa}";
-            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsRest"].Value = string.IsNullOrEmpty(lbVendasSubominioRest) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubominioRest}.{lbVendasDominioEmpresa}";
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsOrcamentoWeb"].Value = string.IsNullOrEmpty(lbVendasSubdominioVendas) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubdominioVendas}.{lbVendasDominioEmpresa}";
+            (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsRest"].Value = string.IsNullOrEmpty(lbVendasSubdominioRest) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubdominioRest}.{lbVendasDominioEmpresa}";
             (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["enderecoDnsSegurancaWeb"].Value = string.IsNullOrEmpty(lbVendasSubdominioSegurancaWeb) || string.IsNullOrEmpty(lbVendasDominioEmpresa) ? "" : $"{lbVendasSubdominioSegurancaWeb}.{lbVendasDominioEmpresa}";
             (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsKey"].Value = lbVendasAWSKey;
             (configuracoes.Properties["orcamentoWebLoadBalancerAWS"].Value as PSObject).Properties["awsSecret"].Value = lbVendasAWSSecret;
@@ -353,7 +353,7 @@ namespace SelsaTro.Views
             l(gatewayGestaoDocumentosFiscais, "porta", txtPortaApiGatewayGestaoDocumentosFiscais.Text.Trim());
 
             var servidorLinux = (configuracoes.Properties["acessos"].Value as PSObject).Properties["servidorLinux"].Value as PSObject;
-            var servidorLinuxHost = !configurarServidorLinux ? "HOST" : txtHostSevidorLinux.Text.Trim();
+            var servidorLinuxHost = !configurarServidorLinux ? "HOST" : txtHostServidorLinux.Text.Trim();
             var servidorLinuxTipoConexao = !configurarServidorLinux ? "NAO_DEFINIDO" : chkUsarConexaoWSL.IsChecked.GetValueOrDefault(false) ? "WSL" : "SSH";
             var servidorLinuxTipoConexaoOuHostAlterado = !string.Equals(servidorLinux.Properties["host"]?.Value as string, servidorLinuxHost, StringComparison.OrdinalIgnoreCase) || !string.Equals(servidorLinux.Properties["tipoConexao"]?.Value as string, servidorLinuxTipoConexao, StringComparison.OrdinalIgnoreCase);
             servidorLinux.Properties["configurar"].Value = configurarServidorLinux;
@@ -361,14 +361,14 @@ namespace SelsaTro.Views
             servidorLinux.Properties["usuario"].Value = !configurarServidorLinux ? "USUARIO" : txtUsuarioServidorLinux.Text.Trim();
             servidorLinux.Properties["senha"].Value = !configurarServidorLinux ? "SENHA" : txtSenhaServidorLinux.Password.Trim().Pipe(CriptografiaSenha.Criptografar);
             servidorLinux.Properties["tipoConexao"].Value = servidorLinuxTipoConexao;
-            (servidorLinux.Properties["limpezaImagensDocker"].Value as PSObject).Properties["configurar"].Value = !configurarServidorLinux ? false : configurarzLimpezaImagensDockerWSL;
+            (servidorLinux.Properties["limpezaImagensDocker"].Value as PSObject).Properties["configurar"].Value = !configurarServidorLinux ? false : configurarLimpezaImagensDocker;
 
             if (servidorLinuxTipoConexaoOuHostAlterado) { l(servidorLinux, "fingerprintHostSsh", ""); };
 
             (configuracoes.Properties["cassini"].Value as PSObject).Properties["numeroDeDiasDeLogs"].Value = numeroDiasLogs;
 
 
-            (configuracoes.Properties["intercompany"].Value as PSObject).Properties["configurar"].Value = configurarIntecompany;
+            (configuracoes.Properties["intercompany"].Value as PSObject).Properties["configurar"].Value = configurarIntercompany;
             (configuracoes.Properties["intercompany"].Value as PSObject).Properties["versao"].Value = versaoIntercompany;
             (configuracoes.Properties["intercompany"].Value as PSObject).Properties["hostEnterprise"].Value = hostEnterpriseInterCompany;
 

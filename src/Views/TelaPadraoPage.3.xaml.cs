@@ -114,20 +114,20 @@ namespace SelsaTro.Views
                 CaixaDialogoSenha caixaDialogoSenha = new CaixaDialogoSenha();
                 if (caixaDialogoSenha.ShowDialog().GetValueOrDefault())
                 {
-                    DecriptografarUsandoChavePrivada decriptografarAquivoConfiguracao = new DecriptografarUsandoChavePrivada();
+                    DecriptografarUsandoChavePrivada decriptografarArquivoConfiguracao = new DecriptografarUsandoChavePrivada();
 
                     var enderecoArquivoConfiguracao = ConfiguracoesAtualizador.enderecoArquivoConfiguracao();
                     // The source is the configuration path with ".encm" appended and the output is
                     // the plain path. For example, C:\x\config.json.encm is decrypted into
                     // C:\x\config.json, with the EncryptUtils script doing the work.
-                    var decirptografado = decriptografarAquivoConfiguracao.decriptografar(enderecoArquivoConfiguracao + ".encm",
+                    var decriptografado = decriptografarArquivoConfiguracao.decriptografar(enderecoArquivoConfiguracao + ".encm",
                                                                  ConfiguracoesAtualizador.enderecoScriptEncryptUtils(),
                                                                  enderecoArquivoConfiguracao,
                                                                  arquivoChave, caixaDialogoSenha.Senha);
 
                     // The boolean returned by decriptografar is all that decides which message is
                     // shown.
-                    if (decirptografado)
+                    if (decriptografado)
                         Dialogo.Show("Arquivo decriptografado", "Sucesso", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     else
                         Dialogo.Show("Arquivo não pôde ser decriptografado. Verifique a senha.", "Erro", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -209,7 +209,7 @@ namespace SelsaTro.Views
         private void btnListarVersoesReleaseWeb_Click(object sender, RoutedEventArgs e)
         {
             listarVersoes(
-                         btnListarVersoesListarVersoesReleaseWeb,
+                         btnListarVersoesReleaseWeb,
                          "ReleaseWeb\\listarImagensETagsExistentes.js",
                          txtNomeBranch,
                          "Vendas (ReleaseWeb)",
@@ -272,7 +272,7 @@ namespace SelsaTro.Views
         private void btnListarVersoesLorlaVo_Click(object sender, RoutedEventArgs e)
         {
             listarVersoes(
-                         btnListarVersoesMuWhataspp,
+                         btnListarVersoesMuWhatsapp,
                          "muWhatsapp\\listarImagensETagsExistentes.js",
                          txtVersaoLorlaVo,
                          "MU WhatsApp",
@@ -501,8 +501,8 @@ namespace SelsaTro.Views
             txtKeyItau.Text = configurados ? TEXTO_CHAVE_ITAU_CONFIGURADA : "";
             txtCrtItau.IsEnabled = !configurados;
             txtKeyItau.IsEnabled = !configurados;
-            btnAdiconarCrtItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
-            btnAdiconarKeyItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
+            btnAdicionarCrtItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
+            btnAdicionarKeyItau.Visibility = configurados ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>
@@ -515,8 +515,8 @@ namespace SelsaTro.Views
             txtKeyItau.Text = TEXTO_CHAVE_ITAU_PENDENTE;
             txtCrtItau.IsEnabled = false;
             txtKeyItau.IsEnabled = false;
-            btnAdiconarCrtItau.Visibility = Visibility.Collapsed;
-            btnAdiconarKeyItau.Visibility = Visibility.Collapsed;
+            btnAdicionarCrtItau.Visibility = Visibility.Collapsed;
+            btnAdicionarKeyItau.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>

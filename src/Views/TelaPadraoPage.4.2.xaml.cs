@@ -20,7 +20,7 @@ namespace SelsaTro.Views
         private void chkConfigurarServidorLinux_Checked(object sender, RoutedEventArgs e)
         {
             chkUsarConexaoWSL.IsEnabled = true;
-            txtHostSevidorLinux.IsEnabled = true;
+            txtHostServidorLinux.IsEnabled = true;
             txtUsuarioServidorLinux.IsEnabled = true;
             txtSenhaServidorLinux.IsEnabled = true;
             chkConfigurarLimpezaImagensDocker.IsEnabled = true;
@@ -31,7 +31,7 @@ namespace SelsaTro.Views
         private void chkConfigurarServidorLinux_Unchecked(object sender, RoutedEventArgs e)
         {
             chkUsarConexaoWSL.IsEnabled = false;
-            txtHostSevidorLinux.IsEnabled = false;
+            txtHostServidorLinux.IsEnabled = false;
             txtUsuarioServidorLinux.IsEnabled = false;
             txtSenhaServidorLinux.IsEnabled = false;
             chkConfigurarLimpezaImagensDocker.IsEnabled = false;
@@ -370,7 +370,7 @@ namespace SelsaTro.Views
             txtCrtItau.Text = "";
             itauCrtCriptografado = null;
             txtCrtItau.IsEnabled = true;
-            btnAdiconarCrtItau.Visibility = Visibility.Visible;
+            btnAdicionarCrtItau.Visibility = Visibility.Visible;
         }
 
         private void SelecionarCrtmTLS_Click(object sender, RoutedEventArgs e)
@@ -436,7 +436,7 @@ namespace SelsaTro.Views
             txtKeyItau.Text = "";
             itauKeyCriptografado = null;
             txtKeyItau.IsEnabled = true;
-            btnAdiconarKeyItau.Visibility = Visibility.Visible;
+            btnAdicionarKeyItau.Visibility = Visibility.Visible;
         }
 
         private void txtKey_TextChanged(object sender, TextChangedEventArgs e)

@@ -65,7 +65,7 @@ namespace SelsaTro.Views
         internal CheckBox chkConfigurarServidorLinux = new CheckBox();
         internal Button btnVoltarParaSistemaLinux = new Button();
         internal CheckBox chkUsarConexaoWSL = new CheckBox();
-        internal TextBox txtHostSevidorLinux = new TextBox();
+        internal TextBox txtHostServidorLinux = new TextBox();
         internal TextBlock lblAjudaHostServidorLinux = new TextBlock();
         internal TextBox txtUsuarioServidorLinux = new TextBox();
         internal PasswordBox txtSenhaServidorLinux = new PasswordBox();
@@ -78,7 +78,7 @@ namespace SelsaTro.Views
         internal CheckBox chkConfigurarLimpezaImagensDocker = new CheckBox();
         internal Button btnExecutarLinux = new Button();
         internal Button btnHardResetLinux = new Button();
-        internal Button btnListarVersoesListarVersoesReleaseWeb = new Button();
+        internal Button btnListarVersoesReleaseWeb = new Button();
         internal TextBox txtNomeBranch = new TextBox();
         internal CheckBox chkBaixarReleaseWeb = new CheckBox();
         /// <summary>
@@ -116,8 +116,8 @@ namespace SelsaTro.Views
         internal PasswordBox txtSenhaMongoDbSitesIIS = new PasswordBox();
         internal CheckBox chkConfigurarLBVendas = new CheckBox();
         internal TextBox txtLBVendasDominioEmpresa = new TextBox();
-        internal TextBox txtLBVendasSubominioVendas = new TextBox();
-        internal TextBox txtLBVendasSubominioRest = new TextBox();
+        internal TextBox txtLBVendasSubdominioVendas = new TextBox();
+        internal TextBox txtLBVendasSubdominioRest = new TextBox();
         internal TextBox txtLBVendasSubdominioSegurancaWeb = new TextBox();
         internal TextBox txtLBVendasAWSKey = new TextBox();
         internal PasswordBox txtLBVendasAWSSecret = new PasswordBox();
@@ -135,7 +135,7 @@ namespace SelsaTro.Views
         internal CheckBox chkConfigurarEnterprise = new CheckBox();
         internal TextBox txtVersaoEnterprise = new TextBox();
         internal Button btnListarVersoesEnterprise = new Button();
-        internal PasswordBox txtTokenAcessoLogsEnteprise = new PasswordBox();
+        internal PasswordBox txtTokenAcessoLogsEnterprise = new PasswordBox();
         internal GroupBox gbEventHandlerEnterprise = new GroupBox();
         /// <summary>
         /// This checkbox shares configuracaoMicrokafkaEnterprise_Alterada with
@@ -146,7 +146,7 @@ namespace SelsaTro.Views
         internal CheckBox chkAtivarEventHandlerEnterprise = new CheckBox();
         internal TextBox txtHostMicrokafkaEnterpriseEventHandler = new TextBox();
         internal TextBox txtApiKeyWebHookLiquidacaoBoletoTecnoSpeed = new TextBox();
-        internal CheckBox chkAtivarReprocesamentoCustoMedioOnline = new CheckBox();
+        internal CheckBox chkAtivarReprocessamentoCustoMedioOnline = new CheckBox();
         internal TextBox txtHoraReprocessamentoCustoMedioOnline = new TextBox();
         internal TextBox txtMinutoReprocessamentoCustoMedioOnline = new TextBox();
         internal CheckBox chkAtivarImportacaoAutomaticaXmlDFe = new CheckBox();
@@ -154,14 +154,14 @@ namespace SelsaTro.Views
         internal TextBox txtMinutoImportacaoAutomaticaXmlDFe = new TextBox();
         internal TextBox txtOidUsuarioImportacaoAutomaticaXmlDFe = new TextBox();
         internal TextBox txtDiretorioXmlImportacaoAutomaticaXmlDFe = new TextBox();
-        internal Button btnAdiconarCrtItau = new Button();
+        internal Button btnAdicionarCrtItau = new Button();
         /// <summary>
         /// txtCrtItau and txtKeyItau share txtCrt_TextChanged_1 and txtKey_TextChanged with
         /// txtCrtmTLS and txtKeymTLS on the Api Gateway tab, so edits to either pair go through the
         /// same two handlers.
         /// </summary>
         internal TextBox txtCrtItau = new TextBox();
-        internal Button btnAdiconarKeyItau = new Button();
+        internal Button btnAdicionarKeyItau = new Button();
         internal TextBox txtKeyItau = new TextBox();
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace SelsaTro.Views
         internal StackPanel stackPanelLorlaVoApi = new StackPanel();
         internal StackPanel stackPanelConteudoAbaLorlaVoApi = new StackPanel();
         internal CheckBox chkConfigurarLorlaVoApi = new CheckBox();
-        internal Button btnListarVersoesMuWhataspp = new Button();
+        internal Button btnListarVersoesMuWhatsapp = new Button();
         internal TextBox txtVersaoLorlaVo = new TextBox();
         internal CheckBox chkAtivarEncerramentoWhatsapp = new CheckBox();
         internal CheckBox chkAtivarDisparoAutomaticoMensageria = new CheckBox();
@@ -285,7 +285,7 @@ namespace SelsaTro.Views
         /// </summary>
         internal TabItem tabPesquisaProduto = new TabItem();
         internal StackPanel stackPanelConteudoAbaPesquisaProduto = new StackPanel();
-        internal CheckBox chkConfigurPesquisaProduto = new CheckBox();
+        internal CheckBox chkConfigurarPesquisaProduto = new CheckBox();
         internal Button btnListarVersoesPesquisaProduto = new Button();
         internal TextBox txtVersaoPesquisaDeProduto = new TextBox();
         internal StackPanel pnlConexaoPesquisaProduto = new StackPanel();
@@ -335,7 +335,7 @@ namespace SelsaTro.Views
         /// </summary>
         internal TabItem tabIntercompany = new TabItem();
         internal StackPanel stackPanelConteudoAbaIntercompany = new StackPanel();
-        internal CheckBox chkConfigurarIntecompany = new CheckBox();
+        internal CheckBox chkConfigurarIntercompany = new CheckBox();
         internal Button btnListarVersoesIntercompany = new Button();
         internal TextBox txtVersaoIntercompany = new TextBox();
         internal StackPanel pnlConexaoIntercompany = new StackPanel();
@@ -378,9 +378,9 @@ namespace SelsaTro.Views
         internal CheckBox chkConfigurarApiGatewayParaGestaoDocumentosFiscais = new CheckBox();
         internal CheckBox chkConfigurarmTLSApiGateway = new CheckBox();
         internal TextBox txtNomeServidormTLS = new TextBox();
-        internal Button btnAdiconarCrtmTLS = new Button();
+        internal Button btnAdicionarCrtmTLS = new Button();
         internal TextBox txtCrtmTLS = new TextBox();
-        internal Button btnAdiconarKeymTLS = new Button();
+        internal Button btnAdicionarKeymTLS = new Button();
         internal TextBox txtKeymTLS = new TextBox();
 
         internal TabItem tabMicrokafka = new TabItem();
@@ -466,7 +466,7 @@ namespace SelsaTro.Views
             chkConfigurarLimpezaImagensDocker.Checked += chkLimpezaImagensDocker_Checked;
             btnExecutarLinux.Click += btnExecutarLinux_Click;
             btnHardResetLinux.Click += btnHardResetLinux_Click;
-            btnListarVersoesListarVersoesReleaseWeb.Click += btnListarVersoesReleaseWeb_Click;
+            btnListarVersoesReleaseWeb.Click += btnListarVersoesReleaseWeb_Click;
             chkProcessamentoPedidoVendaAssincronoHabilitado.Checked += chkProcessamentoPedidoVendaAssincronoHabilitado_Checked;
             chkProcessamentoPedidoVendaAssincronoHabilitado.Unchecked += chkProcessamentoPedidoVendaAssincronoHabilitado_Unchecked;
             chkConfigurarMongoDbSitesIIS.Checked += chkConfigurarMongoDbSitesIIS_Checked;
@@ -498,7 +498,7 @@ namespace SelsaTro.Views
                 chkConfigurarServidorLinux,
                 btnVoltarParaSistemaLinux,
                 chkUsarConexaoWSL,
-                txtHostSevidorLinux,
+                txtHostServidorLinux,
                 lblAjudaHostServidorLinux,
                 txtUsuarioServidorLinux,
                 txtSenhaServidorLinux,
@@ -507,7 +507,7 @@ namespace SelsaTro.Views
                 chkConfigurarLimpezaImagensDocker,
                 btnExecutarLinux,
                 btnHardResetLinux,
-                btnListarVersoesListarVersoesReleaseWeb,
+                btnListarVersoesReleaseWeb,
                 txtNomeBranch,
                 chkBaixarReleaseWeb,
                 gbConexaoEnterpriseIIS,
@@ -524,8 +524,8 @@ namespace SelsaTro.Views
                 stackPanelDadosAcessoMongoDbSitesIIS,
                 chkConfigurarLBVendas,
                 txtLBVendasDominioEmpresa,
-                txtLBVendasSubominioVendas,
-                txtLBVendasSubominioRest,
+                txtLBVendasSubdominioVendas,
+                txtLBVendasSubdominioRest,
                 txtLBVendasSubdominioSegurancaWeb,
                 txtLBVendasAWSKey,
                 txtLBVendasAWSSecret,
@@ -538,9 +538,9 @@ namespace SelsaTro.Views
             chkAtivarEventHandlerEnterprise.Checked += configuracaoMicrokafkaEnterprise_Alterada;
             chkAtivarEventHandlerEnterprise.Unchecked += configuracaoMicrokafkaEnterprise_Alterada;
             txtHoraReprocessamentoCustoMedioOnline.TextChanged += txtHoraReprocessamentoCustoMedioOnline_TextChanged_2;
-            btnAdiconarCrtItau.Click += SelecionarCrtItau_Click;
+            btnAdicionarCrtItau.Click += SelecionarCrtItau_Click;
             txtCrtItau.TextChanged += txtCrt_TextChanged_1;
-            btnAdiconarKeyItau.Click += SelecionarKeyItau_Click;
+            btnAdicionarKeyItau.Click += SelecionarKeyItau_Click;
             txtKeyItau.TextChanged += txtKey_TextChanged;
 
             var btnExcluirApiKey = new Button();
@@ -560,12 +560,12 @@ namespace SelsaTro.Views
                 chkConfigurarEnterprise,
                 txtVersaoEnterprise,
                 btnListarVersoesEnterprise,
-                txtTokenAcessoLogsEnteprise,
+                txtTokenAcessoLogsEnterprise,
                 gbEventHandlerEnterprise,
                 btnExcluirApiKey,
                 btnGerarApiKey,
                 txtApiKeyWebHookLiquidacaoBoletoTecnoSpeed,
-                chkAtivarReprocesamentoCustoMedioOnline,
+                chkAtivarReprocessamentoCustoMedioOnline,
                 txtHoraReprocessamentoCustoMedioOnline,
                 txtMinutoReprocessamentoCustoMedioOnline,
                 chkAtivarImportacaoAutomaticaXmlDFe,
@@ -574,10 +574,10 @@ namespace SelsaTro.Views
                 txtOidUsuarioImportacaoAutomaticaXmlDFe,
                 txtDiretorioXmlImportacaoAutomaticaXmlDFe,
                 btnExcluirCrtItau,
-                btnAdiconarCrtItau,
+                btnAdicionarCrtItau,
                 txtCrtItau,
                 btnExcluirKeyItau,
-                btnAdiconarKeyItau,
+                btnAdicionarKeyItau,
                 txtKeyItau);
 
             MontarAba(tabApiEnterprise, stackPanelConteudoAbaApiEnterprise);
@@ -632,7 +632,7 @@ namespace SelsaTro.Views
             chkConfigurarLorlaVo.Checked += chkConfigurarLorlaVo_Checked;
             chkConfigurarLorlaVo.Unchecked += chkConfigurarLorlaVo_Checked;
             cmbLorlaVo.SelectionChanged += cmbLorlaVo_SelectionChanged;
-            btnListarVersoesMuWhataspp.Click += btnListarVersoesLorlaVo_Click;
+            btnListarVersoesMuWhatsapp.Click += btnListarVersoesLorlaVo_Click;
             chkAtivarDisparoAutomaticoMensageria.Checked += chkAtivarDisparoAutomaticoMensageria_Checked;
             chkAtivarDisparoAutomaticoMensageria.Unchecked += chkAtivarDisparoAutomaticoMensageria_Checked;
             txtDiasVencimentoContasAReceberAVencer.TextChanged += txtContasAReceberAVencer_TextChanged;
@@ -657,7 +657,7 @@ namespace SelsaTro.Views
 
             PreencherPainel(stackPanelConteudoAbaLorlaVoApi,
                 chkConfigurarLorlaVoApi,
-                btnListarVersoesMuWhataspp,
+                btnListarVersoesMuWhatsapp,
                 txtVersaoLorlaVo,
                 chkAtivarEncerramentoWhatsapp,
                 chkAtivarDisparoAutomaticoMensageria,
@@ -714,7 +714,7 @@ namespace SelsaTro.Views
                 txtHostApiGatewayPesquisaProduto,
                 txtPortaApiGatewayPesquisaProduto);
             PreencherPainel(stackPanelConteudoAbaPesquisaProduto,
-                chkConfigurPesquisaProduto,
+                chkConfigurarPesquisaProduto,
                 btnListarVersoesPesquisaProduto,
                 txtVersaoPesquisaDeProduto,
                 pnlConexaoPesquisaProduto);
@@ -760,7 +760,7 @@ namespace SelsaTro.Views
 
             PreencherPainel(pnlConexaoIntercompany, txtHostEnterpriseInterCompany);
             PreencherPainel(stackPanelConteudoAbaIntercompany,
-                chkConfigurarIntecompany,
+                chkConfigurarIntercompany,
                 btnListarVersoesIntercompany,
                 txtVersaoIntercompany,
                 pnlConexaoIntercompany);
@@ -787,9 +787,9 @@ namespace SelsaTro.Views
             chkConfigurarApiGatewayParaPixAPrazo.Checked += chkConfigurarApiGatewayParaPixAPrazo_Checked;
             chkConfigurarmTLSApiGateway.Checked += chkConfigurarmtlsApiGateway_Checked;
             chkConfigurarmTLSApiGateway.Unchecked += chkConfigurarmtlsApiGateway_Unchecked;
-            btnAdiconarCrtmTLS.Click += SelecionarCrtmTLS_Click;
+            btnAdicionarCrtmTLS.Click += SelecionarCrtmTLS_Click;
             txtCrtmTLS.TextChanged += txtCrt_TextChanged_1;
-            btnAdiconarKeymTLS.Click += SelecionarKeymTLS_Click;
+            btnAdicionarKeymTLS.Click += SelecionarKeymTLS_Click;
             txtKeymTLS.TextChanged += txtKey_TextChanged;
 
             var btnExcluirCrtmTLS = new Button();
@@ -815,10 +815,10 @@ namespace SelsaTro.Views
                 chkConfigurarmTLSApiGateway,
                 txtNomeServidormTLS,
                 btnExcluirCrtmTLS,
-                btnAdiconarCrtmTLS,
+                btnAdicionarCrtmTLS,
                 txtCrtmTLS,
                 btnExcluirKeymTLS,
-                btnAdiconarKeymTLS,
+                btnAdicionarKeymTLS,
                 txtKeymTLS);
 
             MontarAba(tabApiGateway, stackPanelApiGateway);

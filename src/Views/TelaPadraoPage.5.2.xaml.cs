@@ -88,7 +88,7 @@ namespace SelsaTro.Views
                     chkUsarConexaoWSL.Checked += chkUsarConexaoWSL_Checked;
                     break;
                 case 22:
-                    txtHostSevidorLinux = (TextBox)target;
+                    txtHostServidorLinux = (TextBox)target;
                     break;
                 case 23:
                     lblAjudaHostServidorLinux = (TextBlock)target;
@@ -125,8 +125,8 @@ namespace SelsaTro.Views
                     tabServicosIIS.AddHandler(Selector.SelectedEvent, new RoutedEventHandler(OnAbaSelecionada));
                     break;
                 case 32:
-                    btnListarVersoesListarVersoesReleaseWeb = (Button)target;
-                    btnListarVersoesListarVersoesReleaseWeb.Click += btnListarVersoesReleaseWeb_Click;
+                    btnListarVersoesReleaseWeb = (Button)target;
+                    btnListarVersoesReleaseWeb.Click += btnListarVersoesReleaseWeb_Click;
                     break;
                 case 33:
                     txtNomeBranch = (TextBox)target;
@@ -217,10 +217,10 @@ namespace SelsaTro.Views
                     txtLBVendasDominioEmpresa = (TextBox)target;
                     break;
                 case 61:
-                    txtLBVendasSubominioVendas = (TextBox)target;
+                    txtLBVendasSubdominioVendas = (TextBox)target;
                     break;
                 case 62:
-                    txtLBVendasSubominioRest = (TextBox)target;
+                    txtLBVendasSubdominioRest = (TextBox)target;
                     break;
                 case 63:
                     txtLBVendasSubdominioSegurancaWeb = (TextBox)target;
@@ -256,7 +256,7 @@ namespace SelsaTro.Views
                     btnListarVersoesEnterprise.Click += btnListarVersoesEnterprise_Click;
                     break;
                 case 73:
-                    txtTokenAcessoLogsEnteprise = (PasswordBox)target;
+                    txtTokenAcessoLogsEnterprise = (PasswordBox)target;
                     break;
                 case 74:
                     chkAtivarEventHandlerEnterprise = (CheckBox)target;
@@ -274,7 +274,7 @@ namespace SelsaTro.Views
                     txtApiKeyWebHookLiquidacaoBoletoTecnoSpeed = (TextBox)target;
                     break;
                 case 79:
-                    chkAtivarReprocesamentoCustoMedioOnline = (CheckBox)target;
+                    chkAtivarReprocessamentoCustoMedioOnline = (CheckBox)target;
                     break;
                 case 80:
                     txtHoraReprocessamentoCustoMedioOnline = (TextBox)target;
@@ -287,8 +287,8 @@ namespace SelsaTro.Views
                     ((Button)target).Click += ExcluirCrtItau_Click;
                     break;
                 case 83:
-                    btnAdiconarCrtItau = (Button)target;
-                    btnAdiconarCrtItau.Click += SelecionarCrtItau_Click;
+                    btnAdicionarCrtItau = (Button)target;
+                    btnAdicionarCrtItau.Click += SelecionarCrtItau_Click;
                     break;
                 case 84:
                     txtCrtItau = (TextBox)target;
@@ -298,8 +298,8 @@ namespace SelsaTro.Views
                     ((Button)target).Click += ExcluirKeyItau_Click;
                     break;
                 case 86:
-                    btnAdiconarKeyItau = (Button)target;
-                    btnAdiconarKeyItau.Click += SelecionarKeyItau_Click;
+                    btnAdicionarKeyItau = (Button)target;
+                    btnAdicionarKeyItau.Click += SelecionarKeyItau_Click;
                     break;
                 case 87:
                     txtKeyItau = (TextBox)target;
@@ -358,8 +358,8 @@ namespace SelsaTro.Views
                     ((Button)target).Click += ExcluirCrtmTLS_Click;
                     break;
                 case 104:
-                    btnAdiconarCrtmTLS = (Button)target;
-                    btnAdiconarCrtmTLS.Click += SelecionarCrtmTLS_Click;
+                    btnAdicionarCrtmTLS = (Button)target;
+                    btnAdicionarCrtmTLS.Click += SelecionarCrtmTLS_Click;
                     break;
                 case 105:
                     txtCrtmTLS = (TextBox)target;
@@ -369,8 +369,8 @@ namespace SelsaTro.Views
                     ((Button)target).Click += ExcluirKeymTLS_Click;
                     break;
                 case 107:
-                    btnAdiconarKeymTLS = (Button)target;
-                    btnAdiconarKeymTLS.Click += SelecionarKeymTLS_Click;
+                    btnAdicionarKeymTLS = (Button)target;
+                    btnAdicionarKeymTLS.Click += SelecionarKeymTLS_Click;
                     break;
                 case 108:
                     txtKeymTLS = (TextBox)target;
@@ -490,7 +490,7 @@ namespace SelsaTro.Views
                     stackPanelConteudoAbaIntercompany = (StackPanel)target;
                     break;
                 case 144:
-                    chkConfigurarIntecompany = (CheckBox)target;
+                    chkConfigurarIntercompany = (CheckBox)target;
                     break;
                 case 145:
                     btnListarVersoesIntercompany = (Button)target;
@@ -599,8 +599,8 @@ namespace SelsaTro.Views
                     chkConfigurarLorlaVoApi = (CheckBox)target;
                     break;
                 case 177:
-                    btnListarVersoesMuWhataspp = (Button)target;
-                    btnListarVersoesMuWhataspp.Click += btnListarVersoesLorlaVo_Click;
+                    btnListarVersoesMuWhatsapp = (Button)target;
+                    btnListarVersoesMuWhatsapp.Click += btnListarVersoesLorlaVo_Click;
                     break;
                 case 178:
                     txtVersaoLorlaVo = (TextBox)target;
@@ -668,7 +668,7 @@ namespace SelsaTro.Views
                     stackPanelConteudoAbaPesquisaProduto = (StackPanel)target;
                     break;
                 case 198:
-                    chkConfigurPesquisaProduto = (CheckBox)target;
+                    chkConfigurarPesquisaProduto = (CheckBox)target;
                     break;
                 case 199:
                     btnListarVersoesPesquisaProduto = (Button)target;

@@ -261,7 +261,7 @@ namespace SelsaTro.Views
                     // The reprocessing schedule lives in
                     // enterprise.reprocessamentoCustoMedioOnline. Its ativar key drives this
                     // checkbox, and its hora and minuto keys fill the two text boxes below.
-                    afp.chkAtivarReprocesamentoCustoMedioOnline.IsChecked =
+                    afp.chkAtivarReprocessamentoCustoMedioOnline.IsChecked =
                         (afp.ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["reprocessamentoCustoMedioOnline"]?.Value
                             .Pipe(reprocessamentoCustoMedioOnline => reprocessamentoCustoMedioOnline as PSObject)?.Properties?["ativar"]?.Value as bool? ?? false;
 
@@ -454,7 +454,7 @@ namespace SelsaTro.Views
 
                     // Intercompany flag, version and host all come from the intercompany section.
                     // A missing section leaves the box unchecked and the texts null.
-                    afp.chkConfigurarIntecompany.IsChecked =
+                    afp.chkConfigurarIntercompany.IsChecked =
                         (afp.ConfiguracoesInstalacao.Properties["intercompany"]?.Value
                             as PSObject)?.Properties?["configurar"]?.Value
                                 as bool? ?? false; ;
@@ -645,8 +645,8 @@ namespace SelsaTro.Views
 
                     var enderecoDnsSegurancaWeb = (afp.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value as PSObject)?.Properties?["enderecoDnsSegurancaWeb"]?.Value as string;
 
-                    afp.txtLBVendasSubominioVendas.Text = getSubdominio(enderecoDnsOrcamentoWeb);
-                    afp.txtLBVendasSubominioRest.Text = getSubdominio(enderecoDnsRest);
+                    afp.txtLBVendasSubdominioVendas.Text = getSubdominio(enderecoDnsOrcamentoWeb);
+                    afp.txtLBVendasSubdominioRest.Text = getSubdominio(enderecoDnsRest);
                     afp.txtLBVendasSubdominioSegurancaWeb.Text = getSubdominio(enderecoDnsSegurancaWeb);
 
                     // The AWS key and secret are copied as stored, with the secret going into a
@@ -753,7 +753,7 @@ namespace SelsaTro.Views
 
                     //---------------------------------   PESQUISA DE PRODUTO   ----------------------------------------------------
 
-                    afp.chkConfigurPesquisaProduto.IsChecked =
+                    afp.chkConfigurarPesquisaProduto.IsChecked =
                         (afp.ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value as PSObject)?.Properties?["configurar"]?.Value as bool? ?? false;
 
                     // Product-search version, gateway host and gateway port come from
@@ -889,7 +889,7 @@ namespace SelsaTro.Views
                     //---------------------------------   FIM CONFIGURAR APIs DO API GATEWAY  ------------------------------------------
 
                     //---------------------------------   ACESSO MODO OBSERVAÇÃO DE LOGS  ----------------------------------------------
-                    afp.txtTokenAcessoLogsEnteprise.Password = ((afp.ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["tokenAcessoLogs"]?.Value as string)
+                    afp.txtTokenAcessoLogsEnterprise.Password = ((afp.ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["tokenAcessoLogs"]?.Value as string)
                         .Pipe(token => token == "TOKEN_ACESSO_LOGS" ? "" : token);
                     //---------------------------------   FIM ACESSO MODO OBSERVAÇÃO DE LOGS   ------------------------------------------
 

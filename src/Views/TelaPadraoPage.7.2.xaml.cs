@@ -134,7 +134,7 @@ namespace SelsaTro.Views
                         txtVersaoEnterprise.Text =
                             ((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties[
                                 "imagem"]?.Value as PSObject)?.Properties["versao"]?.Value as string;
-                        chkAtivarReprocesamentoCustoMedioOnline.IsChecked =
+                        chkAtivarReprocessamentoCustoMedioOnline.IsChecked =
                             ((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)
                                 ?.Properties[
                                     "reprocessamentoCustoMedioOnline"]?.Value as PSObject)?.Properties[
@@ -260,7 +260,7 @@ namespace SelsaTro.Views
                             ((ConfiguracoesInstalacao.Properties["certificado"]?.Value as PSObject)?.Properties[
                                     "configurar"]
                                 ?.Value as bool?) ?? false;
-                        txtHostSevidorLinux.Text =
+                        txtHostServidorLinux.Text =
                             (((ConfiguracoesInstalacao.Properties["acessos"]?.Value as PSObject)
                                     ?.Properties["servidorLinux"]?.Value as PSObject)?.Properties
                                 ["host"]?.Value as string);
@@ -287,7 +287,7 @@ namespace SelsaTro.Views
                                 ["limpezaImagensDocker"]?.Value as PSObject)?.Properties
                             ["configurar"]?.Value as bool? == true && chkConfigurarServidorLinux.IsChecked == true;
 
-                        chkConfigurarIntecompany.IsChecked = ((ConfiguracoesInstalacao.Properties["intercompany"]?.Value as PSObject)
+                        chkConfigurarIntercompany.IsChecked = ((ConfiguracoesInstalacao.Properties["intercompany"]?.Value as PSObject)
                                 ?.Properties[
                                     "configurar"]
                                 ?.Value as bool?) ?? false;
@@ -422,8 +422,8 @@ namespace SelsaTro.Views
                                 .Properties["orcamentoWebLoadBalancerAWS"]?.Value as PSObject)?.Properties[
                                 "enderecoDnsSegurancaWeb"]?.Value as string);
 
-                        txtLBVendasSubominioVendas.Text = getPrefixoEnderecoDNS(enderecoDnsVendas);
-                        txtLBVendasSubominioRest.Text = getPrefixoEnderecoDNS(enderecoDnsRest);
+                        txtLBVendasSubdominioVendas.Text = getPrefixoEnderecoDNS(enderecoDnsVendas);
+                        txtLBVendasSubdominioRest.Text = getPrefixoEnderecoDNS(enderecoDnsRest);
                         txtLBVendasSubdominioSegurancaWeb.Text = getPrefixoEnderecoDNS(enderecoDnsSegurancaWeb);
                         txtLBVendasAWSKey.Text = ((ConfiguracoesInstalacao
                                     .Properties["orcamentoWebLoadBalancerAWS"]?.Value as PSObject)?.Properties["awsKey"]
@@ -553,7 +553,7 @@ namespace SelsaTro.Views
                                     PSObject)?.Properties["certificados"]?.Value as PSObject)?.Properties["enderecoKey"]
                                 ?.Value as string);
 
-                        chkConfigurPesquisaProduto.IsChecked = (((ConfiguracoesInstalacao
+                        chkConfigurarPesquisaProduto.IsChecked = (((ConfiguracoesInstalacao
                                 .Properties["pesquisaProduto"]?.Value as PSObject)?.Properties[
                                 "configurar"]
                             ?.Value as bool?)) ?? false;
@@ -642,7 +642,7 @@ namespace SelsaTro.Views
                                 ?.Properties["porta"].Value as int?)?.ToString() ?? "");
 
                         //Api Enterprise
-                        txtTokenAcessoLogsEnteprise.Password =
+                        txtTokenAcessoLogsEnterprise.Password =
                             (((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)
                                     ?.Properties["tokenAcessoLogs"]?.Value) as string)
                             .Pipe(token =>

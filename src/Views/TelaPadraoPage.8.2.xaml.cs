@@ -72,7 +72,7 @@ namespace SelsaTro.Views
                                                             ? imagem.Properties["versao"].Value is string versaoEnterprise
                                                             ? versaoEnterprise
                                                             : null : null;
-                this.chkAtivarReprocesamentoCustoMedioOnline.IsChecked = this.ConfiguracoesInstalacao.Properties["enterprise"]?.Value is PSObject enterprise3
+                this.chkAtivarReprocessamentoCustoMedioOnline.IsChecked = this.ConfiguracoesInstalacao.Properties["enterprise"]?.Value is PSObject enterprise3
 		                                                                 && enterprise3.Properties["reprocessamentoCustoMedioOnline"]?.Value is PSObject reprocessamentoCustoMedioOnline
 		                                                                 && reprocessamentoCustoMedioOnline.Properties["ativar"]?.Value is bool reprocessamentoCustoMedioOnlineAtivar
 		                                                                 && reprocessamentoCustoMedioOnlineAtivar;
@@ -141,7 +141,7 @@ namespace SelsaTro.Views
                 this.chkConfigurarSitesComHttps.IsChecked = (this.ConfiguracoesInstalacao.Properties["certificado"]?.Value as PSObject)
                         ?.Properties["configurar"]?.Value as bool? ?? false;
                 
-                this.txtHostSevidorLinux.Text = ((this.ConfiguracoesInstalacao.Properties["acessos"]?.Value as PSObject)
+                this.txtHostServidorLinux.Text = ((this.ConfiguracoesInstalacao.Properties["acessos"]?.Value as PSObject)
                         ?.Properties["servidorLinux"]?.Value as PSObject)?.Properties["host"]?.Value as string;
 
                 bool isWSL = (((this.ConfiguracoesInstalacao.Properties["acessos"]?.Value as PSObject)
@@ -164,7 +164,7 @@ namespace SelsaTro.Views
                             ?.Properties["limpezaImagensDocker"]?.Value as PSObject)?.Properties["configurar"]?.Value as bool?)
                     is true && this.chkConfigurarServidorLinux.IsChecked is true;
                 
-                this.chkConfigurarIntecompany.IsChecked = this.ConfiguracoesInstalacao.Properties["intercompany"]?.Value is PSObject intercompany
+                this.chkConfigurarIntercompany.IsChecked = this.ConfiguracoesInstalacao.Properties["intercompany"]?.Value is PSObject intercompany
 		                                                  && intercompany.Properties is PSMemberInfoCollection<PSPropertyInfo> intercompanyProperties
 		                                                  && intercompanyProperties["configurar"]?.Value is bool configurarIntercompany
                                                           && configurarIntercompany;
@@ -268,7 +268,7 @@ namespace SelsaTro.Views
 				                }
 			                }
 			                ;
-                Func<string, string> obterNomeSubominio = enderecoDns =>
+                Func<string, string> obterNomeSubdominio = enderecoDns =>
                     {
 	                    try
 	                    {
@@ -289,9 +289,9 @@ namespace SelsaTro.Views
                 var enderecoDnsRestCompleto = (((this.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value)as PSObject)?.Properties["enderecoDnsRest"]?.Value)as string;
                 var enderecoDnsSegurancaWebCompleto = (((this.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value)as PSObject)?.Properties["enderecoDnsSegurancaWeb"]?.Value)as string;
 
-                this.txtLBVendasSubominioVendas.Text = obterNomeSubominio(enderecoDnsVendasCompleto);
-                this.txtLBVendasSubominioRest.Text = obterNomeSubominio(enderecoDnsRestCompleto);
-                this.txtLBVendasSubdominioSegurancaWeb.Text = obterNomeSubominio(enderecoDnsSegurancaWebCompleto);
+                this.txtLBVendasSubdominioVendas.Text = obterNomeSubdominio(enderecoDnsVendasCompleto);
+                this.txtLBVendasSubdominioRest.Text = obterNomeSubdominio(enderecoDnsRestCompleto);
+                this.txtLBVendasSubdominioSegurancaWeb.Text = obterNomeSubdominio(enderecoDnsSegurancaWebCompleto);
 
                 this.txtLBVendasAWSKey.Text = (((this.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value)as PSObject)?.Properties["awsKey"]?.Value)as string;
                 this.txtLBVendasAWSSecret.Password = (((this.ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value)as PSObject)?.Properties["awsSecret"]?.Value)as string;
@@ -369,7 +369,7 @@ namespace SelsaTro.Views
                 this.txtKeymTLS.Text = (((this.ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)
 		                ?.Properties["mtls"]?.Value as PSObject)?.Properties["certificados"]?.Value as PSObject)?.Properties["enderecoKey"]?.Value as string;
 
-                this.chkConfigurPesquisaProduto.IsChecked = (this.ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value as PSObject)
+                this.chkConfigurarPesquisaProduto.IsChecked = (this.ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value as PSObject)
 		                ?.Properties["configurar"]?.Value as bool? ?? false;
                 this.txtVersaoPesquisaDeProduto.Text = (this.ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value as PSObject)
 		                ?.Properties["versao"]?.Value as string;
@@ -442,7 +442,7 @@ namespace SelsaTro.Views
                 this.txtPortaApiGateway.Text = 
 	                ((this.ConfiguracoesInstalacao.Properties["api-gateway"]?.Value as PSObject)?.Properties["porta"].Value as int?)?.ToString() ?? "";
 
-                this.txtTokenAcessoLogsEnteprise.Password = 
+                this.txtTokenAcessoLogsEnterprise.Password = 
 	                ((this.ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties["tokenAcessoLogs"]?.Value as string) is var tokenAcessoLogs 
 		                ? tokenAcessoLogs.Pipe( token => token == "TOKEN_ACESSO_LOGS" ? "" : token) 
 		                : null;

@@ -81,7 +81,7 @@ namespace SelsaTro.Views
             // The online reprocessing flag sits two levels down, under
             // enterprise.reprocessamentoCustoMedioOnline.ativar, and only a boolean true checks
             // it.
-            chkAtivarReprocesamentoCustoMedioOnline.IsChecked = (((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["reprocessamentoCustoMedioOnline"]?.Value) as PSObject)?.Properties?["ativar"]?.Value as bool? == true;
+            chkAtivarReprocessamentoCustoMedioOnline.IsChecked = (((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["reprocessamentoCustoMedioOnline"]?.Value) as PSObject)?.Properties?["ativar"]?.Value as bool? == true;
             // The hour is shown as typed, except that the literal NAO_DEFINIDO and a missing value
             // both become an empty box. For example, "03" shows "03" and "NAO_DEFINIDO" shows "".
             txtHoraReprocessamentoCustoMedioOnline.Text = ((((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)?.Properties?["reprocessamentoCustoMedioOnline"]?.Value) as PSObject)?.Properties?["hora"]?.Value as string)?.Pipe(s => s == "NAO_DEFINIDO" ? "" : s) ?? "";
@@ -175,7 +175,7 @@ namespace SelsaTro.Views
             // This call runs between the certificate and intercompany assignments. Anything it
             // sets is in place before the rest of the method continues.
             carregarDadosServidorLinux();
-            chkConfigurarIntecompany.IsChecked = (
+            chkConfigurarIntercompany.IsChecked = (
                 ((ConfiguracoesInstalacao.Properties["intercompany"]?.Value as PSObject)
                     ?.Properties?["configurar"]?.Value)
             ) as bool? == true;
@@ -284,8 +284,8 @@ namespace SelsaTro.Views
                 ?.Properties["enderecoDnsSegurancaWeb"]?.Value) as string;
             // Only the subdomain part of each stored DNS name is shown, so "rest.empresa.com"
             // fills the REST box with "rest".
-            txtLBVendasSubominioVendas.Text = definirSubdominioPorCompleto(enderecoDnsOrcamentoWeb);
-            txtLBVendasSubominioRest.Text = definirSubdominioPorCompleto(enderecoDnsRest);
+            txtLBVendasSubdominioVendas.Text = definirSubdominioPorCompleto(enderecoDnsOrcamentoWeb);
+            txtLBVendasSubdominioRest.Text = definirSubdominioPorCompleto(enderecoDnsRest);
             txtLBVendasSubdominioSegurancaWeb.Text = definirSubdominioPorCompleto(enderecoDnsSegurancaWeb);
             txtLBVendasAWSKey.Text = (((ConfiguracoesInstalacao.Properties["orcamentoWebLoadBalancerAWS"]?.Value as PSObject)
                 ?.Properties["awsKey"]?.Value)) as string;
@@ -406,7 +406,7 @@ namespace SelsaTro.Views
             txtKeymTLS.Text =  (((((((ConfiguracoesInstalacao.Properties["api-gateway"]?.Value) as PSObject)
                 ?.Properties["mtls"]?.Value) as PSObject)?.Properties["certificados"]?.Value) as PSObject)?.Properties["enderecoKey"]?.Value) as string;
 
-            chkConfigurPesquisaProduto.IsChecked = (((ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value) as PSObject)
+            chkConfigurarPesquisaProduto.IsChecked = (((ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value) as PSObject)
                     ?.Properties["configurar"]?.Value) as bool? == true;
             txtVersaoPesquisaDeProduto.Text = (((ConfiguracoesInstalacao.Properties["pesquisaProduto"]?.Value) as PSObject)
                     ?.Properties["versao"]?.Value) as string;
@@ -535,7 +535,7 @@ namespace SelsaTro.Views
 
             // A stored token equal to the literal TOKEN_ACESSO_LOGS is shown as an empty box. Any
             // other token is shown as stored.
-            txtTokenAcessoLogsEnteprise.Password = ((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)
+            txtTokenAcessoLogsEnterprise.Password = ((ConfiguracoesInstalacao.Properties["enterprise"]?.Value as PSObject)
                 ?.Properties?["tokenAcessoLogs"]?.Value as string).Pipe(
                     token => token == "TOKEN_ACESSO_LOGS" ? "" : token);
 

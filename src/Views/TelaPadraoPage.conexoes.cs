@@ -552,7 +552,7 @@ namespace SelsaTro.Views
                 as PSObject;
             var serverAplicacao = servidorLinux?.Properties["servidorLinux"]?.Value as PSObject;
             string senhaCriptografada = serverAplicacao?.Properties["senha"]?.Value as string;
-            txtHostSevidorLinux.Text = serverAplicacao?.Properties["host"]?.Value as string;
+            txtHostServidorLinux.Text = serverAplicacao?.Properties["host"]?.Value as string;
             txtUsuarioServidorLinux.Text = serverAplicacao?.Properties["usuario"]?.Value as string;
             txtSenhaServidorLinux.Password = senhaCriptografada == null ? string.Empty : CriptografiaSenha.Descriptografar(senhaCriptografada);
             chkConfigurarServidorLinux.IsChecked = serverAplicacao?.Properties["configurar"]?.Value as bool? ?? false;
@@ -606,7 +606,7 @@ namespace SelsaTro.Views
             // The connection counts as filled for WSL, or for SSH when host, user and password are
             // all non-empty. Host and user are trimmed, but the password is not.
             var conexaoPreenchida = chkUsarConexaoWSL.IsChecked == true ||
-                (txtHostSevidorLinux.Text.Trim() != "" && txtUsuarioServidorLinux.Text.Trim() != "" &&
+                (txtHostServidorLinux.Text.Trim() != "" && txtUsuarioServidorLinux.Text.Trim() != "" &&
                  txtSenhaServidorLinux.Password != "");
             if (chkConfigurarServidorLinux.IsChecked != true || !conexaoPreenchida)
             {
@@ -635,7 +635,7 @@ namespace SelsaTro.Views
                 ?.Properties["servidorLinux"]?.Value as PSObject;
             var host = acessos?.Properties["host"]?.Value as string;
             if (acessos == null || !string.Equals(
-                    host, txtHostSevidorLinux.Text.Trim(), StringComparison.OrdinalIgnoreCase))
+                    host, txtHostServidorLinux.Text.Trim(), StringComparison.OrdinalIgnoreCase))
                 return;
             // The note property is added the first time and overwritten after that.
             if (acessos.Properties["fingerprintHostSsh"] == null)
@@ -776,7 +776,7 @@ namespace SelsaTro.Views
 		/// </summary>
 		private string hostServidorLinux()
 		{
-			return txtHostSevidorLinux.Text.Trim();
+			return txtHostServidorLinux.Text.Trim();
 		}
 
 		private string hostServidorWindows()

@@ -233,7 +233,7 @@ namespace SelsaTro.Views
             // fingerprint is sent.
             var servidorLinuxOriginal = acessos?.Properties["servidorLinux"]?.Value as PSObject;
             var hostOriginal = servidorLinuxOriginal?.Properties["host"]?.Value as string;
-            string hostAtual = txtHostSevidorLinux.Text.Trim();
+            string hostAtual = txtHostServidorLinux.Text.Trim();
 
             // An unchecked or indeterminate WSL box means SSH. Hosts are compared ignoring case,
             // so a saved "srv01" matches a typed "SRV01" and keeps its stored fingerprint.
