@@ -306,51 +306,51 @@ namespace SelsaTro.Views
             (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["hostEnterprise"].Value = ipEnderecoServidorApiEnterprise;
             (configuracoes.Properties["servicos"].Value as PSObject).Properties["rest"].Value.Pipe(x => x as PSObject).Properties["portaEnterprise"].Value = portaServidorApiEnterprise;
 
-            PSObject t(PSObject objeto, string nome) { var php = objeto.Properties[nome]; var sob = php?.Value as PSObject ?? new PSObject().Pipe(x => { if (php == null) objeto.Properties.Add(new PSNoteProperty(nome, x)); else php.Value = x; return x; }); return sob; };
-            void l(PSObject objeto, string nome, object valor) { if (objeto.Properties[nome] == null) objeto.Properties.Add(new PSNoteProperty(nome, valor)); else objeto.Properties[nome].Value = valor; };
-            var lpp = t(configuracoes, "ecommerce");
-            var lpp2 = t(lpp, "processamentoPedidoVenda");
-            var lpp4 = t(lpp2, "assincrono");
-            l(lpp4, "habilitado", processamentoAssincronoHabilitado);
-            var lpp5 = t(configuracoes, "mongodbSitesIIS");
-            l(lpp5, "configurar", configurarMongodbSitesIIS);
-            l(lpp5, "endereco", hostMongodbSitesIIS);
-            l(lpp5, "porta", portaMongodbSitesIIS);
-            l(lpp5, "usuario", usuarioMongodbSitesIIS);
-            l(lpp5, "senha", senhaMongodbSitesIIS);
+            PSObject obterOuCriarObjeto(PSObject objeto, string nome) { var propriedade = objeto.Properties[nome]; var filho = propriedade?.Value as PSObject ?? new PSObject().Pipe(x => { if (propriedade == null) objeto.Properties.Add(new PSNoteProperty(nome, x)); else propriedade.Value = x; return x; }); return filho; };
+            void definirPropriedade(PSObject objeto, string nome, object valor) { if (objeto.Properties[nome] == null) objeto.Properties.Add(new PSNoteProperty(nome, valor)); else objeto.Properties[nome].Value = valor; };
+            var ecommerce = obterOuCriarObjeto(configuracoes, "ecommerce");
+            var processamentoPedidoVenda = obterOuCriarObjeto(ecommerce, "processamentoPedidoVenda");
+            var assincrono = obterOuCriarObjeto(processamentoPedidoVenda, "assincrono");
+            definirPropriedade(assincrono, "habilitado", processamentoAssincronoHabilitado);
+            var mongodbSitesIIS = obterOuCriarObjeto(configuracoes, "mongodbSitesIIS");
+            definirPropriedade(mongodbSitesIIS, "configurar", configurarMongodbSitesIIS);
+            definirPropriedade(mongodbSitesIIS, "endereco", hostMongodbSitesIIS);
+            definirPropriedade(mongodbSitesIIS, "porta", portaMongodbSitesIIS);
+            definirPropriedade(mongodbSitesIIS, "usuario", usuarioMongodbSitesIIS);
+            definirPropriedade(mongodbSitesIIS, "senha", senhaMongodbSitesIIS);
 
-            var pppsop = configuracoes.Properties["enterprise"].Value as PSObject;
-            var pppsopo = t(pppsop,"mensageria");
+            var enterprise = configuracoes.Properties["enterprise"].Value as PSObject;
+            var mensageria = obterOuCriarObjeto(enterprise,"mensageria");
             var mensageriaAtivarDisparoAutomatico = chkAtivarDisparoAutomaticoMensageria.IsChecked.GetValueOrDefault(true);
-            l(pppsopo, "ativarDisparoAutomatico", mensageriaAtivarDisparoAutomatico);
-            l(pppsopo, "ativarDisparoAutomaticoAniversariantes", mensageriaAtivarDisparoAutomatico && chkAtivarDisparoAutomaticoAniversariantes.IsChecked.GetValueOrDefault(true));
+            definirPropriedade(mensageria, "ativarDisparoAutomatico", mensageriaAtivarDisparoAutomatico);
+            definirPropriedade(mensageria, "ativarDisparoAutomaticoAniversariantes", mensageriaAtivarDisparoAutomatico && chkAtivarDisparoAutomaticoAniversariantes.IsChecked.GetValueOrDefault(true));
             var contasAReceberAVencer = obterConfiguracaoContasAReceberAVencer();
-            var pppsopc = t(pppsopo, "contasAReceberAVencer");
-            l(pppsopc, "ativar", contasAReceberAVencer.Ativar);
-            l(pppsopc, "diasVencimento", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.DiasVencimento, CalcularDataInicioContasAReceberAVencer.DiasVencimentoPadrao));
-            l(pppsopc, "hora", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Hora, CalcularDataInicioContasAReceberAVencer.HoraPadrao));
-            l(pppsopc, "minuto", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Minuto, CalcularDataInicioContasAReceberAVencer.MinutoPadrao));
-            l(pppsopc, "dataInicio", contasAReceberAVencer.DataInicio);
-            l(t(pppsop, "encerramentoWhatsapp"), "ativarJob", chkAtivarEncerramentoWhatsapp.IsChecked.GetValueOrDefault(true));
-            var configuracoesWeb = t(configuracoes, "configuracoesWeb");
-            l(configuracoesWeb, "configurar", chkConfigurarConfiguracoesWeb.IsChecked.GetValueOrDefault(true));
-            l(configuracoesWeb, "versao", txtVersaoConfiguracoesWeb.Text.Trim());
+            var secaoContasAReceberAVencer = obterOuCriarObjeto(mensageria, "contasAReceberAVencer");
+            definirPropriedade(secaoContasAReceberAVencer, "ativar", contasAReceberAVencer.Ativar);
+            definirPropriedade(secaoContasAReceberAVencer, "diasVencimento", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.DiasVencimento, CalcularDataInicioContasAReceberAVencer.DiasVencimentoPadrao));
+            definirPropriedade(secaoContasAReceberAVencer, "hora", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Hora, CalcularDataInicioContasAReceberAVencer.HoraPadrao));
+            definirPropriedade(secaoContasAReceberAVencer, "minuto", CalcularDataInicioContasAReceberAVencer.ObterValorParaGravar(contasAReceberAVencer.Minuto, CalcularDataInicioContasAReceberAVencer.MinutoPadrao));
+            definirPropriedade(secaoContasAReceberAVencer, "dataInicio", contasAReceberAVencer.DataInicio);
+            definirPropriedade(obterOuCriarObjeto(enterprise, "encerramentoWhatsapp"), "ativarJob", chkAtivarEncerramentoWhatsapp.IsChecked.GetValueOrDefault(true));
+            var configuracoesWeb = obterOuCriarObjeto(configuracoes, "configuracoesWeb");
+            definirPropriedade(configuracoesWeb, "configurar", chkConfigurarConfiguracoesWeb.IsChecked.GetValueOrDefault(true));
+            definirPropriedade(configuracoesWeb, "versao", txtVersaoConfiguracoesWeb.Text.Trim());
 
-            salvarConfiguracaoServidores(t(configuracoes, "servidores"));
+            salvarConfiguracaoServidores(obterOuCriarObjeto(configuracoes, "servidores"));
 
-            var liberacaoDePendencias = t(configuracoes, "liberacaoDePendencias");
-            l(liberacaoDePendencias, "configurar", chkConfigurarLiberacaoDePendencias.IsChecked.GetValueOrDefault());
-            l(liberacaoDePendencias, "versao", txtVersaoLiberacaoDePendencias.Text.Trim());
-            l(liberacaoDePendencias, "porta", txtPortaLiberacaoDePendencias.Text.Trim());
-            l(liberacaoDePendencias, "hostEnterprise", txtHostEnterpriseLiberacaoDePendencias.Text.Trim());
-            l(liberacaoDePendencias, "https", chkHostEnterpriseLiberacaoDePendenciasUsaHttps.IsChecked.GetValueOrDefault());
-            var gestaoDocumentosFiscais = t(configuracoes, "gestaoDocumentosFiscais");
-            l(gestaoDocumentosFiscais, "configurar", chkConfigurarGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
-            l(gestaoDocumentosFiscais, "versao", txtVersaoGestaoDocumentosFiscais.Text.Trim());
-            l(gestaoDocumentosFiscais, "porta", txtPortaGestaoDocumentosFiscais.Text.Trim());
-            var gatewayGestaoDocumentosFiscais = t(gestaoDocumentosFiscais, "api-gateway");
-            l(gatewayGestaoDocumentosFiscais, "host", txtHostApiGatewayGestaoDocumentosFiscais.Text.Trim());
-            l(gatewayGestaoDocumentosFiscais, "porta", txtPortaApiGatewayGestaoDocumentosFiscais.Text.Trim());
+            var liberacaoDePendencias = obterOuCriarObjeto(configuracoes, "liberacaoDePendencias");
+            definirPropriedade(liberacaoDePendencias, "configurar", chkConfigurarLiberacaoDePendencias.IsChecked.GetValueOrDefault());
+            definirPropriedade(liberacaoDePendencias, "versao", txtVersaoLiberacaoDePendencias.Text.Trim());
+            definirPropriedade(liberacaoDePendencias, "porta", txtPortaLiberacaoDePendencias.Text.Trim());
+            definirPropriedade(liberacaoDePendencias, "hostEnterprise", txtHostEnterpriseLiberacaoDePendencias.Text.Trim());
+            definirPropriedade(liberacaoDePendencias, "https", chkHostEnterpriseLiberacaoDePendenciasUsaHttps.IsChecked.GetValueOrDefault());
+            var gestaoDocumentosFiscais = obterOuCriarObjeto(configuracoes, "gestaoDocumentosFiscais");
+            definirPropriedade(gestaoDocumentosFiscais, "configurar", chkConfigurarGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
+            definirPropriedade(gestaoDocumentosFiscais, "versao", txtVersaoGestaoDocumentosFiscais.Text.Trim());
+            definirPropriedade(gestaoDocumentosFiscais, "porta", txtPortaGestaoDocumentosFiscais.Text.Trim());
+            var gatewayGestaoDocumentosFiscais = obterOuCriarObjeto(gestaoDocumentosFiscais, "api-gateway");
+            definirPropriedade(gatewayGestaoDocumentosFiscais, "host", txtHostApiGatewayGestaoDocumentosFiscais.Text.Trim());
+            definirPropriedade(gatewayGestaoDocumentosFiscais, "porta", txtPortaApiGatewayGestaoDocumentosFiscais.Text.Trim());
 
             var servidorLinux = (configuracoes.Properties["acessos"].Value as PSObject).Properties["servidorLinux"].Value as PSObject;
             var servidorLinuxHost = !configurarServidorLinux ? "HOST" : txtHostServidorLinux.Text.Trim();
@@ -363,7 +363,7 @@ namespace SelsaTro.Views
             servidorLinux.Properties["tipoConexao"].Value = servidorLinuxTipoConexao;
             (servidorLinux.Properties["limpezaImagensDocker"].Value as PSObject).Properties["configurar"].Value = !configurarServidorLinux ? false : configurarLimpezaImagensDocker;
 
-            if (servidorLinuxTipoConexaoOuHostAlterado) { l(servidorLinux, "fingerprintHostSsh", ""); };
+            if (servidorLinuxTipoConexaoOuHostAlterado) { definirPropriedade(servidorLinux, "fingerprintHostSsh", ""); };
 
             (configuracoes.Properties["cassini"].Value as PSObject).Properties["numeroDeDiasDeLogs"].Value = numeroDiasLogs;
 
@@ -387,15 +387,15 @@ namespace SelsaTro.Views
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaColetaPrecos"].Value = configurarAgateParaColetaPreco;
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaLiquidacaoAutomaticaBoleto"].Value = configurarAgateParaLiquidacaoAutomatica;
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["configurarParaPixAPrazo"].Value = configurarApiGatewayParaPixAPrazo;
-            l(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaConfirmacaoEntrega", chkConfigurarApiGatewayParaConfirmacaoEntrega.IsChecked.GetValueOrDefault());
-            l(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaGestaoDocumentosFiscais", chkConfigurarApiGatewayParaGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
+            definirPropriedade(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaConfirmacaoEntrega", chkConfigurarApiGatewayParaConfirmacaoEntrega.IsChecked.GetValueOrDefault());
+            definirPropriedade(configuracoes.Properties["api-gateway"].Value as PSObject, "configurarParaGestaoDocumentosFiscais", chkConfigurarApiGatewayParaGestaoDocumentosFiscais.IsChecked.GetValueOrDefault());
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["configurar"].Value = configurarValidacaoTlsApiGateway;
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["nomeServidor"].Value = nomeServidorTls;
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoCrt"].Value = enderecoCRT;
             (configuracoes.Properties["api-gateway"].Value as PSObject).Properties["mtls"].Value.Pipe(x => x as PSObject).Properties["certificados"].Value.Pipe(x => x as PSObject).Properties["enderecoKey"].Value = enderecoKey;
 
 
-            Func<string, PSObject> lBackEndPorNome = (string nome) =>
+            Func<string, PSObject> obterBackendPorNome = (string nome) =>
             {
                 var backend = (((configuracoes.Properties["api-gateway"].Value as PSObject).Properties["backends"].Value) as object[]).First(x => (((x as PSObject).Properties["nome"].Value) as string) == nome) as PSObject;
                 return backend;
@@ -427,11 +427,11 @@ namespace SelsaTro.Views
                 (configuracoes.Properties["enterprise"].Value as PSObject).Properties["certificadosPix"].Value.Pipe(x => x as PSObject).Properties["configurado"].Value = false;
             }
 
-            var apiGatewayApiEnterprise = lBackEndPorNome("ApiEnterprise");
+            var apiGatewayApiEnterprise = obterBackendPorNome("ApiEnterprise");
             apiGatewayApiEnterprise.Properties["host"].Value = hostApiGateway;
             apiGatewayApiEnterprise.Properties["porta"].Value = portaApiGateway;
 
-            var apiGatewayRest = lBackEndPorNome("Rest");
+            var apiGatewayRest = obterBackendPorNome("Rest");
             apiGatewayRest.Properties["host"].Value = hostRestLegado;
             apiGatewayRest.Properties["porta"].Value = portaRestLegado;
 
