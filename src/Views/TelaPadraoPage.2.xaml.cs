@@ -113,7 +113,7 @@ namespace SelsaTro.Views
             return false;
         }
 
-        #region Código Gerado
+        #region Implantação e servidores
 
         /// <summary>
         /// A Windows run: the Windows address is validated and the full installation script is

@@ -275,7 +275,7 @@ namespace SelsaTro.Views
             txtApiKeyWebHookLiquidacaoBoletoTecnoSpeed.Text = "";
         }
 
-        private void chkConfigurarApiGatewayParaColetaPreco_Copiar_Checked(object sender, RoutedEventArgs e)
+        private void chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto_Checked(object sender, RoutedEventArgs e)
         {
         }
 

@@ -783,7 +783,7 @@ namespace SelsaTro.Views
             MontarAba(tabGestaoDocumentosFiscais, gbGestaoDocumentosFiscais);
 
             // Api Gateway
-            chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto.Checked += chkConfigurarApiGatewayParaColetaPreco_Copiar_Checked;
+            chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto.Checked += chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto_Checked;
             chkConfigurarApiGatewayParaPixAPrazo.Checked += chkConfigurarApiGatewayParaPixAPrazo_Checked;
             chkConfigurarmTLSApiGateway.Checked += chkConfigurarmtlsApiGateway_Checked;
             chkConfigurarmTLSApiGateway.Unchecked += chkConfigurarmtlsApiGateway_Unchecked;

@@ -340,7 +340,7 @@ namespace SelsaTro.Views
                     break;
                 case 99:
                     chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto = (CheckBox)target;
-                    chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto.Checked += chkConfigurarApiGatewayParaColetaPreco_Copiar_Checked;
+                    chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto.Checked += chkConfigurarApiGatewayParaLiquidacaoAutomaticaBoleto_Checked;
                     break;
                 case 100:
                     chkConfigurarApiGatewayParaPixAPrazo = (CheckBox)target;

@@ -548,19 +548,19 @@ namespace SelsaTro.Views
         {
             // Every step uses null-conditional access, so a missing acessos or servidorLinux
             // section leaves the fields empty and the checkboxes unchecked.
-            var servidorLinux = ConfiguracoesInstalacao.Properties["acessos"]?.Value
+            var acessos = ConfiguracoesInstalacao.Properties["acessos"]?.Value
                 as PSObject;
-            var serverAplicacao = servidorLinux?.Properties["servidorLinux"]?.Value as PSObject;
-            string senhaCriptografada = serverAplicacao?.Properties["senha"]?.Value as string;
-            txtHostServidorLinux.Text = serverAplicacao?.Properties["host"]?.Value as string;
-            txtUsuarioServidorLinux.Text = serverAplicacao?.Properties["usuario"]?.Value as string;
+            var servidorLinux = acessos?.Properties["servidorLinux"]?.Value as PSObject;
+            string senhaCriptografada = servidorLinux?.Properties["senha"]?.Value as string;
+            txtHostServidorLinux.Text = servidorLinux?.Properties["host"]?.Value as string;
+            txtUsuarioServidorLinux.Text = servidorLinux?.Properties["usuario"]?.Value as string;
             txtSenhaServidorLinux.Password = senhaCriptografada == null ? string.Empty : CriptografiaSenha.Descriptografar(senhaCriptografada);
-            chkConfigurarServidorLinux.IsChecked = serverAplicacao?.Properties["configurar"]?.Value as bool? ?? false;
+            chkConfigurarServidorLinux.IsChecked = servidorLinux?.Properties["configurar"]?.Value as bool? ?? false;
             // Only the exact string "WSL" selects the WSL connection. Any other value, or none at
             // all, means SSH.
-            chkUsarConexaoWSL.IsChecked = (serverAplicacao?.Properties["tipoConexao"]?.Value as string) == "WSL";
+            chkUsarConexaoWSL.IsChecked = (servidorLinux?.Properties["tipoConexao"]?.Value as string) == "WSL";
             lblAjudaHostServidorLinux.Visibility = chkUsarConexaoWSL.IsChecked == true ? Visibility.Visible : Visibility.Collapsed;
-            var limpezaDocker = serverAplicacao?.Properties["limpezaImagensDocker"]?.Value as PSObject;
+            var limpezaDocker = servidorLinux?.Properties["limpezaImagensDocker"]?.Value as PSObject;
             // Docker image cleanup shows as checked only when the Linux server itself is checked
             // and the saved flag is true.
             chkConfigurarLimpezaImagensDocker.IsChecked = chkConfigurarServidorLinux.IsChecked == true &&
@@ -573,20 +573,20 @@ namespace SelsaTro.Views
         /// </summary>
         private static DadosConexaoServidorLinux obterConexaoServidorLinuxSalva(PSObject configuracoes)
         {
-            var acessos = (configuracoes?.Properties["acessos"]?.Value as PSObject)
+            var servidorLinux = (configuracoes?.Properties["acessos"]?.Value as PSObject)
                 ?.Properties["servidorLinux"]?.Value as PSObject;
             // The flag must be a boxed bool equal to true. A missing value, false, or a value of
             // another type returns null.
-            if (acessos?.Properties["configurar"]?.Value as bool? != true)
+            if (servidorLinux?.Properties["configurar"]?.Value as bool? != true)
                 return null;
-            string senhaCriptografada = acessos.Properties["senha"]?.Value as string;
+            string senhaCriptografada = servidorLinux.Properties["senha"]?.Value as string;
             return new DadosConexaoServidorLinux
             {
-                TipoConexao = acessos.Properties["tipoConexao"]?.Value as string,
-                Host = acessos.Properties["host"]?.Value as string,
-                Usuario = acessos.Properties["usuario"]?.Value as string,
+                TipoConexao = servidorLinux.Properties["tipoConexao"]?.Value as string,
+                Host = servidorLinux.Properties["host"]?.Value as string,
+                Usuario = servidorLinux.Properties["usuario"]?.Value as string,
                 Senha = senhaCriptografada == null ? null : CriptografiaSenha.Descriptografar(senhaCriptografada),
-                FingerprintHostSsh = acessos.Properties["fingerprintHostSsh"]?.Value as string
+                FingerprintHostSsh = servidorLinux.Properties["fingerprintHostSsh"]?.Value as string
             };
         }
 
@@ -631,18 +631,18 @@ namespace SelsaTro.Views
         {
             // The fingerprint is recorded only when a servidorLinux section exists and its saved
             // host equals the host on screen, ignoring case and surrounding spaces.
-            var acessos = (ConfiguracoesInstalacao?.Properties["acessos"]?.Value as PSObject)
+            var servidorLinux = (ConfiguracoesInstalacao?.Properties["acessos"]?.Value as PSObject)
                 ?.Properties["servidorLinux"]?.Value as PSObject;
-            var host = acessos?.Properties["host"]?.Value as string;
-            if (acessos == null || !string.Equals(
+            var host = servidorLinux?.Properties["host"]?.Value as string;
+            if (servidorLinux == null || !string.Equals(
                     host, txtHostServidorLinux.Text.Trim(), StringComparison.OrdinalIgnoreCase))
                 return;
             // The note property is added the first time and overwritten after that.
-            if (acessos.Properties["fingerprintHostSsh"] == null)
-                acessos.Properties.Add(new PSNoteProperty(
+            if (servidorLinux.Properties["fingerprintHostSsh"] == null)
+                servidorLinux.Properties.Add(new PSNoteProperty(
                     "fingerprintHostSsh", fingerprint));
             else
-                acessos.Properties["fingerprintHostSsh"].Value = fingerprint;
+                servidorLinux.Properties["fingerprintHostSsh"].Value = fingerprint;
             // Persisting is attempted through salvarStatusCertificadosPixNoArquivoConfiguracao. A
             // failure is only logged, so the key stays confirmed in memory and no error reaches
             // the user.
