@@ -210,7 +210,7 @@ namespace SelsaTro.Views
             IExecutarScriptInstalacao executarScriptInstalacao = new ExecutarScriptInstalacao();
             // Log events can arrive from the worker thread. Dispatcher.Invoke writes them on the
             // UI thread and holds the worker until each is written.
-            executarScriptInstalacao.LogEmitido += log => Dispatcher.Invoke(new Action(() => LogToFile(log)));
+            executarScriptInstalacao.LogEmitido += log => Dispatcher.Invoke(() => LogToFile(log));
             salvarConfiguracoes(configuracoes);
             var certificadosEsperadosAposImplantacao = certificadosPixDevemExistir();
 

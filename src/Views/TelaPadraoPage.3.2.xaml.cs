@@ -120,7 +120,6 @@ namespace SelsaTro.Views
             string hostEnterpriseCentralDeCadastros = txtHostEnterpriseCentralDeCadastros.Text.Trim();
             bool https = chkHostEnterpriseCentralDeCadastrosUsaHttps.IsChecked.GetValueOrDefault();
             bool configurarServidorLinux = chkConfigurarServidorLinux.IsChecked.GetValueOrDefault();
-            string versao = txtVersaoCentralDeCadastros.Text.Trim();
             bool configurarIntercompany = chkConfigurarIntercompany.IsChecked.GetValueOrDefault();
             string hostEnterpriseInterCompany = txtHostEnterpriseInterCompany.Text.Trim();
             string versaoIntercompany = txtVersaoIntercompany.Text.Trim();
@@ -186,7 +185,6 @@ namespace SelsaTro.Views
             string portaRestLegadoCentralDeRelatorios = txtPortaRestLegadoCentralDeRelatorios.Text.Trim();
             bool configurarCassini = chkConfigurarCassini.IsChecked.GetValueOrDefault();
             bool configurarApiWhatsApp= chkConfigurarLorlaVoApi.IsChecked.GetValueOrDefault();
-            bool configurarMuWhatsapp = chkConfigurarLorlaVo.IsChecked.GetValueOrDefault();
             string versaoMuWhatsapp= txtVersaoLorlaVo.Text.Trim();
             string tipoMuWhatsapp = (cmbLorlaVo.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string;
             bool configurarAgateParaPesquisaProduto = chkConfigurarApiGatewayParaPesquisaProduto.IsChecked.GetValueOrDefault();
@@ -209,8 +207,6 @@ namespace SelsaTro.Views
             {
                 return string.IsNullOrEmpty(token) ? "TOKEN_ACESSO_LOGS" : token;
             });
-            string enderecoCRTItau = txtCrtItau.Text.Trim();
-            string enderecoKeyItau= txtKeyItau.Text.Trim();
 
             // Primeiro, obtém as configurações atuais do arquivo
             var configuracoes = new ObterConfiguracoes().obter(ConfiguracoesAtualizador.enderecoScriptConfiguracoes(), ConfiguracoesAtualizador.enderecoArquivoConfiguracao(), this.senha());
@@ -268,7 +264,7 @@ namespace SelsaTro.Views
             (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{enderecoHostRestMonitorWMS}:{portaRestMonitorWMS}/api/";
             (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["usuario"].Value =usuarioApiRestMonitorWMS;
             (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiRest"].Value.Pipe(x => x as PSObject).Properties["senha"].Value = senhaApiRestMonitorWMS;
-            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{hostApiEnterpriseMonitorWMS}:9988/api/";
+            (configuracoes.Properties["monitorWMS"].Value as PSObject).Properties["apiEnterprise"].Value.Pipe(x => x as PSObject).Properties["endereco"].Value = $"http://{hostApiEnterpriseMonitorWMS}:{PORTA_ENTERPRISE_PADRAO}/api/";
             (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["configurar"].Value = configurarMonitorFreteRapido;
             (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["imagem"].Value.Pipe(x =>x as PSObject).Properties["versao"].Value = versaoMonitorFreteRapido;
             (configuracoes.Properties["monitorFreteRapido"].Value as PSObject).Properties["enderecoApi"].Value = $"{(apiMonitorFreteRapidoEhHTTPS?"https://":"http://")}{hostFreteRapido}:{portaFreteRapido}";

@@ -351,8 +351,7 @@ namespace SelsaTro.Views
             try
             {
                 var conexao = obterConexaoServidorLinuxSalva(ConfiguracoesInstalacao);
-                var verificador = new VerificarCertificadosPixNoServidorLinux();
-                return verificador.Verificar(conexao);
+                return new VerificarCertificadosPixNoServidorLinux().Verificar(conexao);
             }
             catch
             {

@@ -1,7 +1,7 @@
 /*
- * Loads the installation settings into the settings page from a background worker. carregar checks the
- * password against the configuration file and stops with a password prompt or an error callback
- * when that check fails. Otherwise it runs pending scripts, reads the configuration, and upgrades
+ * Loads the installation settings into the settings page from a background worker. carregar
+ * checks the password against the configuration file and stops with a password prompt or an error
+ * callback when that check fails. Otherwise it runs pending scripts, reads the configuration, and upgrades
  * its format when the version check asks for it. The resulting PSObject tree is stored in
  * pagina.ConfiguracoesInstalacao, and every section is copied into page controls inside one
  * synchronous Dispatcher call, because controls can only be touched on the UI thread. Each return
@@ -817,27 +817,27 @@ namespace SelsaTro.Views
                     pagina.chkAtivarDisparoAutomaticoAniversariantes.IsChecked = mensageria?.Properties?["ativarDisparoAutomaticoAniversariantes"]?.Value as bool? ?? true;
 
                     var contasAReceberAVencer = (mensageria?.Properties?["contasAReceberAVencer"]?.Value.Pipe(m => m as PSObject));
-                    // The second argument of each ObterTextoParaExibir call is the default: 7
-                    // days, hour 9 and minute 0. The enable flag itself defaults to unchecked.
+                    // The second argument of each ObterTextoParaExibir call is the default. The
+                    // enable flag itself defaults to unchecked.
                     pagina.chkAtivarContasAReceberAVencer.IsChecked = contasAReceberAVencer?.Properties?["ativar"]?.Value as bool? ?? false;
                     pagina.txtDiasVencimentoContasAReceberAVencer.Text = CalcularDataInicioContasAReceberAVencer.ObterTextoParaExibir(
                         contasAReceberAVencer?.Properties?["diasVencimento"]?.Value,
-                        7
+                        CalcularDataInicioContasAReceberAVencer.DiasVencimentoPadrao
                     );
                     pagina.txtHoraContasAReceberAVencer.Text = CalcularDataInicioContasAReceberAVencer.ObterTextoParaExibir(
                         contasAReceberAVencer?.Properties?["hora"]?.Value,
-                        9
+                        CalcularDataInicioContasAReceberAVencer.HoraPadrao
                     );
                     pagina.txtMinutoContasAReceberAVencer.Text = CalcularDataInicioContasAReceberAVencer.ObterTextoParaExibir(
                         contasAReceberAVencer?.Properties?["minuto"]?.Value,
-                        0
+                        CalcularDataInicioContasAReceberAVencer.MinutoPadrao
                     );
                     // The start date is normalized first and then parsed strictly as yyyy-MM-dd
                     // with the invariant culture. Any text that does not parse selects today's
                     // date.
                     var dataInicioContasAReceberAVencer = CalcularDataInicioContasAReceberAVencer.NormalizarData(contasAReceberAVencer?.Properties?["dataInicio"]?.Value);
                     pagina.dtpDataInicioContasAReceberAVencer.SelectedDate =
-                        DateTime.TryParseExact(dataInicioContasAReceberAVencer, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var dataInicio)
+                        DateTime.TryParseExact(dataInicioContasAReceberAVencer, CalcularDataInicioContasAReceberAVencer.FormatoData, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var dataInicio)
                             ? dataInicio
                             : DateTime.Today;
                     // Runs after the mensageria checkboxes above were set.
@@ -850,8 +850,8 @@ namespace SelsaTro.Views
                     //---------------------------------   CONFIGURAR APIs DO API GATEWAY  ----------------------------------------------
                     // ObterBackendApiGateway looks up the api-gateway backend with the given nome,
                     // the entry the save writes to. The ApiEnterprise and Rest backends are used as
-                    // objects directly, so both are expected in api-gateway.backends. Their ports must be boxed Int32 values to
-                    // show; anything else gives empty text.
+                    // objects directly, so both are expected in api-gateway.backends. Their ports
+                    // must be boxed Int32 values to show; anything else gives empty text.
                     PSObject apiEnterprise = pagina.ObterBackendApiGateway("ApiEnterprise");
                     pagina.txtHostApiEnterpriseApiGateway.Text = apiEnterprise.Properties["host"].Value as string;
                     pagina.txtPortaApiEnterpriseApiGateway.Text = (apiEnterprise.Properties["porta"].Value as int?)?.ToString() ?? "";

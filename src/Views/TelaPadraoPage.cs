@@ -26,8 +26,7 @@ namespace SelsaTro.Views
             {
                 return null;
             }
-            return FunctionalExtensions.Pipe(endereco, (Func<string, string>)(enderecoCompleto =>
-                new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[1].Value));
+            return new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(endereco).Groups[1].Value;
         }
 
         private string ObterPortaApiRestMonitorWms()
@@ -38,8 +37,7 @@ namespace SelsaTro.Views
             {
                 return null;
             }
-            return FunctionalExtensions.Pipe(endereco, (Func<string, string>)(enderecoCompleto =>
-                new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[2].Value));
+            return new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(endereco).Groups[2].Value;
         }
 
         private string ObterHostApiEnterpriseMonitorWms()
@@ -50,8 +48,7 @@ namespace SelsaTro.Views
             {
                 return null;
             }
-            return FunctionalExtensions.Pipe(endereco, (Func<string, string>)(enderecoCompleto =>
-                new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(enderecoCompleto).Groups[1].Value));
+            return new Regex("^http://([0-9a-zA-Z._-]*):([0-9]+)").Match(endereco).Groups[1].Value;
         }
 
         private (bool usaHttps, string host, string porta) ObterEnderecoApiFreteRapido()
