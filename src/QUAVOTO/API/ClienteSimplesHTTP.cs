@@ -52,8 +52,8 @@ namespace SelsaTro.QUAVOTO.API {
 
             if (metodo == HttpMethod.Post || metodo == HttpMethod.Put) {
                 if (_body != null) {
-                    String jsonObjectHeader = Content == Conteudo.JSON ? "application/json" : "application/text";
-                    request.Content = new StringContent(_body, Encoding.UTF8, jsonObjectHeader);
+                    String tipoDeConteudo = Content == Conteudo.JSON ? "application/json" : "application/text";
+                    request.Content = new StringContent(_body, Encoding.UTF8, tipoDeConteudo);
                 }
             }
             return request;

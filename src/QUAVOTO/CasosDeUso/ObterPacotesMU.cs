@@ -60,7 +60,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
 
                     count++;
 
-                    if (count == int.MaxValue) {
+                    if (count == Registros.LIMITE_DE_VERSOES_DO_FTP) {
                         break;
                     }
                 }

@@ -26,8 +26,8 @@ namespace SelsaTro.QUAVOTO.MLib
         /// Used by every ping and port probe; changed through timeoutStr and retentativasStr, which
         /// fall back to the constants above on bad text.
         /// </summary>
-        public static int timeoutAtual = 100;
-        public static int retentativasAtual = 1;
+        public static int timeoutAtual = defaultTimeout;
+        public static int retentativasAtual = retentativas;
         public static void Init()
         {
             if (EnderecosLocais_.Count == 0)
@@ -43,10 +43,10 @@ namespace SelsaTro.QUAVOTO.MLib
 			// parsed value is stored as is, with no range check, so "0" or "-5" are kept too.
 			set
 			{
-                int aux;
-				if (Int32.TryParse(value, out aux))
+                int valor;
+				if (Int32.TryParse(value, out valor))
 				{
-					NetworkBrowser.timeoutAtual = aux;
+					NetworkBrowser.timeoutAtual = valor;
 				}
 				else
 				{
@@ -62,10 +62,10 @@ namespace SelsaTro.QUAVOTO.MLib
 			// ehServidorQUAVOTO both return false for every host.
 			set
 			{
-                int aux;
-				if (Int32.TryParse(value, out aux))
+                int valor;
+				if (Int32.TryParse(value, out valor))
 				{
-					NetworkBrowser.retentativasAtual = aux;
+					NetworkBrowser.retentativasAtual = valor;
 				}
 				else
 				{
@@ -74,23 +74,23 @@ namespace SelsaTro.QUAVOTO.MLib
 			}
 		}
 
-		private static bool testMUPP(string ip)
+		private static bool portaQUAVOTOAberta(string ip)
 		{
-			System.Net.Sockets.Socket _soq = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+			System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
 			try
 			{
 				// Success is judged only by whether the connect call completes; any socket error
 				// counts as no server.
-				_soq.Connect(ip, 9986);
-				if (_soq.Connected)
+				socket.Connect(ip, 9986);
+				if (socket.Connected)
 				{
-					_soq.Close();
+					socket.Close();
 					return true;
 				}
 			}
             catch (Exception)
             {
-                _soq.Close();
+                socket.Close();
                 return false;
             }
             return false;
@@ -140,14 +140,14 @@ namespace SelsaTro.QUAVOTO.MLib
         {
             bool alcancavel = false;
 
-            int timeout = 0;
+            int tentativa = 0;
             // Attempts stop at the first success, and any successful attempt decides
             // the result; with retentativasAtual at 1 this is a single ping waiting timeoutAtual
             // milliseconds.
-            while (timeout < retentativasAtual && !alcancavel)
+            while (tentativa < retentativasAtual && !alcancavel)
             {
                 alcancavel = Send(ip, timeoutAtual) == IPStatus.Success;
-                timeout++;
+                tentativa++;
             }
 
             return alcancavel;
@@ -162,13 +162,13 @@ namespace SelsaTro.QUAVOTO.MLib
         {
             bool servidorQUAVOTO = false;
 
-            int timeout = 0;
+            int tentativa = 0;
             // Same pattern as ehAlcancavel: up to retentativasAtual probes run and the first
             // success decides.
-            while (timeout < retentativasAtual && !servidorQUAVOTO)
+            while (tentativa < retentativasAtual && !servidorQUAVOTO)
             {
-                servidorQUAVOTO = testMUPP(ip);
-                timeout++;
+                servidorQUAVOTO = portaQUAVOTOAberta(ip);
+                tentativa++;
             }
 
 
@@ -265,7 +265,7 @@ namespace SelsaTro.QUAVOTO.MLib
             return IPAddress.Parse("255.255.255.255");
         }
 
-        public static RegistroDeIP IPPrerencial()
+        public static RegistroDeIP IPPreferencial()
         {
             // Connecting a datagram socket sends no packet, but it makes the system pick the local
             // address it would use toward that destination. LocalEndPoint then gives that address,
@@ -294,12 +294,12 @@ namespace SelsaTro.QUAVOTO.MLib
         {
             Rotas_.Clear();
             IntPtr buffer = IntPtr.Zero;
-            int entries = 0;
-            // The first call, with an empty buffer, sets entries; AllocHGlobal then takes that
-            // value as the byte count for the buffer that the second call fills.
-            NativeMethods.GetIpForwardTable(buffer, ref entries, true);
-            buffer = Marshal.AllocHGlobal(entries);
-            NativeMethods.GetIpForwardTable(buffer, ref entries, true);
+            int tamanhoEmBytes = 0;
+            // The first call, with an empty buffer, sets tamanhoEmBytes; AllocHGlobal then takes
+            // that value as the byte count for the buffer that the second call fills.
+            NativeMethods.GetIpForwardTable(buffer, ref tamanhoEmBytes, true);
+            buffer = Marshal.AllocHGlobal(tamanhoEmBytes);
+            NativeMethods.GetIpForwardTable(buffer, ref tamanhoEmBytes, true);
             NativeMethods.IPForwardTable tb = NativeMethods.ReadIPForwardTable(buffer);
             // The unmanaged buffer is freed as soon as the table has been read, and only tb is
             // used afterwards.

@@ -1,5 +1,5 @@
 /*
- * Holds one IPv4 address with its subnet mask, as built by IPPrerencial.
+ * Holds one IPv4 address with its subnet mask, as built by IPPreferencial.
  */
 using System.Net;
 

@@ -1,7 +1,7 @@
 /*
  * Holds one catalogued station, its reported status and an in-memory task list keyed by the root
  * and subdirectory the user has selected. The UI sets RaizSelecionada and SubdiretorioSelecionado,
- * reads choices from ObterLocalizacoesRaiz and ObterLocalizacaoSudiretorios, then calls Tarefa per
+ * reads choices from ObterLocalizacoesRaiz and ObterLocalizacaoSubdiretorios, then calls Tarefa per
  * package to find or create a TarefaQUAVOTO carrying the installed version looked up in the
  * status inventory. TarefasQUAVOTO later reads ObterListaDeTarefasPendentes to decide what each
  * station runs.
@@ -82,7 +82,7 @@ namespace SelsaTro.QUAVOTO.Modelos
             return locais;
         }
 
-        public List<string> ObterLocalizacaoSudiretorios()
+        public List<string> ObterLocalizacaoSubdiretorios()
         {
             List<string> locais = new List<string>();
             // The list always starts with an empty entry, even when no root matches
@@ -153,7 +153,7 @@ namespace SelsaTro.QUAVOTO.Modelos
 
 
         //método privado para auxiliar na obtenção da listaDetarefas
-        private void IncializaTarefas()
+        private void InicializaTarefas()
         {
             // Created on first use so Tarefa and AdicionaTarefa can always add to the list.
             if (tarefas == null)
@@ -186,7 +186,7 @@ namespace SelsaTro.QUAVOTO.Modelos
         public TarefaQUAVOTO Tarefa(string pacote)
         {
             //se não há lista inicializa
-            IncializaTarefas();
+            InicializaTarefas();
             // obtenho a tarefa
             TarefaQUAVOTO t = tarefas.Find(x => x.Pacote == pacote
                                                 && x.Estacao == ObterNome()

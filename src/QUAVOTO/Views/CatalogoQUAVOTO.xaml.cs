@@ -41,7 +41,7 @@ namespace SelsaTro.QUAVOTO.Views
         /// Set by btnFechar while a scan runs. Both scan loops check it between hosts, so the stop
         /// lands after the current host's check returns.
         /// </summary>
-        private bool interroperProcessamento = false;
+        private bool interromperProcessamento = false;
 
         public CatalogoQUAVOTO()
         {
@@ -52,7 +52,7 @@ namespace SelsaTro.QUAVOTO.Views
             rdProgressPanel.Height = new GridLength(0);
 
             NetworkBrowser.Init();
-            RegistroDeIP rip = NetworkBrowser.IPPrerencial();
+            RegistroDeIP rip = NetworkBrowser.IPPreferencial();
             var cidr = IpHelpers.MaskToCidr(rip.mascara.ToString());
             edTimeout.Text = NetworkBrowser.timeoutAtual.ToString();
             edRetentativas.Text = NetworkBrowser.retentativasAtual.ToString();
@@ -144,9 +144,9 @@ namespace SelsaTro.QUAVOTO.Views
 
         private void btnLocalizar_Click(object sender, RoutedEventArgs e)
         {
-            var rresl = MessageBoxWrapper.Show("A auto-detecção consiste na varredura das sub-redes locais para a localização de estações com sistemas do ERP GalraRo instalados, o que, a depender da topologia e número de nós, pode ser um processo demorado. Ela depende ainda de configurações de firewall que permitam o tráfego ICMP e TCP/IP. Por favor, certifique-se de que as condições já estejam atendidas antes de iniciar.\n\nProsseguir?", "Localizar estações QUAVOTO", MessageBoxButton.YesNo, MessageBoxImage.Question, this);
+            var resposta = MessageBoxWrapper.Show("A auto-detecção consiste na varredura das sub-redes locais para a localização de estações com sistemas do ERP GalraRo instalados, o que, a depender da topologia e número de nós, pode ser um processo demorado. Ela depende ainda de configurações de firewall que permitam o tráfego ICMP e TCP/IP. Por favor, certifique-se de que as condições já estejam atendidas antes de iniciar.\n\nProsseguir?", "Localizar estações QUAVOTO", MessageBoxButton.YesNo, MessageBoxImage.Question, this);
 
-            if (rresl == MessageBoxResult.No)
+            if (resposta == MessageBoxResult.No)
                 return;
 
             // Runs on a pool thread. Every control write goes through the Dispatcher, and found
@@ -157,16 +157,16 @@ namespace SelsaTro.QUAVOTO.Views
                     pbAcaoProgresso.Value = i;
                 };
 
-                Action<string> lbAcaoEmProcessoCurriculoProp = (string s) => {
+                Action<string> lbAcaoEmProcessoEditarProp = (string s) => {
                     lbAcaoEmProcesso.Content = s;
                 };
 
-                lbAcaoEmProcesso.Dispatcher.BeginInvoke(lbAcaoEmProcessoCurriculoProp, $"Procuranto estações...");
+                lbAcaoEmProcesso.Dispatcher.BeginInvoke(lbAcaoEmProcessoEditarProp, $"Procuranto estações...");
                 List<uint> historico = new List<uint>();
 
                 foreach (RegistroDeRota subrede in Rotas)
                 {
-                    if (interroperProcessamento) break;
+                    if (interromperProcessamento) break;
 
                     uint nEstacoesEncontradas = 0;
                     if (!subrede.selecionado) continue;
@@ -178,13 +178,13 @@ namespace SelsaTro.QUAVOTO.Views
                     pbAcaoProgresso.Dispatcher.BeginInvoke(PbAcaoProgressoEditarProp, (uint)0);
                     foreach (uint ip in ipSegment.Hosts())
                     {
-                        if (interroperProcessamento) break;
+                        if (interromperProcessamento) break;
                         string enderecoIP = IpHelpers.ToIpString(ip);
-                        lbAcaoEmProcesso.Dispatcher.BeginInvoke(lbAcaoEmProcessoCurriculoProp, $"Procurando subrede {subrede.destino}/{cidr}, IP: {enderecoIP}... {nEstacoesEncontradas} Encontrada(s)");
+                        lbAcaoEmProcesso.Dispatcher.BeginInvoke(lbAcaoEmProcessoEditarProp, $"Procurando subrede {subrede.destino}/{cidr}, IP: {enderecoIP}... {nEstacoesEncontradas} Encontrada(s)");
                         contador_de_ips++;
                         // Percent of hosts tried in this subnet. For example, host 127 of a /24
                         // (254 hosts) gives 127*100/254 = 50.
-                        pbAcaoProgresso.Dispatcher.BeginInvoke(PbAcaoProgressoEditarProp, contador_de_ips * 100 / Convert.ToUInt32(ipSegment.NumberOfHosts));
+                        pbAcaoProgresso.Dispatcher.BeginInvoke(PbAcaoProgressoEditarProp, contador_de_ips * 100 / ipSegment.NumberOfHosts);
                         if (this.AdicionaEstacaoCallBackInterno(enderecoIP))
                             nEstacoesEncontradas++;
                     }
@@ -201,7 +201,7 @@ namespace SelsaTro.QUAVOTO.Views
                         // Runs on the UI thread once the scan ends, whether it finished or was
                         // cancelled. Clears the stop flag so the next scan is not cut short, then
                         // merges the stations found so far.
-                        interroperProcessamento = false;
+                        interromperProcessamento = false;
                         AdicionaEstacoesEncontradas();
                         AtivarControles();
                     }, System.Threading.CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.FromCurrentSynchronizationContext()
@@ -235,7 +235,7 @@ namespace SelsaTro.QUAVOTO.Views
                 return;
             }
 
-            interroperProcessamento = true; // Interrompe o processamento
+            interromperProcessamento = true; // Interrompe o processamento
         }
 
         private void btnRemover_Click(object sender, RoutedEventArgs e)
@@ -249,8 +249,8 @@ namespace SelsaTro.QUAVOTO.Views
             {
                 StatusDaEstacaoCompleto statusDaEstacao = obterEstadoDaEstacao((dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP);
                 // Looks the station up by IP, since the grid's view order can differ from Estacoes.
-                Estacao temp = Estacoes.First(estacao_ => estacao_.enderecoIP == (dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP);
-                int i = Estacoes.IndexOf(temp);
+                Estacao estacaoARemover = Estacoes.First(estacao_ => estacao_.enderecoIP == (dgEstacoes.SelectedItem as EstacaoDataGridItem).EnderecoIP);
+                int i = Estacoes.IndexOf(estacaoARemover);
 
                 if (dgEstacoes.SelectedIndex >= 0
                     && MessageBoxWrapper.Show($"Confirma a exclusão de {statusDaEstacao.nome_da_estacao}?"
@@ -263,7 +263,7 @@ namespace SelsaTro.QUAVOTO.Views
                     AtualizarGridEstacoes();
                     // Kept so btnSalvar can delete the saved record too. Removing it from the list
                     // alone would not drop it from storage.
-                    EstacoesParaRemoverAoSalvar.Add(temp);
+                    EstacoesParaRemoverAoSalvar.Add(estacaoARemover);
                     ExistemAlteracoesNaoSalvas = true;
                 }
             }
@@ -316,10 +316,10 @@ namespace SelsaTro.QUAVOTO.Views
         /// </summary>
         private bool AdicionaEstacaoCallBackInterno(string ip)
         {
-            Estacao em = NetworkBrowser.ValidaEstacao(ip);
-            if (em != null)
+            Estacao estacao = NetworkBrowser.ValidaEstacao(ip);
+            if (estacao != null)
             {
-                EstacoesEncontradas.Add(em);
+                EstacoesEncontradas.Add(estacao);
                 return true;
             }
             return false;

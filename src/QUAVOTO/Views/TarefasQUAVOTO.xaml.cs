@@ -53,14 +53,14 @@ namespace SelsaTro.QUAVOTO.Views
                     TabItem item = new TabItem();
                     item.Header = estacao.ObterNome();
                     Grid g = new Grid();
-                    ExecutorQUAVOTO ex = new ExecutorQUAVOTO();
-                    executores.Add(ex);
-                    ex.estacao = estacao;
+                    ExecutorQUAVOTO executor = new ExecutorQUAVOTO();
+                    executores.Add(executor);
+                    executor.estacao = estacao;
                     foreach (var tarefa in listaDeTarefas)
                     {
-                        ex.lbTarefas.Items.Add(tarefa);
+                        executor.lbTarefas.Items.Add(tarefa);
                     }
-                    g.Children.Add(ex);
+                    g.Children.Add(executor);
                     item.Content = g;
                     tcTarefas.Items.Add(item);
                 }
@@ -75,11 +75,11 @@ namespace SelsaTro.QUAVOTO.Views
             if (!executoresIniciados)
             {
                 executoresIniciados = true;
-                foreach (ExecutorQUAVOTO ex in executores)
+                foreach (ExecutorQUAVOTO executor in executores)
                 {
                     // executorFinalizado is handed over as the completion callback that lowers
                     // executoresAtivos.
-                    ex.ExecutaRoteiro(null, executorFinalizado);
+                    executor.ExecutaRoteiro(null, executorFinalizado);
                     executoresAtivos++;
                 }
                 // o botão de iniciar é desabilitado
@@ -100,10 +100,10 @@ namespace SelsaTro.QUAVOTO.Views
 
         private void btnCancelarTarefas_Click(object sender, RoutedEventArgs e)
         {
-            foreach (ExecutorQUAVOTO ex in executores)
+            foreach (ExecutorQUAVOTO executor in executores)
             {
                 // Every executor receives the request, including those already finished.
-                ex.Cancelar();
+                executor.Cancelar();
             }
             // then deactivate the button
             btnCancelarTarefas.IsEnabled = false;
