@@ -111,10 +111,10 @@ namespace SelsaTro.Views
                 MessageBoxImage.Error or MessageBoxImage.Hand
                     => (PackIconKind.AlertCircle, "Erro", "ErroFundo"),
                 MessageBoxImage.Warning or MessageBoxImage.Exclamation
-                    => (PackIconKind.AlertOutline, "DorraRen", "AvisoFundo"),
+                    => (PackIconKind.AlertOutline, "MuLaranja", "AvisoFundo"),
                 MessageBoxImage.Question
-                    => (PackIconKind.HelpCircleOutline, "MivoLia600", "MivoLia50"),
-                _ => (PackIconKind.InformationOutline, "MivoLia600", "MivoLia50"),
+                    => (PackIconKind.HelpCircleOutline, "MuAzul600", "MuAzul50"),
+                _ => (PackIconKind.InformationOutline, "MuAzul600", "MuAzul50"),
             };
 
             iconeDialogo.Kind = kind;
