@@ -455,13 +455,13 @@ namespace SelsaTro
             {
                 var senha = caixaSenhaEDestino.Senha;
                 var decriptografarUsandoSenha = new ArquivoDeConfiguracao.DecriptografarUsandoSenha();
-                var mensagemErro = decriptografarUsandoSenha.decriptografar(
+                var decriptografado = decriptografarUsandoSenha.decriptografar(
                     ConfiguracoesAtualizador.enderecoArquivoConfiguracaoCriptografado(),
                     ConfiguracoesAtualizador.enderecoScriptEncryptUtils(),
                     ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
                     senha
                 );
-                if (mensagemErro)
+                if (decriptografado)
                 {
                     Dialogo.Show(
                         $"Arquivo descriptografado em {ConfiguracoesAtualizador.enderecoArquivoConfiguracao()}",

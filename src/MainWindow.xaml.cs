@@ -86,16 +86,16 @@ namespace SelsaTro
             var telaPadrao = new TelaPadraoPage(senha);
             telaPadrao.OnError += (mensagemErro) =>
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // Retry re-enters with the same password and rebuilds the page. Passing
                     // `telaPadrao` lets the error page collect this session's logs.
                     this.mostrarErro(mensagemErro, () => this.receberSenhaERedirecionar(senha), telaPadrao);
-                }));
+                });
             };
             telaPadrao.OnSenhaInvalida += (resultadoValidacaoConfiguracao) =>
             {
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     // The first flag is true only for the `SenhaInvalida` result type. Other
                     // result types show the prompt with their message but without that flag.
@@ -106,10 +106,10 @@ namespace SelsaTro
                     // again and may raise this event once more.
                     senhaPage.SenhaInformada += this.receberSenhaERedirecionar;
                     this.content.Content = senhaPage;
-                }));
+                });
             };
-            telaPadrao.OnEsperaBloqueante += () => { this.Dispatcher.Invoke((Action)this.esperaBloqueante); };
-            telaPadrao.OnLiberarEsperaBloqueante += () => { this.Dispatcher.Invoke((Action)this.liberarEsperaBloqueante); };
+            telaPadrao.OnEsperaBloqueante += () => { this.Dispatcher.Invoke(this.esperaBloqueante); };
+            telaPadrao.OnLiberarEsperaBloqueante += () => { this.Dispatcher.Invoke(this.liberarEsperaBloqueante); };
             // The menu bar stays hidden from load until a main page has initialized.
             telaPadrao.Initialized += (_sender, _e) => { this.barraMenu.Visibility = Visibility.Visible; };
             return telaPadrao;
@@ -507,14 +507,14 @@ namespace SelsaTro
                 // Closing is the default. It is skipped only when the configuration asks to ignore
                 // it.
                 bool fecharSeVersaoDesatualizada = !ConfiguracoesAtualizador.ignorarFechamentoSeVersaoDesatualizada();
-                foreach (var atualizado in resultado)
+                foreach (var verificacao in resultado)
                 {
                     // Only the first outdated or unidentified component is reported. When closing
                     // applies, the application shuts down and `init` never runs; otherwise the
                     // loop stops and startup continues.
-                    if (atualizado.Value == RespostaVerificacaoVersaoSoftware.VERSAO_NAO_IDENTIFICADA || atualizado.Value == RespostaVerificacaoVersaoSoftware.VERSAO_DESATUALIZADA)
+                    if (verificacao.Value == RespostaVerificacaoVersaoSoftware.VERSAO_NAO_IDENTIFICADA || verificacao.Value == RespostaVerificacaoVersaoSoftware.VERSAO_DESATUALIZADA)
                     {
-                        mostrarAvisoDeVersao(atualizado.Key, atualizado.Value, fecharSeVersaoDesatualizada);
+                        mostrarAvisoDeVersao(verificacao.Key, verificacao.Value, fecharSeVersaoDesatualizada);
                         if (!fecharSeVersaoDesatualizada)
                         {
                             break;
@@ -522,12 +522,12 @@ namespace SelsaTro
                         Application.Current.Shutdown();
                         return;
                     }
-                    else if (atualizado.Value == RespostaVerificacaoVersaoSoftware.FALHA_FTP)
+                    else if (verificacao.Value == RespostaVerificacaoVersaoSoftware.FALHA_FTP)
                     {
                         // A download failure warns once, stops checking further results and still
                         // leads to `init`.
                         Dialogo.Show(
-                            $"Falha ao verificar versão do {atualizado.Key} no FTP. Verifique sua conexão de internet. Se o problema persistir, contacte o suporte",
+                            $"Falha ao verificar versão do {verificacao.Key} no FTP. Verifique sua conexão de internet. Se o problema persistir, contacte o suporte",
                             "Aviso",
                             MessageBoxButton.OK,
                             MessageBoxImage.Warning);
@@ -578,17 +578,15 @@ namespace SelsaTro
             CaixaDialogoSenha caixaDialogoSenha = new CaixaDialogoSenha();
             if (caixaDialogoSenha.ShowDialog() == true)
             {
-                string senha = caixaDialogoSenha.Senha;
-
                 DecriptografarUsandoSenha desencriptador = new DecriptografarUsandoSenha();
                 // Runs on the UI thread. It writes the decrypted content to the clean
                 // configuration path.
-                var retrocesso = desencriptador.decriptografar(
+                var decriptografado = desencriptador.decriptografar(
                     ConfiguracoesAtualizador.enderecoArquivoConfiguracaoCriptografado(),
                     ConfiguracoesAtualizador.enderecoScriptEncryptUtils(),
                     ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
-                    senha);
-                if (retrocesso)
+                    caixaDialogoSenha.Senha);
+                if (decriptografado)
                 {
                     // The application closes after success. On the next start the clean file is
                     // found first, so it opens without a password prompt.

@@ -29,8 +29,7 @@ namespace SelsaTro.Views
 
         public static bool Confirmar(System.Windows.Window dono, string titulo, string mensagem, string esperado, string textoBotao = "Excluir")
         {
-            var janela = new ConfirmarDigitandoWindow(titulo, mensagem, esperado, textoBotao) { Owner = dono };
-            return janela.ShowDialog() == true;
+            return new ConfirmarDigitandoWindow(titulo, mensagem, esperado, textoBotao) { Owner = dono }.ShowDialog() == true;
         }
 
         private void txtConfirmacao_TextChanged(object sender, TextChangedEventArgs e)

@@ -176,10 +176,10 @@ namespace SelsaTro.Views
             {
                 for (int i = 0; i < env.Count; i++)
                 {
-                    var secao = (string)env[i];
-                    int igual = secao.IndexOf('=');
-                    if (igual > 0 && NomeSensivel.IsMatch(secao.Substring(0, igual)) && igual < secao.Length - 1)
-                        env[i] = secao.Substring(0, igual + 1) + Oculto;
+                    var entrada = (string)env[i];
+                    int igual = entrada.IndexOf('=');
+                    if (igual > 0 && NomeSensivel.IsMatch(entrada.Substring(0, igual)) && igual < entrada.Length - 1)
+                        env[i] = entrada.Substring(0, igual + 1) + Oculto;
                 }
             }
 

@@ -19,7 +19,6 @@ using System.Windows.Media;
 using MaterialDesignThemes.Wpf;
 using SelsaTro.CasosDeUso;
 using SelsaTro.Comum;
-using LogFile = SelsaTro.CasosDeUso.GravarLog;
 
 namespace SelsaTro.Views
 {
@@ -190,12 +189,11 @@ namespace SelsaTro.Views
                 {
                     // Shell execution hands the URL to the default handler, and Process.Start may
                     // return null when no new process starts.
-                    var inicio = new ProcessStartInfo(endereco) { UseShellExecute = true };
-                    Process.Start(inicio)?.Dispose();
+                    Process.Start(new ProcessStartInfo(endereco) { UseShellExecute = true })?.Dispose();
                 }
                 catch (Win32Exception ex)
                 {
-                    LogFile.LogToFile("Falha ao abrir o link do instalador. " + ex.Message);
+                    GravarLog.LogToFile("Falha ao abrir o link do instalador. " + ex.Message);
                     // Only Win32Exception is handled here; the error dialog is owned by the
                     // notice.
                     Dialogo.Show(dialogo, "Não foi possível abrir o download no navegador.", "Download do instalador", MessageBoxButton.OK, MessageBoxImage.Error);

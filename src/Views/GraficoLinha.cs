@@ -34,8 +34,8 @@ namespace SelsaTro.Views
                 return;
             dc.DrawRectangle(Brushes.Transparent, null, new Rect(0, 0, largura, altura));
 
-            double atual = series.SelectMany(s => s.Valores ?? Enumerable.Empty<double>()).Where(v => !double.IsNaN(v)).DefaultIfEmpty(0).Max();
-            double maximo = Maximo ?? (EmBytes ? escalaBytes(atual) : escalaAgradavel(atual));
+            double maiorValor = series.SelectMany(s => s.Valores ?? Enumerable.Empty<double>()).Where(v => !double.IsNaN(v)).DefaultIfEmpty(0).Max();
+            double maximo = Maximo ?? (EmBytes ? escalaBytes(maiorValor) : escalaAgradavel(maiorValor));
             int capacidade = Math.Max(PontosMinimos, series.Select(serie => serie.Valores?.Count ?? 0).DefaultIfEmpty(0).Max());
             double margemEsquerda = Compacto ? 0 : 56;
             double margemInferior = Compacto ? 0 : 4;
@@ -71,9 +71,9 @@ namespace SelsaTro.Views
                 area.Bottom - area.Height * Math.Max(0, Math.Min(1, valores[i] / maximo)));
 
             StreamGeometry linha = new StreamGeometry();
-            StreamGeometry area2 = new StreamGeometry();
+            StreamGeometry areaPreenchida = new StreamGeometry();
             using (StreamGeometryContext traco = linha.Open())
-            using (StreamGeometryContext preenchimento = area2.Open())
+            using (StreamGeometryContext preenchimento = areaPreenchida.Open())
             {
                 for (int i = 0; i < valores.Count; )
                 {
@@ -99,7 +99,7 @@ namespace SelsaTro.Views
             {
                 Brush fundo = serie.Cor.Clone();
                 fundo.Opacity = 0.15;
-                dc.DrawGeometry(fundo, null, area2);
+                dc.DrawGeometry(fundo, null, areaPreenchida);
             }
             dc.DrawGeometry(null, new Pen(serie.Cor, Compacto ? 1.5 : 2) { LineJoin = PenLineJoin.Round }, linha);
         }

@@ -26,27 +26,27 @@ namespace SelsaTro.Views
             InitializeComponent();
 
             var configuracoesAtualizador = new ConfiguracoesAtualizador();
-            var arquivoConfiguracoes = new ObterConfiguracoes()
+            var configuracoes = new ObterConfiguracoes()
                 .obter(configuracoesAtualizador.enderecoScriptConfiguracoes(), configuracoesAtualizador.enderecoArquivoConfiguracao(), senhaCriptografia);
             coletarLogs = dono => ColetarLogsWindow.Abrir(dono,
-                () => new ColetarLogs(arquivoConfiguracoes, conexao, senhaCriptografia), senhaCriptografia, obterLogImplantacao);
+                () => new ColetarLogs(configuracoes, conexao, senhaCriptografia), senhaCriptografia, obterLogImplantacao);
 
             var entradasInvalidas = new List<string>();
-            var painel = HistoricoInstalacoes.Ler(arquivoConfiguracoes, entradasInvalidas);
+            var historicos = HistoricoInstalacoes.Ler(configuracoes, entradasInvalidas);
             if (entradasInvalidas.Any())
             {
                 GravarLog.LogToFile($"Histórico de implantações: {entradasInvalidas.Count} entrada(s) em formato inválido ignorada(s): {string.Join("; ", entradasInvalidas)}");
             }
 
-            abaWindows.Header = $"Sistemas do IIS ({painel.Windows.Count})";
-            dgWindows.ItemsSource = painel.Windows;
-            lblSemHistoricoWindows.Visibility = painel.Windows.Any() ? Visibility.Collapsed : Visibility.Visible;
+            abaWindows.Header = $"Sistemas do IIS ({historicos.Windows.Count})";
+            dgWindows.ItemsSource = historicos.Windows;
+            lblSemHistoricoWindows.Visibility = historicos.Windows.Any() ? Visibility.Collapsed : Visibility.Visible;
 
-            abaLinux.Header = $"Sistemas Linux ({painel.Linux.Count})";
-            lstImplantacoesLinux.ItemsSource = painel.Linux;
-            painelLinux.Visibility = painel.Linux.Any() ? Visibility.Visible : Visibility.Collapsed;
-            lblSemHistoricoLinux.Visibility = painel.Linux.Any() ? Visibility.Collapsed : Visibility.Visible;
-            lstImplantacoesLinux.SelectedIndex = painel.Linux.Any() ? 0 : -1;
+            abaLinux.Header = $"Sistemas Linux ({historicos.Linux.Count})";
+            lstImplantacoesLinux.ItemsSource = historicos.Linux;
+            painelLinux.Visibility = historicos.Linux.Any() ? Visibility.Visible : Visibility.Collapsed;
+            lblSemHistoricoLinux.Visibility = historicos.Linux.Any() ? Visibility.Collapsed : Visibility.Visible;
+            lstImplantacoesLinux.SelectedIndex = historicos.Linux.Any() ? 0 : -1;
         }
 
         private void btnColetarLogs_Click(object sender, RoutedEventArgs e) => coletarLogs(this);

@@ -38,7 +38,7 @@ namespace SelsaTro.Views
                 }
                 adicionar(CpuContainers[container.Id], container.EmExecucao ? container.CpuPercentual ?? double.NaN : double.NaN);
                 adicionar(MemoriaContainersBytes[container.Id], container.EmExecucao
-                    ? (container.MemoriaBytes.HasValue ? (double)container.MemoriaBytes.Value : double.NaN) : double.NaN);
+                    ? container.MemoriaBytes ?? double.NaN : double.NaN);
             }
 
             // Container removido (ou que não reporta mais): recebe pontos vazios até sair da janela;

@@ -15,7 +15,7 @@ using SelsaTro.CasosDeUso.ServidorLinux;
 namespace SelsaTro.Views
 {
     /// <summary>
-    /// Logs de um container — <c>journalctl</c> do seu código dentro do Linux.
+    /// Logs de um container (<c>docker logs</c>) dentro do Linux.
     /// Acompanha em tempo real, filtra por texto, mostra em que hora aconteceu
     /// cada linha.
     /// </summary>

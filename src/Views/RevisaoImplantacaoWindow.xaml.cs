@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using SelsaTro.CasosDeUso;
-using LogFile = SelsaTro.CasosDeUso.GravarLog;
 
 namespace SelsaTro.Views
 {
@@ -90,7 +89,7 @@ namespace SelsaTro.Views
                     if (!token.IsCancellationRequested)
                     {
                         // Only the exception type name is logged.
-                        LogFile.LogToFile("Falha ao montar a revisão da implantação. Tipo=" + ex.GetType().Name);
+                        GravarLog.LogToFile("Falha ao montar a revisão da implantação. Tipo=" + ex.GetType().Name);
                         txtEstado.Text = "Não foi possível montar a revisão. Confira se os scripts de implantação estão atualizados e tente novamente.";
                     }
                 }

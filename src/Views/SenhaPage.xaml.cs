@@ -12,7 +12,7 @@ namespace SelsaTro.Views {
                 this.txtMensagemSenha.Text = mensagem;
             }
 
-            this.lblSenhaInvliada.Visibility = senhaInvalida || !string.IsNullOrWhiteSpace(mensagem)  ? Visibility.Visible : Visibility.Hidden;
+            this.lblSenhaInvalida.Visibility = senhaInvalida || !string.IsNullOrWhiteSpace(mensagem)  ? Visibility.Visible : Visibility.Hidden;
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e) {
