@@ -46,7 +46,7 @@ namespace SelsaTro.Views
                     ConfiguracoesAtualizador.enderecoArquivoConfiguracao(),
                     senha());
 
-            (carregarConfiguracoes as IAssincrona<ArquivoDeConfiguracao.ResultadoObterConfiguracoes>).AssincronaPara(backgroundWorker);
+            backgroundWorker.DoWork += (_, args) => args.Result = carregarConfiguracoes();
 
             // Each ?. step yields null when a section is missing or is not a PSObject, so the
             // lambda then returns null instead of a host.

@@ -304,28 +304,26 @@ namespace SelsaTro.Views
             ) as bool? == true;
             txtVersaoWhatsappBot.Text = (((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
                     ?.Properties?["versao"]?.Value)) as string;
-            // These whatsappBot lookups use plain member access, so the whatsappBot section and
-            // its microkafka and apiEnterprise sub-sections must exist.
             txtHostMicrokafkaWhatsappBot.Text = ((
-                ((ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject)
-                    .Properties["microkafka"].Value as PSObject)
-                    .Properties["host"].Value)) as string;
+                ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
+                    ?.Properties?["microkafka"]?.Value as PSObject)
+                    ?.Properties?["host"]?.Value)) as string;
             txtPortaApiEnterpriseWhatsappBot.Text = (((
                 ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
                     ?.Properties?["apiEnterprise"]?.Value as PSObject)
                     ?.Properties?["porta"]?.Value))) as string;
             txtHostApiEnterpriseWhatsappBot.Text = (((
-                ((ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject)
-                    .Properties["apiEnterprise"].Value as PSObject)
-                    .Properties["host"].Value))) as string;
+                ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
+                    ?.Properties?["apiEnterprise"]?.Value as PSObject)
+                    ?.Properties?["host"]?.Value))) as string;
             txtUsuarioApiEnterpriseWhatsappBot.Text = (((
-                ((ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject)
-                    .Properties["apiEnterprise"].Value as PSObject)
-                    .Properties["usuario"].Value))) as string;
+                ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
+                    ?.Properties?["apiEnterprise"]?.Value as PSObject)
+                    ?.Properties?["usuario"]?.Value))) as string;
             txtSenhaApiEnterpriseWhatsappBot.Password = (((
-                ((ConfiguracoesInstalacao.Properties["whatsappBot"].Value as PSObject)
-                    .Properties["apiEnterprise"].Value as PSObject)
-                    .Properties["senha"].Value))) as string;
+                ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
+                    ?.Properties?["apiEnterprise"]?.Value as PSObject)
+                    ?.Properties?["senha"]?.Value))) as string;
             txtDiretorioLogsWhatsappBot.Text = ((
                 ((ConfiguracoesInstalacao.Properties["whatsappBot"]?.Value as PSObject)
                     ?.Properties?["diretorioLogs"]?.Value))) as string;

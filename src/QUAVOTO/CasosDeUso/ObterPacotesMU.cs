@@ -17,7 +17,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
                 string yml;
 
                 using (WebClient wc = new WebClient()) {
-                    yml = wc.DownloadString("http://download.galraro.com.br/quavoto/pacotes_mu.yaml");
+                    yml = wc.DownloadString("https://download.galraro.com.br/quavoto/pacotes_mu.yaml");
                 }
 
                 var deserializer = new DeserializerBuilder().Build();
@@ -25,7 +25,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
 
                 return pacotesMU;
             } catch (Exception e1) {
-                GravarLog.LogToFile("Não foi possível obter a lista de pacotes em http://download.galraro.com.br/quavoto/pacotes_mu.yaml. " + ObterStackTraceCompleta.Obter(e1));
+                GravarLog.LogToFile("Não foi possível obter a lista de pacotes em https://download.galraro.com.br/quavoto/pacotes_mu.yaml. " + ObterStackTraceCompleta.Obter(e1));
             }
 
             return null;
@@ -40,7 +40,7 @@ namespace SelsaTro.QUAVOTO.CasosDeUso {
             List<string> versoes = new List<string>();
             using (WebClient wc = new WebClient()) {
 
-                String url = "http://download.galraro.com.br/" + urn;
+                String url = "https://download.galraro.com.br/" + urn;
 
                 wc.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 

@@ -174,7 +174,7 @@ namespace SelsaTro.QUAVOTO.UserControls
                         aguardaFinalizacao++;
                         statusDeExecucao = new ObterStatusDeExecucao(estacao.enderecoIP).Obter();
                     }
-                    TarefaQUAVOTO tQUAVOTO = ObterDescritorTarefaPorPacote(tarefa.pacote);
+                    TarefaQUAVOTO tQUAVOTO = lbTarefas.Dispatcher.Invoke(() => ObterDescritorTarefaPorPacote(tarefa.pacote));
                     if (tQUAVOTO != null)
                     {
                         lbTarefas.Dispatcher.BeginInvoke(AlternaDescritorDeTarefa, tQUAVOTO);

@@ -130,9 +130,9 @@ namespace SelsaTro.QUAVOTO.Views
     /// <param name="e"></param>
     private void btnSalva_Click(object sender, RoutedEventArgs e)
     {
-      // Without a prior validation, saving validates first and saves from the callback. estacao is
-      // checked again there because validation may fail.
-      if (estacao == null)
+      // Without a prior validation of the address now shown, saving validates first and saves from
+      // the callback. estacao is checked again there because validation may fail.
+      if (estacao == null || estacao.enderecoIP != this.edEnederecoIP.IpAddress)
         this.validarEstacaoInformada(() =>
         {
           if (estacao == null)
